@@ -1,0 +1,10 @@
+namespace SellaNia.Helper
+{
+    /// <summary>
+    /// Internal, so only code in this assembly can implement or call it.
+    /// </summary>
+    internal interface IStatusHolder
+    {
+        void EnsureConnected();
+    }
+}

@@ -1,0 +1,309 @@
+#pragma warning disable 1591
+
+namespace SellaNia.Service.v6
+{
+    using System;
+    using System.ServiceModel;
+    using System.CodeDom.Compiler;
+    using BDS.WCF.Serialization;
+    using VelviTix.Exceptions;
+    
+    [GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    public class AIT2InventurLightServiceQueryv6BaseClient : VelviTix.Service.v6.IAIT2InventurLightServiceQuery, VelviTix.Service.v3.IAIT2InventurLightServiceQuery, System.IDisposable
+    {
+        private VelviTix.Service.v6.IAIT2InventurLightServiceQuery _remoteService;
+
+        private readonly string _serviceAddress;
+
+        private readonly string _uri;
+
+        private readonly bool _useClientCreationErrorHandler;
+
+        private readonly bool _useLostConnectionHandler;
+
+        private SellaNia.Helper.IStatusHolder _statusHolder;
+
+        internal SellaNia.Helper.IStatusHolder StatusHolder { set { _statusHolder = value; } }
+        
+public VelviTix.Data.PermInventurenLightPocoV3 GetPermanenteInventuren()
+{
+    try
+    {
+        if(_statusHolder != null) _statusHolder.EnsureConnected();
+        return _remoteService.GetPermanenteInventuren();
+    }
+    catch (FaultException ex)
+    {
+        var excType = (ex as FaultException<ExceptionDetail>)?.Detail?.Type;
+        if (excType != null && excType.Equals(typeof(AIT2OfflineModusException).FullName))
+        {
+            Close();
+            InitServiceClient();
+
+            throw new VelviTix.Exceptions.AIT2OfflineModusException("Operation is Offline.", ex);
+        }
+
+        if (excType != null && excType.Equals(typeof(AIT2LostWCFRemoteException).FullName))
+        {
+            Close();
+            InitServiceClient();
+
+            throw new SellaNia.Exceptions.AIT2RemoteLostWCFRemoteException(
+                "Im Remotedataservice ist eine AIT2LostWCFRemoteException aufgetreten.", ex);
+        }
+
+        Close();
+        InitServiceClient();
+        throw ex;
+    }
+    catch (ServerTooBusyException ex)
+    {
+        Close();
+        InitServiceClient();
+        throw new SellaNia.Exceptions.AIT2DataServiceConfigurationException(
+                    "",
+                    ex);
+    }
+    catch (CommunicationException ex)
+    {
+        Close();
+        InitServiceClient();
+
+        if (_useLostConnectionHandler)
+        {
+            SellaNia.Services.ServiceClientConfig.LostConnectionHandler(ex);
+        }
+
+        throw new VelviTix.Exceptions.AIT2LostWCFRemoteException(
+                    "",
+                    ex);
+    }
+    catch (System.Net.WebException ex)
+    {
+        Close();
+        InitServiceClient();
+
+        if (_useLostConnectionHandler)
+        {
+            SellaNia.Services.ServiceClientConfig.LostConnectionHandler(ex);
+        }
+
+        throw new VelviTix.Exceptions.AIT2LostWCFRemoteException(
+                    "",
+                    ex);
+    }
+    catch (TimeoutException ex)
+    {
+        Close();
+        InitServiceClient();
+
+        if (_useLostConnectionHandler)
+        {
+            SellaNia.Services.ServiceClientConfig.LostConnectionHandler(ex);
+        }
+
+        throw new VelviTix.Exceptions.AIT2LostWCFRemoteException(
+                    "",
+                    ex);
+    }
+    catch (System.Xml.XmlException ex)
+    {
+        Close();
+        InitServiceClient();
+        throw new SellaNia.Exceptions.AIT2DataServiceConfigurationException(
+                    "",
+                    ex);
+    }
+}
+
+public int GetInvGebuchtFor(int artikelTypNr, DateTime utcInventurStart)
+{
+    try
+    {
+        if(_statusHolder != null) _statusHolder.EnsureConnected();
+        return (_remoteService as VelviTix.Service.v3.IAIT2InventurLightServiceQuery).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
+    }
+    catch (FaultException ex)
+    {
+        var excType = (ex as FaultException<ExceptionDetail>)?.Detail?.Type;
+        if (excType != null && excType.Equals(typeof(AIT2OfflineModusException).FullName))
+        {
+            Close();
+            InitServiceClient();
+
+            throw new VelviTix.Exceptions.AIT2OfflineModusException("Operation is Offline.", ex);
+        }
+
+        if (excType != null && excType.Equals(typeof(AIT2LostWCFRemoteException).FullName))
+        {
+            Close();
+            InitServiceClient();
+
+            throw new SellaNia.Exceptions.AIT2RemoteLostWCFRemoteException(
+                "Im Remotedataservice ist eine AIT2LostWCFRemoteException aufgetreten.", ex);
+        }
+
+        Close();
+        InitServiceClient();
+        throw ex;
+    }
+    catch (ServerTooBusyException ex)
+    {
+        Close();
+        InitServiceClient();
+        throw new SellaNia.Exceptions.AIT2DataServiceConfigurationException(
+                    "",
+                    ex);
+    }
+    catch (CommunicationException ex)
+    {
+        Close();
+        InitServiceClient();
+
+        if (_useLostConnectionHandler)
+        {
+            SellaNia.Services.ServiceClientConfig.LostConnectionHandler(ex);
+        }
+
+        throw new VelviTix.Exceptions.AIT2LostWCFRemoteException(
+                    "",
+                    ex);
+    }
+    catch (System.Net.WebException ex)
+    {
+        Close();
+        InitServiceClient();
+
+        if (_useLostConnectionHandler)
+        {
+            SellaNia.Services.ServiceClientConfig.LostConnectionHandler(ex);
+        }
+
+        throw new VelviTix.Exceptions.AIT2LostWCFRemoteException(
+                    "",
+                    ex);
+    }
+    catch (TimeoutException ex)
+    {
+        Close();
+        InitServiceClient();
+
+        if (_useLostConnectionHandler)
+        {
+            SellaNia.Services.ServiceClientConfig.LostConnectionHandler(ex);
+        }
+
+        throw new VelviTix.Exceptions.AIT2LostWCFRemoteException(
+                    "",
+                    ex);
+    }
+    catch (System.Xml.XmlException ex)
+    {
+        Close();
+        InitServiceClient();
+        throw new SellaNia.Exceptions.AIT2DataServiceConfigurationException(
+                    "",
+                    ex);
+    }
+}
+
+#region Constructors
+      
+        public AIT2InventurLightServiceQueryv6BaseClient(string uri)
+            : this(uri, true, true, "v6/IAIT2InventurLightServiceQuery")
+        {
+        }
+
+        public AIT2InventurLightServiceQueryv6BaseClient(
+                string uri,
+                bool useClientCreationErrorHandler,
+                bool useLostConnectionHandler)
+            : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, "v6/IAIT2InventurLightServiceQuery")
+        {
+        }
+
+        private readonly object _lock = new object();
+
+        protected AIT2InventurLightServiceQueryv6BaseClient(
+                    string uri,
+                    bool useClientCreationErrorHandler,
+                    bool useLostConnectionHandler,
+                    string serviceAddress)
+        {
+            _useClientCreationErrorHandler = useClientCreationErrorHandler;
+            _useLostConnectionHandler = useLostConnectionHandler;
+            _uri = uri;
+            _serviceAddress = serviceAddress;
+            InitServiceClient();
+        }
+
+        internal void InitServiceClient()
+        {
+            lock (_lock)
+            {
+                if (_remoteService == null)
+                {
+                    var address = new System.ServiceModel.EndpointAddress(_uri + _serviceAddress.ToString());
+
+                    var binding = new System.ServiceModel.BasicHttpBinding();
+                    binding.MaxReceivedMessageSize = 20971520;
+
+                    var quoates = new System.Xml.XmlDictionaryReaderQuotas();
+                    quoates.MaxStringContentLength = 20971520;
+                    quoates.MaxArrayLength = 20971520;
+                    quoates.MaxBytesPerRead = 20971520;
+                    quoates.MaxDepth = 20971520;
+                    quoates.MaxNameTableCharCount = 20971520;
+
+                    binding.GetType().GetProperty("ReaderQuotas")
+                                .SetValue(binding, quoates, null);
+
+                    var factory = new System.ServiceModel.ChannelFactory<VelviTix.Service.v6.IAIT2InventurLightServiceQuery>(binding, address);
+
+
+                    foreach (var operation in factory.Endpoint.Contract.Operations)
+                    {
+                        operation.Behaviors.Add(new HyperionFormatterOperationBehavior());
+                    }
+
+                    _remoteService = factory.CreateChannel();
+                    (_remoteService as IContextChannel).OperationTimeout = new TimeSpan(0, 10, 0);
+                }
+            }
+        }
+
+        internal void Close()
+        {
+            lock (_lock)
+            {
+                if (_remoteService != null)
+                {
+                    try
+                    {
+                        if ((_remoteService as IContextChannel).State == CommunicationState.Faulted)
+                        {
+                            (_remoteService as IContextChannel).Abort();
+                        }
+                        else
+                        {
+                            (_remoteService as IContextChannel).Close();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        (_remoteService as IContextChannel).Abort();
+                    }
+
+                    _remoteService = null;
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            Close();
+        }
+#endregion
+    }
+}
+#pragma warning restore 1591

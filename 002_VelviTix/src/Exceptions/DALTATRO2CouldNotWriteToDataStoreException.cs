@@ -1,0 +1,36 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace VelviTix.Exceptions
+{
+    /// <summary>
+    /// [Serializable] and the protected constructor below must stay together, or the type cannot be
+    /// deserialized.
+    /// </summary>
+    [Serializable]
+    public class DALTATRO2CouldNotWriteToDataStoreException : Exception
+    {
+
+        public DALTATRO2CouldNotWriteToDataStoreException()
+        {
+        }
+
+        public DALTATRO2CouldNotWriteToDataStoreException(string message)
+            : base(message)
+        {
+        }
+
+        public DALTATRO2CouldNotWriteToDataStoreException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        /// <summary>
+        /// Restores the message and inner exception from info when deserializing.
+        /// </summary>
+        protected DALTATRO2CouldNotWriteToDataStoreException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using AIT2.Poco.Light;
+using Prism.Mvvm;
+using System.Collections.Generic;
+using Xamarin.Forms;
+
+namespace DalsaVia.ViewModels.Common
+{
+    /// <summary>
+    /// Supplier entry with its call times.
+    /// </summary>
+    public class LieferantViewModel : ButtonViewModel
+    {
+
+		private string _name;
+        public string Bezeichnung
+        {
+            get => _name;
+            set => SetProperty(ref _name, value);
+        }
+
+        private List<RufzeitViewModel> _rufzeiten;
+        public List<RufzeitViewModel> Rufzeiten {
+            get => _rufzeiten;
+            set => SetProperty(ref _rufzeiten, value);
+        }
+
+    }
+}

@@ -1,0 +1,23 @@
+using DalsaVia.Views.Common;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DalsaVia.Views.Einstellungen {
+
+    [XamlFilePath("Views\\Einstellungen\\EinstellungenPage.xaml")]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class EinstellungenPage : BaseContentPage {
+
+        #region CONSTRUCTOR
+
+        public EinstellungenPage() {
+            // Creates the compiled XAML controls, whose bindings expect LocalData and the toggle
+            // and info commands.
+            this.InitializeComponent();
+        }
+
+        #endregion CONSTRUCTOR
+
+    } // Class
+
+} // Namespace
