@@ -19,19 +19,19 @@ namespace SellaNia.Helper
         /// </summary>
         public void EnsureConnected()
         {
-            JALVORA.AIT2DataServiceStatusEnum status = _statusService.GetStatus();
+            AIT2.AIT2DataServiceStatusEnum status = _statusService.GetStatus();
             switch (status)
             {
-                case JALVORA.AIT2DataServiceStatusEnum.Starting:
-                case JALVORA.AIT2DataServiceStatusEnum.WaitService:
-                case JALVORA.AIT2DataServiceStatusEnum.Updating:
+                case AIT2.AIT2DataServiceStatusEnum.LoadingDataService:
+                case AIT2.AIT2DataServiceStatusEnum.WaitForFullUpdate:
+                case AIT2.AIT2DataServiceStatusEnum.OfflineNoData:
                     // These are temporary states. The loading exception derives from the not-ready
                     // exception, so callers can catch either one.
                     throw new AIT2DataServiceLoadingException($"Das DataService ist noch nicht bereit ({status}).");
 
-                case JALVORA.AIT2DataServiceStatusEnum.ReadyOnline:
-                case JALVORA.AIT2DataServiceStatusEnum.ReadyOffline:
-                case JALVORA.AIT2DataServiceStatusEnum.ReadyOfflineAndOnline:
+                case AIT2.AIT2DataServiceStatusEnum.Online:
+                case AIT2.AIT2DataServiceStatusEnum.Offline:
+                case AIT2.AIT2DataServiceStatusEnum.Forwarding:
                     break;
                 default:
                     throw new AIT2DataServiceNotReadyException($"Das DataService befindet sich in einem ungültigen Zustand: {status}");

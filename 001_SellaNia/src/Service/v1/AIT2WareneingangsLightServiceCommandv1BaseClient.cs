@@ -1,4 +1,4 @@
-using JALVORA.Poco.Light;
+using AIT2.Poco.Light;
 using SellaNia.Exceptions;
 using SellaNia.Helper;
 using SellaNia.Services;

@@ -7,7 +7,7 @@ using System;
 using System.Net;
 using System.ServiceModel;
 using System.Xml;
-using QUAVABEX.WCF.Serialization;
+using BDS.WCF.Serialization;
 
 namespace SellaNia.Service.v7
 {

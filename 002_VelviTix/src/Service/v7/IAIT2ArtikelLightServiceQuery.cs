@@ -1,6 +1,6 @@
 #region Using Directives
 
-using JALVORA.Poco.Light;
+using AIT2.Poco.Light;
 using VelviTix.Data;
 using VelviTix.Exceptions;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 #region Using Directives
 
-using JALVORA;
-using JALVORA.Poco.Tools;
+using AIT2;
+using AIT2.Poco.Tools;
 using System.Collections.ObjectModel;
 using System.ServiceModel;
 

@@ -10,11 +10,11 @@ namespace SellaNia.Service.v9
    using System.ServiceModel.Description;
    using System.Xml;
    using VelviTix.Exceptions;
-   using DALTATRO2.Poco.Light;
+   using AIT2.Poco.Light;
    using Helper;
    using Services;
 
-   public partial class DALTATRO2LagerortLightServiceQueryv9BaseClient : VelviTix.Service.v9.IAIT2LagerortLightServiceQuery,
+   public partial class AIT2LagerortLightServiceQueryv9BaseClient : VelviTix.Service.v9.IAIT2LagerortLightServiceQuery,
       VelviTix.Service.v8.IAIT2LagerortLightServiceQuery,
       VelviTix.Service.v7.IAIT2LagerortLightServiceQuery,
       IDisposable,
@@ -62,21 +62,21 @@ namespace SellaNia.Service.v9
 
             // Matches by full type name because the server exception arrives as text in the fault
             // detail, not as a .NET type.
-            if (faultExceptionType != null && faultExceptionType.Equals(typeof(DALTATRO2OfflineModusException).FullName))
+            if (faultExceptionType != null && faultExceptionType.Equals(typeof(AIT2OfflineModusException).FullName))
             {
                // Every handler closes and then re-creates the channel before throwing, so the next
                // call gets a fresh channel instead of a faulted one.
                Close();
                InitServiceClient();
-               throw new DALTATRO2OfflineModusException("Operation is Offline.", f);
+               throw new AIT2OfflineModusException("Operation is Offline.", f);
             }
-            else if (faultExceptionType != null && faultExceptionType.Equals(typeof(VelviTix.Exceptions.DALTATRO2LostWCFRemoteException).FullName))
+            else if (faultExceptionType != null && faultExceptionType.Equals(typeof(VelviTix.Exceptions.AIT2LostWCFRemoteException).FullName))
             {
                Close();
                InitServiceClient();
                // Wraps in a different exception type than the client-side connection loss below,
                // so callers can tell a remote-side loss from a local one.
-               throw new Exceptions.DALTATRO2RemoteLostWCFRemoteException("Im Remotedataservice ist eine DALTATRO2LostWCFRemoteException aufgetreten.", f);
+               throw new Exceptions.AIT2RemoteLostWCFRemoteException("Im Remotedataservice ist eine AIT2LostWCFRemoteException aufgetreten.", f);
             }
             else
             {
@@ -91,7 +91,7 @@ namespace SellaNia.Service.v9
          {
             Close();
             InitServiceClient();
-            throw new Exceptions.DALTATRO2DataServiceConfigurationException("", bEx);
+            throw new Exceptions.AIT2DataServiceConfigurationException("", bEx);
          }
          catch (CommunicationException cEx)
          {
@@ -100,37 +100,37 @@ namespace SellaNia.Service.v9
             // The handler runs after the channel has been replaced, so it sees a usable client if
             // it retries.
             if (_useLostConnectionHandler) ServiceClientConfig.LostConnectionHandler(cEx);
-            throw new VelviTix.Exceptions.DALTATRO2LostWCFRemoteException("", cEx);
+            throw new VelviTix.Exceptions.AIT2LostWCFRemoteException("", cEx);
          }
          catch (System.Net.WebException wex)
          {
             Close();
             InitServiceClient();
             if (_useLostConnectionHandler) ServiceClientConfig.LostConnectionHandler(wex);
-            throw new VelviTix.Exceptions.DALTATRO2LostWCFRemoteException("", wex);
+            throw new VelviTix.Exceptions.AIT2LostWCFRemoteException("", wex);
          }
          catch (TimeoutException tout)
          {
             Close();
             InitServiceClient();
             if (_useLostConnectionHandler) ServiceClientConfig.LostConnectionHandler(tout);
-            throw new VelviTix.Exceptions.DALTATRO2LostWCFRemoteException("", tout);
+            throw new VelviTix.Exceptions.AIT2LostWCFRemoteException("", tout);
          }
          catch (XmlException xe)
          {
             Close();
             InitServiceClient();
-            throw new SellaNia.Exceptions.DALTATRO2DataServiceConfigurationException("", xe);
+            throw new SellaNia.Exceptions.AIT2DataServiceConfigurationException("", xe);
          }
       }
    }
-   public partial class DALTATRO2LagerortLightServiceQueryv9BaseClient : VelviTix.Service.v9.IAIT2LagerortLightServiceQuery
+   public partial class AIT2LagerortLightServiceQueryv9BaseClient : VelviTix.Service.v9.IAIT2LagerortLightServiceQuery
    {
-      public DALTATRO2LagerortLightServiceQueryv9BaseClient(string uri)
+      public AIT2LagerortLightServiceQueryv9BaseClient(string uri)
           : this(uri, true, true, "v9/IAIT2LagerortLightServiceQuery")
       { }
 
-      public DALTATRO2LagerortLightServiceQueryv9BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler)
+      public AIT2LagerortLightServiceQueryv9BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler)
           : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, "v9/IAIT2LagerortLightServiceQuery")
       { }
 
@@ -140,7 +140,7 @@ namespace SellaNia.Service.v9
       /// </summary>
       private readonly object _lock = new object();
 
-      protected DALTATRO2LagerortLightServiceQueryv9BaseClient(string uri,
+      protected AIT2LagerortLightServiceQueryv9BaseClient(string uri,
          bool useClientCreationErrorHandler,
          bool useLostConnectionHandler,
          string serviceAddress)

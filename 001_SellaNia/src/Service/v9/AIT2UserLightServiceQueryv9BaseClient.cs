@@ -10,12 +10,12 @@ namespace SellaNia.Service.v9
    using System.ServiceModel.Description;
    using System.Xml;
    using VelviTix.Exceptions;
-   using DALTATRO2.Poco.Light;
+   using AIT2.Poco.Light;
    using Helper;
    using Services;
    using System.Net.Security;
 
-   public partial class DALTATRO2UserLightServiceQueryv9BaseClient : VelviTix.Service.v9.IAIT2UserLightServiceQuery,
+   public partial class AIT2UserLightServiceQueryv9BaseClient : VelviTix.Service.v9.IAIT2UserLightServiceQuery,
       VelviTix.Service.v8.IAIT2UserLightServiceQuery,
       VelviTix.Service.v7.IAIT2UserLightServiceQuery,
       VelviTix.Service.v6.IAIT2UserLightServiceQuery,
@@ -47,7 +47,7 @@ namespace SellaNia.Service.v9
             _statusHolder?.EnsureConnected();           
             return ((VelviTix.Service.v6.IAIT2UserLightServiceQuery) _remoteService).GetUsers();
          }
-         catch (FaultException<DALTATRO2NotSupportedInDSModeException> exception)
+         catch (FaultException<AIT2NotSupportedInDSModeException> exception)
          {
              throw exception.Detail;
          }
@@ -58,21 +58,21 @@ namespace SellaNia.Service.v9
             var faultExceptionType = (f as FaultException<ExceptionDetail>)?.Detail?.Type;
 
             // Compares full type names because the server exception is received only as a string.
-            if (faultExceptionType != null && faultExceptionType.Equals(typeof(DALTATRO2OfflineModusException).FullName))
+            if (faultExceptionType != null && faultExceptionType.Equals(typeof(AIT2OfflineModusException).FullName))
             {
                // Every branch rebuilds the channel before throwing, so a faulted channel is never
                // used again.
                Close();
                InitServiceClient();
-               throw new DALTATRO2OfflineModusException("Operation is Offline.", f);
+               throw new AIT2OfflineModusException("Operation is Offline.", f);
             }
-            else if (faultExceptionType != null && faultExceptionType.Equals(typeof(VelviTix.Exceptions.DALTATRO2LostWCFRemoteException).FullName))
+            else if (faultExceptionType != null && faultExceptionType.Equals(typeof(VelviTix.Exceptions.AIT2LostWCFRemoteException).FullName))
             {
                Close();
                InitServiceClient();
                // Uses a separate wrapper type so callers can tell a loss on the remote data
                // service from a local connection loss.
-               throw new Exceptions.DALTATRO2RemoteLostWCFRemoteException("Im Remotedataservice ist eine DALTATRO2LostWCFRemoteException aufgetreten.", f);
+               throw new Exceptions.AIT2RemoteLostWCFRemoteException("Im Remotedataservice ist eine AIT2LostWCFRemoteException aufgetreten.", f);
             }
             else
             {
@@ -86,7 +86,7 @@ namespace SellaNia.Service.v9
          {
             Close();
             InitServiceClient();
-            throw new Exceptions.DALTATRO2DataServiceConfigurationException("", bEx);
+            throw new Exceptions.AIT2DataServiceConfigurationException("", bEx);
          }
          catch (CommunicationException cEx)
          {
@@ -95,43 +95,43 @@ namespace SellaNia.Service.v9
             // The handler is called only when enabled in the constructor, and only after the new
             // channel exists.
             if (_useLostConnectionHandler) ServiceClientConfig.LostConnectionHandler(cEx);
-            throw new VelviTix.Exceptions.DALTATRO2LostWCFRemoteException("", cEx);
+            throw new VelviTix.Exceptions.AIT2LostWCFRemoteException("", cEx);
          }
          catch (System.Net.WebException wex)
          {
             Close();
             InitServiceClient();
             if (_useLostConnectionHandler) ServiceClientConfig.LostConnectionHandler(wex);
-            throw new VelviTix.Exceptions.DALTATRO2LostWCFRemoteException("", wex);
+            throw new VelviTix.Exceptions.AIT2LostWCFRemoteException("", wex);
          }
          catch (TimeoutException tout)
          {
             Close();
             InitServiceClient();
             if (_useLostConnectionHandler) ServiceClientConfig.LostConnectionHandler(tout);
-            throw new VelviTix.Exceptions.DALTATRO2LostWCFRemoteException("", tout);
+            throw new VelviTix.Exceptions.AIT2LostWCFRemoteException("", tout);
          }
          catch (XmlException xe)
          {
             Close();
             InitServiceClient();
-            throw new SellaNia.Exceptions.DALTATRO2DataServiceConfigurationException("", xe);
+            throw new SellaNia.Exceptions.AIT2DataServiceConfigurationException("", xe);
          }
       }
    }
-   public partial class DALTATRO2UserLightServiceQueryv9BaseClient : VelviTix.Service.v9.IAIT2UserLightServiceQuery
+   public partial class AIT2UserLightServiceQueryv9BaseClient : VelviTix.Service.v9.IAIT2UserLightServiceQuery
    {
-      public DALTATRO2UserLightServiceQueryv9BaseClient(string uri)
+      public AIT2UserLightServiceQueryv9BaseClient(string uri)
           : this(uri, true, true, "v9/IAIT2UserLightServiceQuery")
       { }
 
-      public DALTATRO2UserLightServiceQueryv9BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler)
+      public AIT2UserLightServiceQueryv9BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler)
           : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, "v9/IAIT2UserLightServiceQuery")
       { }
 
       private readonly object _lock = new object();
 
-      protected DALTATRO2UserLightServiceQueryv9BaseClient(string uri,
+      protected AIT2UserLightServiceQueryv9BaseClient(string uri,
          bool useClientCreationErrorHandler,
          bool useLostConnectionHandler,
          string serviceAddress)

@@ -10,11 +10,11 @@ using System;
    using System.ServiceModel.Description;
    using System.Xml;
    using VelviTix.Exceptions;
-   using DALTATRO2.Poco.Light;
+   using AIT2.Poco.Light;
    using Helper;
    using Services;
 
-    public partial class DALTATRO2WareneingangsLightServiceCommandv9BaseClient : VelviTix.Service.v9.IAIT2WareneingangsLightServiceCommand,
+    public partial class AIT2WareneingangsLightServiceCommandv9BaseClient : VelviTix.Service.v9.IAIT2WareneingangsLightServiceCommand,
       VelviTix.Service.v8.IAIT2WareneingangsLightServiceCommand,
       VelviTix.Service.v7.IAIT2WareneingangsLightServiceCommand,
       VelviTix.Service.v6.IAIT2WareneingangsLightServiceCommand,
@@ -61,21 +61,21 @@ using System;
 
             // The server exception is identified by its full type name string, since only that
             // arrives in the detail.
-            if (faultExceptionType != null && faultExceptionType.Equals(typeof(DALTATRO2OfflineModusException).FullName))
+            if (faultExceptionType != null && faultExceptionType.Equals(typeof(AIT2OfflineModusException).FullName))
             {
                // The channel is reset before each throw so later orders do not use a faulted
                // channel.
                Close();
                InitServiceClient();
-               throw new DALTATRO2OfflineModusException("Operation is Offline.", f);
+               throw new AIT2OfflineModusException("Operation is Offline.", f);
             }
-            else if (faultExceptionType != null && faultExceptionType.Equals(typeof(VelviTix.Exceptions.DALTATRO2LostWCFRemoteException).FullName))
+            else if (faultExceptionType != null && faultExceptionType.Equals(typeof(VelviTix.Exceptions.AIT2LostWCFRemoteException).FullName))
             {
                Close();
                InitServiceClient();
                // Remote-side connection loss gets its own wrapper type, separate from local
                // connection loss.
-               throw new Exceptions.DALTATRO2RemoteLostWCFRemoteException("Im Remotedataservice ist eine DALTATRO2LostWCFRemoteException aufgetreten.", f);
+               throw new Exceptions.AIT2RemoteLostWCFRemoteException("Im Remotedataservice ist eine AIT2LostWCFRemoteException aufgetreten.", f);
             }
             else
             {
@@ -89,7 +89,7 @@ using System;
          {
             Close();
             InitServiceClient();
-            throw new Exceptions.DALTATRO2DataServiceConfigurationException("", bEx);
+            throw new Exceptions.AIT2DataServiceConfigurationException("", bEx);
          }
          catch (CommunicationException cEx)
          {
@@ -97,27 +97,27 @@ using System;
             InitServiceClient();
             // The optional handler runs after the channel has been replaced.
             if (_useLostConnectionHandler) ServiceClientConfig.LostConnectionHandler(cEx);
-            throw new VelviTix.Exceptions.DALTATRO2LostWCFRemoteException("", cEx);
+            throw new VelviTix.Exceptions.AIT2LostWCFRemoteException("", cEx);
          }
          catch (System.Net.WebException wex)
          {
             Close();
             InitServiceClient();
             if (_useLostConnectionHandler) ServiceClientConfig.LostConnectionHandler(wex);
-            throw new VelviTix.Exceptions.DALTATRO2LostWCFRemoteException("", wex);
+            throw new VelviTix.Exceptions.AIT2LostWCFRemoteException("", wex);
          }
          catch (TimeoutException tout)
          {
             Close();
             InitServiceClient();
             if (_useLostConnectionHandler) ServiceClientConfig.LostConnectionHandler(tout);
-            throw new VelviTix.Exceptions.DALTATRO2LostWCFRemoteException("", tout);
+            throw new VelviTix.Exceptions.AIT2LostWCFRemoteException("", tout);
          }
          catch (XmlException xe)
          {
             Close();
             InitServiceClient();
-            throw new SellaNia.Exceptions.DALTATRO2DataServiceConfigurationException("", xe);
+            throw new SellaNia.Exceptions.AIT2DataServiceConfigurationException("", xe);
          }
       }
 
@@ -127,14 +127,14 @@ using System;
       /// <summary>
       /// Sent through the v3 contract cast, so the v9 channel must still provide the v3 operation.
       /// </summary>
-      public void CreateWareneingang(DALTATRO2.Poco.Light.DALTATRO2WareneingangLightPoco wareneingang)
+      public void CreateWareneingang(AIT2.Poco.Light.AIT2WareneingangLightPoco wareneingang)
       {
          try
          {
             _statusHolder?.EnsureConnected();           
             ((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand) _remoteService).CreateWareneingang(wareneingang);
          }
-         catch (FaultException<VelviTix.Exceptions.DALTATRO2CouldNotWriteToDataStoreException> exception)
+         catch (FaultException<VelviTix.Exceptions.AIT2CouldNotWriteToDataStoreException> exception)
          {
              throw exception.Detail;
          }
@@ -152,18 +152,18 @@ using System;
             // the final branch runs.
             var faultExceptionType = (f as FaultException<ExceptionDetail>)?.Detail?.Type;
 
-            if (faultExceptionType != null && faultExceptionType.Equals(typeof(DALTATRO2OfflineModusException).FullName))
+            if (faultExceptionType != null && faultExceptionType.Equals(typeof(AIT2OfflineModusException).FullName))
             {
                // Each branch closes and reopens the channel before throwing.
                Close();
                InitServiceClient();
-               throw new DALTATRO2OfflineModusException("Operation is Offline.", f);
+               throw new AIT2OfflineModusException("Operation is Offline.", f);
             }
-            else if (faultExceptionType != null && faultExceptionType.Equals(typeof(VelviTix.Exceptions.DALTATRO2LostWCFRemoteException).FullName))
+            else if (faultExceptionType != null && faultExceptionType.Equals(typeof(VelviTix.Exceptions.AIT2LostWCFRemoteException).FullName))
             {
                Close();
                InitServiceClient();
-               throw new Exceptions.DALTATRO2RemoteLostWCFRemoteException("Im Remotedataservice ist eine DALTATRO2LostWCFRemoteException aufgetreten.", f);
+               throw new Exceptions.AIT2RemoteLostWCFRemoteException("Im Remotedataservice ist eine AIT2LostWCFRemoteException aufgetreten.", f);
             }
             else
             {
@@ -177,7 +177,7 @@ using System;
          {
             Close();
             InitServiceClient();
-            throw new Exceptions.DALTATRO2DataServiceConfigurationException("", bEx);
+            throw new Exceptions.AIT2DataServiceConfigurationException("", bEx);
          }
          catch (CommunicationException cEx)
          {
@@ -185,43 +185,43 @@ using System;
             InitServiceClient();
             // The lost-connection handler runs only when enabled, and after the reset.
             if (_useLostConnectionHandler) ServiceClientConfig.LostConnectionHandler(cEx);
-            throw new VelviTix.Exceptions.DALTATRO2LostWCFRemoteException("", cEx);
+            throw new VelviTix.Exceptions.AIT2LostWCFRemoteException("", cEx);
          }
          catch (System.Net.WebException wex)
          {
             Close();
             InitServiceClient();
             if (_useLostConnectionHandler) ServiceClientConfig.LostConnectionHandler(wex);
-            throw new VelviTix.Exceptions.DALTATRO2LostWCFRemoteException("", wex);
+            throw new VelviTix.Exceptions.AIT2LostWCFRemoteException("", wex);
          }
          catch (TimeoutException tout)
          {
             Close();
             InitServiceClient();
             if (_useLostConnectionHandler) ServiceClientConfig.LostConnectionHandler(tout);
-            throw new VelviTix.Exceptions.DALTATRO2LostWCFRemoteException("", tout);
+            throw new VelviTix.Exceptions.AIT2LostWCFRemoteException("", tout);
          }
          catch (XmlException xe)
          {
             Close();
             InitServiceClient();
-            throw new SellaNia.Exceptions.DALTATRO2DataServiceConfigurationException("", xe);
+            throw new SellaNia.Exceptions.AIT2DataServiceConfigurationException("", xe);
          }
       }
    }
-   public partial class DALTATRO2WareneingangsLightServiceCommandv9BaseClient : VelviTix.Service.v9.IAIT2WareneingangsLightServiceCommand
+   public partial class AIT2WareneingangsLightServiceCommandv9BaseClient : VelviTix.Service.v9.IAIT2WareneingangsLightServiceCommand
    {
-      public DALTATRO2WareneingangsLightServiceCommandv9BaseClient(string uri)
+      public AIT2WareneingangsLightServiceCommandv9BaseClient(string uri)
           : this(uri, true, true, "v9/IAIT2WareneingangsLightServiceCommand")
       { }
 
-      public DALTATRO2WareneingangsLightServiceCommandv9BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler)
+      public AIT2WareneingangsLightServiceCommandv9BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler)
           : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, "v9/IAIT2WareneingangsLightServiceCommand")
       { }
 
       private readonly object _lock = new object();
 
-      protected DALTATRO2WareneingangsLightServiceCommandv9BaseClient(string uri,
+      protected AIT2WareneingangsLightServiceCommandv9BaseClient(string uri,
          bool useClientCreationErrorHandler,
          bool useLostConnectionHandler,
          string serviceAddress)

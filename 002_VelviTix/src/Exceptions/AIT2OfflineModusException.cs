@@ -4,19 +4,19 @@ using System.Runtime.Serialization;
 namespace VelviTix.Exceptions
 {
     [Serializable]
-    public class DALTATRO2OfflineModusException : Exception
+    public class AIT2OfflineModusException : Exception
     {
 
-        public DALTATRO2OfflineModusException()
+        public AIT2OfflineModusException()
         {
         }
 
-        public DALTATRO2OfflineModusException(string message)
+        public AIT2OfflineModusException(string message)
             : base(message)
         {
         }
 
-        public DALTATRO2OfflineModusException(string message, Exception innerException)
+        public AIT2OfflineModusException(string message, Exception innerException)
             : base(message, innerException)
         {
         }
@@ -25,7 +25,7 @@ namespace VelviTix.Exceptions
         /// Rebuilds the message and inner exception from info; a derived type must chain here to
         /// deserialize.
         /// </summary>
-        protected DALTATRO2OfflineModusException(SerializationInfo info, StreamingContext context)
+        protected AIT2OfflineModusException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
         }

@@ -8,19 +8,19 @@ namespace VelviTix.Exceptions
     /// deserialized.
     /// </summary>
     [Serializable]
-    public class DALTATRO2CouldNotWriteToDataStoreException : Exception
+    public class AIT2CouldNotWriteToDataStoreException : Exception
     {
 
-        public DALTATRO2CouldNotWriteToDataStoreException()
+        public AIT2CouldNotWriteToDataStoreException()
         {
         }
 
-        public DALTATRO2CouldNotWriteToDataStoreException(string message)
+        public AIT2CouldNotWriteToDataStoreException(string message)
             : base(message)
         {
         }
 
-        public DALTATRO2CouldNotWriteToDataStoreException(string message, Exception innerException)
+        public AIT2CouldNotWriteToDataStoreException(string message, Exception innerException)
             : base(message, innerException)
         {
         }
@@ -28,7 +28,7 @@ namespace VelviTix.Exceptions
         /// <summary>
         /// Restores the message and inner exception from info when deserializing.
         /// </summary>
-        protected DALTATRO2CouldNotWriteToDataStoreException(SerializationInfo info, StreamingContext context)
+        protected AIT2CouldNotWriteToDataStoreException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
         }

@@ -4,19 +4,19 @@ using System.Runtime.Serialization;
 namespace VelviTix.Exceptions
 {
     [Serializable]
-    public class DALTATRO2LostWCFRemoteException : Exception
+    public class AIT2LostWCFRemoteException : Exception
     {
 
-        public DALTATRO2LostWCFRemoteException()
+        public AIT2LostWCFRemoteException()
         {
         }
 
-        public DALTATRO2LostWCFRemoteException(string message)
+        public AIT2LostWCFRemoteException(string message)
             : base(message)
         {
         }
 
-        public DALTATRO2LostWCFRemoteException(string message, Exception innerException)
+        public AIT2LostWCFRemoteException(string message, Exception innerException)
             : base(message, innerException)
         {
         }
@@ -25,7 +25,7 @@ namespace VelviTix.Exceptions
         /// Keep this protected so derived exceptions can chain to it from their own serialization
         /// constructors.
         /// </summary>
-        protected DALTATRO2LostWCFRemoteException(SerializationInfo info, StreamingContext context)
+        protected AIT2LostWCFRemoteException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
         }

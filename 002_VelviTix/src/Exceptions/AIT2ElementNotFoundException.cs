@@ -4,19 +4,19 @@ using System.Runtime.Serialization;
 namespace VelviTix.Exceptions
 {
     [Serializable]
-    public class DALTATRO2ElementNotFoundException : Exception
+    public class AIT2ElementNotFoundException : Exception
     {
 
-        public DALTATRO2ElementNotFoundException()
+        public AIT2ElementNotFoundException()
         {
         }
 
-        public DALTATRO2ElementNotFoundException(string message)
+        public AIT2ElementNotFoundException(string message)
             : base(message)
         {
         }
 
-        public DALTATRO2ElementNotFoundException(string message, Exception innerException)
+        public AIT2ElementNotFoundException(string message, Exception innerException)
             : base(message, innerException)
         {
         }
@@ -24,7 +24,7 @@ namespace VelviTix.Exceptions
         /// <summary>
         /// Without this constructor, deserializing this exception throws instead of rebuilding it.
         /// </summary>
-        protected DALTATRO2ElementNotFoundException(SerializationInfo info, StreamingContext context)
+        protected AIT2ElementNotFoundException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
         }

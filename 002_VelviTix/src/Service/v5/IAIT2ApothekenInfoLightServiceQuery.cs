@@ -1,0 +1,12 @@
+using System.ServiceModel;
+
+namespace VelviTix.Service.v5
+{
+    /// <summary>
+    /// Version v5 of this contract: the operations of v4.
+    /// </summary>
+    [ServiceContract]
+    public interface IAIT2ApothekenInfoLightServiceQuery : v4.IAIT2ApothekenInfoLightServiceQuery
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System.ServiceModel;
+
+namespace VelviTix.Service.v8
+{
+    /// <summary>
+    /// Version v8 of this contract: the operations of v7.
+    /// </summary>
+    [ServiceContract]
+    public interface IAIT2WareneingangsLightServiceCommand : v7.IAIT2WareneingangsLightServiceCommand
+    {
+    }
+}
