@@ -6,6 +6,7 @@ namespace DalsaVia.Dependencies
     public enum MessageLocation
     {
         CENTER,
-        BOTTOM
+        BOTTOM,
+        TOP
     }
 }

@@ -128,7 +128,7 @@ namespace DalsaVia.Helper
         /// Above 0.75 gives 3 and below 0.25 gives 1. The boundaries and everything between give 2,
         /// so 0.75 gives 2.
         /// </summary>
-        public static int GetSignalStrengthDiscrete(double signalStrength)
+        public static int GetSignalStrengthDiscrete(this double signalStrength)
         {
             if (signalStrength > 0.75)
                 return 3;

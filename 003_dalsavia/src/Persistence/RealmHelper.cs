@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using AIT2;
-using DalsaVia.Services.Impl.SettingsService;
+using static DalsaVia.Services.Impl.SettingsService;
 using Realms;
 
 namespace DalsaVia.Persistence
@@ -41,7 +41,7 @@ namespace DalsaVia.Persistence
 
                             var entityOld = beOld.ElementAt(i);
 
-                            entityNew.LieferantTyp = AIT2LieferantTypEnum.None;
+                            entityNew.LieferantTyp = AIT2LieferantTypEnum.Unbekannt;
                             entityNew.WareneingangSubmitted = false;
                         }
                     }
@@ -106,12 +106,12 @@ namespace DalsaVia.Persistence
                     {
                         // First() throws when the file holds no Settings object, as in files of
                         // the other names, so this step assumes a settings record already exists.
-                        var beNew = migration.NewRealm.All<Settings>().First();
+                        var beNew = migration.NewRealm.All<Services.Impl.SettingsService.Settings>().First();
                         var entityNew = beNew;
 
-                        // Stored as long because the column holds the enum's numeric value.
+                        // Stored as int because the column holds the enum's numeric value.
                         entityNew.SollBestandAnzeigenTyp =
-                            (long) SollBestandAnzeigenType.LAGERORT_UND_UE_LAGERORT;
+                            (int) Resources.Enums.AIT2SollBestandAnzeigenEnum.AlleLagerorte;
                     }
                 },
             };

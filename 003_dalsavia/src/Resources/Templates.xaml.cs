@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalsaVia.Resources
 {
-	[XamlFilePath("Resources\\Templates.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Templates : ResourceDictionary
 	{

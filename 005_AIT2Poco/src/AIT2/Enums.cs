@@ -195,7 +195,8 @@ namespace AIT2
     public enum AIT2LieferantTypEnum
     {
         Großhandel = 0,
-        Direkt = 1
+        Direkt = 1,
+        Unbekannt = 2
     }
     public enum AIT2MFNKonfigTypEnum
     {
@@ -274,7 +275,11 @@ namespace AIT2
         Code39 = 3,
 
         GTIN = 4,
-        PPN = 5
+        PPN = 5,
+        Code128 = 6,
+        PZN = 7,
+        CDCode25 = 8,
+        UpcEanExtension5Digit = 9
     }
     public enum AIT2TaxKennzeichenEnum
     {

@@ -1,6 +1,7 @@
 using AIT2.Poco.Permanente_Inventur;
 using VelviTix.Data;
 using DalsaVia.Persistence.Entities;
+using DalsaVia.Helper;
 using DalsaVia.Persistence.Entities.Sichtkontrolle;
 using DalsaVia.Services.Mappers;
 using System;

@@ -8,7 +8,6 @@ using VelviTix;
 
 namespace DalsaVia.Resources.Controls
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class KeyboardControl : ContentView
 	{
         public event PropertyChangedEventHandler PropertyChanged;        

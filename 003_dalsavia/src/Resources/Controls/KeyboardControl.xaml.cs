@@ -236,6 +236,7 @@ namespace DalsaVia.Resources.Controls
 		{
 			this._barcodeScanner = DependencyService.Get<IBarcodeScanner>(DependencyFetchTarget.GlobalInstance);
 			this.InitializeComponent();
+			this.ListViewYear.ItemTemplate = CreateYearItemTemplate();
 			this.SizeChanged += KeyboardView_SizeChanged;
 			this.ListViewYear.ItemTapped += (s, e) =>
 			{

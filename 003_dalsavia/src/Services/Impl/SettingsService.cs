@@ -43,7 +43,7 @@ namespace DalsaVia.Services.Impl
 			{
 				get;
 				set;
-			} = (int)ApplicationMode.Local;
+			} = (int)ApplicationMode.Unknown;
 
 			public int WifiState
 			{
@@ -182,7 +182,7 @@ namespace DalsaVia.Services.Impl
 
                 if (oldSchemaVersion < 2)
                 {
-					oldSettings.Modus = (int)ApplicationMode.Local;
+					oldSettings.Modus = (int)ApplicationMode.Unknown;
                 }
 				// Default values come from a fresh unmanaged instance, so the migration and the
 				// enum fallbacks share one source of defaults.
@@ -190,7 +190,7 @@ namespace DalsaVia.Services.Impl
 				if (oldSchemaVersion < 4)
 				{
 					oldSettings.WareneingangSortierteErfassung = true;
-					oldSettings.WifiState = (int)WifiState.OK;
+					oldSettings.WifiState = (int)WifiState.Connected;
 				}
 
 				if(oldSchemaVersion < 5)
@@ -555,25 +555,25 @@ namespace DalsaVia.Services.Impl
 		}
 
 		/// <summary>
-		/// Reset only returns the mode to Local; every other setting keeps its value.
+		/// Reset only returns the mode to Unknown; every other setting keeps its value.
 		/// </summary>
 		public override void Reset()
 		{
 			_realm.Write(() =>
 			{
-				_settings.Modus = (int)ApplicationMode.Local;
+				_settings.Modus = (int)ApplicationMode.Unknown;
 			});
 		}
 
 		/// <summary>
-		/// Whatever the connecting flag says, this only sets the mode to Local and leaves WifiState
+		/// Whatever the connecting flag says, this only sets the mode to Unknown and leaves WifiState
 		/// untouched.
 		/// </summary>
 		public Task SetWifiState(bool connecting)
 		{
 			_realm.Write(() =>
 			{
-				_settings.Modus = (int)ApplicationMode.Local;
+				_settings.Modus = (int)ApplicationMode.Unknown;
 			});
 			return Task.CompletedTask;
 		}

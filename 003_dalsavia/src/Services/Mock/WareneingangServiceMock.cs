@@ -88,7 +88,7 @@ namespace DalsaVia.Services.Mock
                 new AIT2StrichcodeLightPoco
                 {
                     Code = "9088880154144",
-                    Typ = AIT2StrichcodeEnum.Ean13
+                    Typ = AIT2StrichcodeEnum.EAN13
                 }
             },
             AEP = 6.5m,
@@ -107,7 +107,7 @@ namespace DalsaVia.Services.Mock
                 new AIT2StrichcodeLightPoco
                 {
                     Code = "9088881285915",
-                    Typ = AIT2StrichcodeEnum.Ean13
+                    Typ = AIT2StrichcodeEnum.EAN13
                 }
             },
             AEP = 13.99m,
@@ -135,13 +135,13 @@ namespace DalsaVia.Services.Mock
                 new AIT2StrichcodeLightPoco
                 {
                     Code = "9088883528621",
-                    Typ = AIT2StrichcodeEnum.Ean13
+                    Typ = AIT2StrichcodeEnum.EAN13
                 }
             },
             AEP = 5.05m,
             VP = 5.05m,
             Rezeptzeichen = "SG",
-            Lagerhinweis = AIT2LagerhinweisEnum.Gekühlt,
+            Lagerhinweis = AIT2LagerhinweisEnum.Kuehl,
             ArtikelInfoNotiz = true
         };
 
@@ -163,7 +163,7 @@ namespace DalsaVia.Services.Mock
                 new AIT2StrichcodeLightPoco
                 {
                     Code = "9088881283379",
-                    Typ = AIT2StrichcodeEnum.Ean13
+                    Typ = AIT2StrichcodeEnum.EAN13
                 }
             },
             AEP = 2.19m,

@@ -1489,7 +1489,7 @@ namespace DalsaVia.ViewModels.ArtikelList
                     case PhysicalKey.Scan:
                         // With long-press scanning, pressing Scan during the cancel dialog leaves
                         // the dialog before the scan is handled.
-                        if (Scanner.Preference == ScanPreference.LongPress)
+                        if (Scanner.Preference == ScannerPreference.LongPress)
                         {
                             ShouldCancel = false;
                             ConfirmCommand.ChangeCanExecute();
@@ -1636,7 +1636,7 @@ namespace DalsaVia.ViewModels.ArtikelList
             {
                 await ExecuteAction(new CommitMengeAction(this, true));
             }
-            await ExecuteAction(new StrichcodeScanAction(this, data, verfalldatumSupport: IsVerfalldatumEingabeSupported(), artikelChanged: CodeScanAction.ArtikelChangedAction.CommitAndAdd));
+            await ExecuteAction(new StrichcodeScanAction(this, data, supportVerfalldaten: IsVerfalldatumEingabeSupported(), changedAction: CodeScanAction.ArtikelChangedAction.CommitAndAdd));
             IsProcessingScan = false;
         }
 
@@ -1658,7 +1658,7 @@ namespace DalsaVia.ViewModels.ArtikelList
             {
                 await ExecuteAction(new CommitMengeAction(this, true));
             }
-            await ExecuteAction(new DataMatrixCodeScanAction(this, data, artikelChanged: CodeScanAction.ArtikelChangedAction.CommitAndAdd));
+            await ExecuteAction(new DataMatrixCodeScanAction(this, data, changedAction: CodeScanAction.ArtikelChangedAction.CommitAndAdd));
             IsProcessingScan = false;
         }
 

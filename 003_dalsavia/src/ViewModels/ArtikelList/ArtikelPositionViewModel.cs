@@ -1,5 +1,5 @@
-using JALVORA.Container.Light;
-using JALVORA.Poco.Light;
+using AIT2.Container.Light;
+using AIT2.Poco.Light;
 using DalsaVia.Helper;
 using DalsaVia.Persistence;
 using DalsaVia.Persistence.Mapper;
@@ -25,7 +25,8 @@ namespace DalsaVia.ViewModels.ArtikelList
         {
             ArtikelThenTimestamp,
             LagerortThenArtikel,
-            Timestamp
+            Timestamp,
+            EntryOrder
         }
 
         private readonly SortMode _sortMode;

@@ -59,10 +59,10 @@ namespace DalsaVia.ViewModels.ArtikelList
             string typeLabel;
             switch (strichcode.Typ)
             {
-                case AIT2.AIT2StrichcodeEnum.CODE39:
+                case AIT2.AIT2StrichcodeEnum.Code39:
                     typeLabel = "Code 39";
                     break;
-                case AIT2.AIT2StrichcodeEnum.EAN:
+                case AIT2.AIT2StrichcodeEnum.EAN8:
                 case AIT2.AIT2StrichcodeEnum.EAN13:
                     typeLabel = "EAN";
                     break;

@@ -153,7 +153,7 @@ namespace DalsaVia.ViewModels.Common
 			// Handle display variant
 			if (option == AIT2LagerortLabelEnum.Bezeichnung) {
 				mod.DisplayName = mod.Bezeichnung;
-			} else if (option == AIT2LagerortLabelEnum.Kuerzel) {
+			} else if (option == AIT2LagerortLabelEnum.Code) {
 				mod.DisplayName = mod.Kuerzel; 
 			}
 			if (string.IsNullOrWhiteSpace(mod.DisplayName)) {

@@ -106,7 +106,8 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 	{
 		Enabled,
 		Disabled,
-		Ignore
+		Ignore,
+		LongPress
 	}
 
 	public const string ParamShouldReloadLager = "ReloadLager";
@@ -585,16 +586,16 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 		{
 			await Confirm();
 		}, Confirm_CanExecute);
-		GoBackCommand = new Command(async delegate
+		GoBackCommand = new Command(async delegate ()
 		{
 			await GoBack();
 		}, GoBack_CanExecute);
 		IsHelpCommandVisible = _appFeatures.IsEnabled(FeatureFlag.Help);
-		HelpCommand = new Command(delegate
+		HelpCommand = new Command(delegate ()
 		{
 			DialogService.DisplayAlertAsync("Hilfe", "Diese Funktion ist noch nicht verfügbar.", "Zurück");
 		});
-		WifiCommand = new Command(async delegate
+		WifiCommand = new Command(async delegate ()
 		{
 			if (!_appFeatures.IsEnabled(FeatureFlag.Wifi))
 			{
@@ -606,34 +607,34 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 				IsWifiInfoOpen = true;
 			}
 		}, ShowWifi_CanExecute);
-		ChangeWifiCommand = new Command(async delegate
+		ChangeWifiCommand = new Command(async delegate ()
 		{
 			IsWifiInfoOpen = false;
 			await TryNavigate("WifiPage");
 		});
-		CloseWifiCommand = new Command(delegate
+		CloseWifiCommand = new Command(delegate ()
 		{
 			IsWifiInfoOpen = false;
 		});
-		OpenMenuCommand = new Command(delegate
+		OpenMenuCommand = new Command(delegate ()
 		{
 			IsMenuOpen = true;
 		});
-		CloseMenuCommand = new Command(delegate
+		CloseMenuCommand = new Command(delegate ()
 		{
 			IsMenuOpen = false;
 		});
-		LeftHandCommand = new Command(delegate
+		LeftHandCommand = new Command(delegate ()
 		{
 			settingsService.IsLeftHanded = true;
 			IsLeftHanded = true;
 		});
-		RightHandCommand = new Command(delegate
+		RightHandCommand = new Command(delegate ()
 		{
 			settingsService.IsLeftHanded = false;
 			IsLeftHanded = false;
 		});
-		SettingsCommand = new Command(async delegate
+		SettingsCommand = new Command(async delegate ()
 		{
 			IsMenuOpen = false;
 			if (_appFeatures.IsEnabled(FeatureFlag.Settings))
@@ -646,18 +647,18 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 			}
 		});
 		InfoCommand = new Command(ShowInfo);
-		ScanTouchDown = new Command(delegate
+		ScanTouchDown = new Command(delegate ()
 		{
 			// Scanner is read when the command runs, so replacing Scanner later also affects this
 			// command.
 			Scanner.ScanButtonDown();
 		});
 		// Tap and cancel share one command, and both release the scan button.
-		ScanTapped = (CancelScan = new Command(delegate
+		ScanTapped = (CancelScan = new Command(delegate ()
 		{
 			Scanner.ScanButtonUp();
 		}));
-		LogoCommand = new Command(delegate
+		LogoCommand = new Command(delegate ()
 		{
 		});
 		IsLeftHanded = settingsService.IsLeftHanded;

@@ -617,11 +617,11 @@ namespace DalsaVia.ViewModels.PermanenteInventur
                 {
                     // The stored scan is replayed onto the new position; the custom callback
                     // throws, so it must not be reached here for ArtikelChangedAction.Custom.
-                    await this.ExecuteAction(new StrichcodeScanAction(this, _selectedStrichcodePoco, false, CodeScanAction.ArtikelChangedAction.Custom, r => throw new InvalidOperationException(), suppressBusy: true));   // result ignored
+                    await this.ExecuteAction(new StrichcodeScanAction(this, _selectedStrichcodePoco, false, CodeScanAction.ArtikelChangedAction.Custom, r => throw new InvalidOperationException()));   // result ignored
                 }
                 else
                 {
-                    await this.ExecuteAction(new DataMatrixCodeScanAction(this, _selectedDataMatrixPoco, CodeScanAction.ArtikelChangedAction.Custom, r => throw new InvalidOperationException(), suppressBusy: true));   // result ignored
+                    await this.ExecuteAction(new DataMatrixCodeScanAction(this, _selectedDataMatrixPoco, CodeScanAction.ArtikelChangedAction.Custom, r => throw new InvalidOperationException()));   // result ignored
                 }
 
                 // The pending scan is cleared only after it has been replayed, because
@@ -905,7 +905,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
                 await this.ExecuteAction(new CommitMengeAction(this, true));
             }
 
-            await this.ExecuteAction(new StrichcodeScanAction(this, data, this.IsVerfalldatumEingabeSupported(), CodeScanAction.ArtikelChangedAction.Custom, r => this.OnArtikelScanned(r, data, null), suppressBusy: true));
+            await this.ExecuteAction(new StrichcodeScanAction(this, data, this.IsVerfalldatumEingabeSupported(), CodeScanAction.ArtikelChangedAction.Custom, r => this.OnArtikelScanned(r, data, null)));
 
             this.IsProcessingScan = false;
         }
@@ -936,7 +936,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
             if (IsEnteringMenge)
                 await ExecuteAction( new CommitMengeAction( this, true ) );
 
-            await ExecuteAction( new DataMatrixCodeScanAction( this, data, CodeScanAction.ArtikelChangedAction.Custom, r => OnArtikelScanned( r, null, data ), suppressBusy: true ) );
+            await ExecuteAction( new DataMatrixCodeScanAction( this, data, CodeScanAction.ArtikelChangedAction.Custom, r => OnArtikelScanned( r, null, data ) ) );
 
             IsProcessingScan = false;
         }

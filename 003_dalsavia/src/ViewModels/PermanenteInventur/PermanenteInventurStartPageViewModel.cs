@@ -185,7 +185,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
             _permanenteInventurService.CreateSession(inventur.RawData.PermInventur, inventur.RawData.Artikel, inventur.RawData.Lagerorte);
             // The relative "../" uri replaces this page, so going back does not return to the list
             // selection.
-            await Navigate(relativeNavigationUri: "../PermanenteInventurPage");
+            await Navigate("../PermanenteInventurPage");
         }
 
         protected override void OnPhysicalKeyPressed(PhysicalKey key)
@@ -196,10 +196,10 @@ namespace DalsaVia.ViewModels.PermanenteInventur
                 case PhysicalKey.Up:
                     // Up calls SelectNext with forward set to true and Down with forward false.
                     // The visible bottom button is passed in so the selection can move onto it.
-                    SelectedInventur = SelectNext(_inventuren, activeBottomButton, SelectedInventur);
+                    SelectedInventur = SelectNext(_inventuren, activeBottomButton, SelectedInventur, true);
                     break;
                 case PhysicalKey.Down:
-                    SelectedInventur = SelectNext(_inventuren, activeBottomButton, SelectedInventur, forward: false);
+                    SelectedInventur = SelectNext(_inventuren, activeBottomButton, SelectedInventur, up: false);
                     break;
                 case PhysicalKey.Enter:
                     // An entry in the list takes priority. The bottom button is pressed only when

@@ -1,5 +1,5 @@
-using DALTATRO2;
-using DALTATRO2.Poco.Light;
+using AIT2;
+using AIT2.Poco.Light;
 using VelviTix.Data;
 using DalsaVia.Dependencies;
 using DalsaVia.Helper;
@@ -40,10 +40,10 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
 
         private int? _selectedArtTypNr;
         private List<ArtikelEntity> _artikel;
-        private DALTATRO2StrichcodeLightPoco _selectedStrichcodePoco;
-        private DALTATRO2DataMatrixCodeLightPoco _selectedDataMatrixPoco;
+        private AIT2StrichcodeLightPoco _selectedStrichcodePoco;
+        private AIT2DataMatrixCodeLightPoco _selectedDataMatrixPoco;
         private Dictionary<string, int> lagerstandMap = new Dictionary<string, int>();
-        private DALTATRO2LagerortLabelEnum lagerDisplayConfig;
+        private AIT2LagerortLabelEnum lagerDisplayConfig;
         private List<NachraeumListePositionEntity> orderedPositionen;
         private bool shouldSelectNextArtikel;
         private ButtonViewModel _restBehaltenButton;
@@ -312,7 +312,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
 
         }
 
-        protected override async void OnStrichcodeScanned(DALTATRO2StrichcodeLightPoco data)
+        protected override async void OnStrichcodeScanned(AIT2StrichcodeLightPoco data)
         {
             //Lagerort not set yet or selecting new lagerort
             if (SelectedLagerort == null || IsLagerortAuswahlVisible)
@@ -354,10 +354,10 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
             // other QR content is dropped.
             var result = _barcodeScanner_CheckQrPZNFormat(data, out bool qrIsPzn);
             if (qrIsPzn)
-                OnStrichcodeScanned(new DALTATRO2StrichcodeLightPoco() { Code = result, Typ = DALTATRO2StrichcodeEnum.CDCode25 });
+                OnStrichcodeScanned(new AIT2StrichcodeLightPoco() { Code = result, Typ = AIT2StrichcodeEnum.CDCode25 });
         }
 
-        protected override async void OnDataMatrixCodeScanned(DALTATRO2DataMatrixCodeLightPoco data)
+        protected override async void OnDataMatrixCodeScanned(AIT2DataMatrixCodeLightPoco data)
         {
             if (SelectedLagerort == null || IsLagerortAuswahlVisible)
             {
@@ -391,7 +391,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
 
         public override bool IsVerfalldatumEingabeSupported() => false;
 
-        public override async Task<ArtikelListViewModel.ArtikelResult> FindArtikel(DALTATRO2StrichcodeLightPoco data)
+        public override async Task<ArtikelListViewModel.ArtikelResult> FindArtikel(AIT2StrichcodeLightPoco data)
         {
             // Articles already on the list are matched locally first. The service lookup, which
             // needs a connection, runs only for unknown codes.
@@ -403,7 +403,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
             }
             else
             {
-                DALTATRO2ArtikelLightPocoV3 artikelPoco = null;
+                AIT2ArtikelLightPocoV3 artikelPoco = null;
                 bool error = false;
                 try
                 {
@@ -981,7 +981,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
             RaisePropertyChanged(nameof(IsAtLeastOneFinished));
         }
 
-        private async Task<CodeScanAction.CustomActionResult> OnArtikelScanned(ArtikelListViewModel.ArtikelResult result, DALTATRO2StrichcodeLightPoco strichcodePoco, DALTATRO2DataMatrixCodeLightPoco dataMatrixPoco)
+        private async Task<CodeScanAction.CustomActionResult> OnArtikelScanned(ArtikelListViewModel.ArtikelResult result, AIT2StrichcodeLightPoco strichcodePoco, AIT2DataMatrixCodeLightPoco dataMatrixPoco)
         {
             var session = nachraeumListeService.CurrentSession;
             var artikelpositionen = session.NachraeumPositionen.Where(e => e.Artikel.ArtikelTypNr == result.Artikel.ArtikelTypNr);

@@ -1,4 +1,6 @@
 using AIT2;
+using AIT2.Poco.Light;
+using BDS.Collections;
 using VelviTix.Data;
 using DalsaVia.Dependencies;
 using DalsaVia.Persistence;
@@ -29,6 +31,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
         private const int MAX_POS = 500;
         private readonly ISortimentService _sortimentService;
         private readonly ILagerstandService _lagerstandService;
+        private CancellationTokenSource _cts;
         private readonly ISichtkontrolleService _sichtkontrolleService;
         private readonly INachraeumlisteService nachraeumListeService;
 
@@ -120,9 +123,9 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
 
             Lagerorte = new List<LagerArtikeltypViewModel>()
             {
-                new LagerArtikeltypViewModel() { Bezeichnung = "Lager", ArzneiTyp = AIT2ArzneiTypEnum.LAGER },
-                new LagerArtikeltypViewModel() { Bezeichnung = "Sichtwahl", ArzneiTyp = AIT2ArzneiTypEnum.SICHTWAHL },
-                new LagerArtikeltypViewModel() { Bezeichnung = "Freiwahl", ArzneiTyp = AIT2ArzneiTypEnum.FREIWAHL }
+                new LagerArtikeltypViewModel() { Bezeichnung = "Lager", ArzneiTyp = AIT2ArzneiTypEnum.Rx },
+                new LagerArtikeltypViewModel() { Bezeichnung = "Sichtwahl", ArzneiTyp = AIT2ArzneiTypEnum.OTC },
+                new LagerArtikeltypViewModel() { Bezeichnung = "Freiwahl", ArzneiTyp = AIT2ArzneiTypEnum.Frei }
             };
         }
 
@@ -245,7 +248,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
 
             // Freiwahl is preselected in the picker, and the picker opens without committing
             // because no position exists yet.
-            SelectedLagerortAuswahl = Lagerorte.First(l => l.ArzneiTyp == AIT2ArzneiTypEnum.FREIWAHL);
+            SelectedLagerortAuswahl = Lagerorte.First(l => l.ArzneiTyp == AIT2ArzneiTypEnum.Frei);
 
             await NavigateToLagerauswahl(false);
         }
@@ -446,14 +449,14 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
             {
                 case 0:
                     artikelTypStr = "rezeptpflichtiger Artikel";
-                    promptWrongLager = SelectedLagerort.ArzneiTyp == AIT2ArzneiTypEnum.FREIWAHL ||
-                        SelectedLagerort.ArzneiTyp == AIT2ArzneiTypEnum.SICHTWAHL;
-                    preSelect = Lagerorte.First(l => l.ArzneiTyp == AIT2ArzneiTypEnum.LAGER);
+                    promptWrongLager = SelectedLagerort.ArzneiTyp == AIT2ArzneiTypEnum.Frei ||
+                        SelectedLagerort.ArzneiTyp == AIT2ArzneiTypEnum.OTC;
+                    preSelect = Lagerorte.First(l => l.ArzneiTyp == AIT2ArzneiTypEnum.Rx);
                     break;
                 case 1:
                     artikelTypStr = "OTC-Produkt";
-                    promptWrongLager = SelectedLagerort.ArzneiTyp == AIT2ArzneiTypEnum.FREIWAHL;
-                    preSelect = Lagerorte.First(l => l.ArzneiTyp == AIT2ArzneiTypEnum.SICHTWAHL);
+                    promptWrongLager = SelectedLagerort.ArzneiTyp == AIT2ArzneiTypEnum.Frei;
+                    preSelect = Lagerorte.First(l => l.ArzneiTyp == AIT2ArzneiTypEnum.OTC);
                     break;
             }
 
@@ -631,8 +634,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
                     .Where(l =>   // Automatisch angelegte, nicht entfernte Lagerorte nur anzeigen, wenn der Bestand ungleich 0 ist
                                !l.IsAutoCreatedNotRemoved
                             || l.Lagerstand != 0)
-                    .Select(p => LagerortViewModel.Fill(_settingsService.LagerortBezeichnung, p, LagerortViewModel.DisplayLagerstand))
-                    .ToTupleWithSortInfo()
+                    .SelectTuple(p => LagerortViewModel.Fill(_settingsService.LagerortBezeichnung, p, LagerortViewModel.DisplayLagerstand))
                     .OrderByDescending(t => t.Item1.IsDefaultLagerortForArtikel)    // anzeigen: 1. den Standardlagerort des Artikels
                     .ThenByDescending(t => t.Item1.IsAutoCreatedNotRemoved)         // 2. aktuelle automatisch angelegte Lagerorte
                     .ThenBy(t => t.Item2.DisplayName)                               // 3. alle anderen nach Namen
@@ -640,23 +642,10 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
 
                 CurrentPosition.Lagerorte = lagerorteSortiert.Select(t => t.Item2).ToList();
                 CurrentPosition.VerkaufsLagerKapazitaet = result.VerkaufsLagerKapazitaet;
-                // When the service reports a total stock, it wins. Otherwise the total is the sum
-                // over the shown locations, e.g. 3 + 0 + 5 = 8, and is only marked current if the
-                // sync succeeded.
-                if (result.Lagerstand.HasValue)
-                {
-                    CurrentPosition.ArtikelLagerBestand = result.Lagerstand;
-                    CurrentPosition.Artikel.Lagerstand = result.Lagerstand;
-                    IsLagerorteAktuell = true;
-                    IsLagerstandAktuell = true;
-                }
-                else
-                {
-                    CurrentPosition.ArtikelLagerBestand = lagerorteSortiert.Select(t => t.Item1.Lagerstand).Sum();
-                    CurrentPosition.Artikel.Lagerstand = CurrentPosition.ArtikelLagerBestand;
-                    IsLagerstandAktuell = result.WarSyncErfolgreich;
-                    IsLagerorteAktuell = lagerorteSortiert.Any();
-                }
+                // The service reports the total stock over all locations, hidden ones included.
+                CurrentPosition.Artikel.Lagerstand = result.GesamtLagerstand;
+                IsLagerorteAktuell = true;
+                IsLagerstandAktuell = true;
 
                 // Cancelling here stops the 2.5 s timer from marking the just-loaded values as
                 // stale.
@@ -798,7 +787,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
                 ArtikelPositionViewModel oldCurrentPosition = CurrentPosition;
 
                 await ExecuteAction(
-                    new StrichcodeScanAction(this, data, isVerfalldatumEingabeSupported: IsVerfalldatumEingabeSupported(), CodeScanAction.ArtikelChangedAction.UpdateAndReorder));
+                    new StrichcodeScanAction(this, data, supportVerfalldaten: IsVerfalldatumEingabeSupported(), CodeScanAction.ArtikelChangedAction.UpdateAndReorder));
 
                 CurrentPosition.DisplayZeroMenge = false; // In der Sichtkontrolle muss 0 nicht zwingend zusätzlich bestätigt werden.
 

@@ -155,7 +155,7 @@ namespace DalsaVia.ViewModels.Stichtagsinventur
         /// </summary>
         public override async Task<ArtikelResult> FindArtikel(AIT2StrichcodeLightPoco strichcode)
         {
-            var artikel = FindArtikelByStrichcode(_stichtagsinventurService.CurrentSession.Realm.All<ArtikelEntity>().ToList(), strichcode);
+            var artikel = Helper.Helper.FindArtikelByStrichcode(_stichtagsinventurService.CurrentSession.Realm.All<ArtikelEntity>().ToList(), strichcode);
             if (artikel != null)
                 return new ArtikelResult(artikel, null, ArtikelResult_Source.Stichtagsinventur);
 

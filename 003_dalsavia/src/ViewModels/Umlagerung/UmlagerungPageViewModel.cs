@@ -555,7 +555,7 @@ namespace DalsaVia.ViewModels.Umlagerung
                 sortiment = _sortimentService.Sortiment;
             }
 
-            return await LoadArtikelServer(data, umlagerungService.CurrentSession.Realm, ArtikelResult_Source.Sichtkontrolle, sortiment, artTypNr: null, allowFallback: true);
+            return await LoadArtikelServer(data, umlagerungService.CurrentSession.Realm, ArtikelResult_Source.Sichtkontrolle, sortiment, null, true);
         }
 
         public override bool IsVerfalldatumEingabeSupported()
@@ -599,7 +599,7 @@ namespace DalsaVia.ViewModels.Umlagerung
 
             var oldCurrentPosition = CurrentPosition;
 
-            await ExecuteAction(new DataMatrixCodeScanAction(this, data, updateAction: CodeScanAction.ArtikelChangedAction.UpdateAndReorder, msg: null, runExceptionHandling: true));
+            await ExecuteAction(new DataMatrixCodeScanAction(this, data, changedAction: CodeScanAction.ArtikelChangedAction.UpdateAndReorder));
 
             // The scan action may create a position even when no article is found. That position
             // is dropped and the previous one restored.
@@ -645,7 +645,7 @@ namespace DalsaVia.ViewModels.Umlagerung
 
             var oldCurrentPosition = CurrentPosition;
 
-            await ExecuteAction(new StrichcodeScanAction(this, data, IsVerfalldatumEingabeSupported(), updateAction: CodeScanAction.ArtikelChangedAction.UpdateAndReorder, null, runExceptionHandling: true));
+            await ExecuteAction(new StrichcodeScanAction(this, data, IsVerfalldatumEingabeSupported(), changedAction: CodeScanAction.ArtikelChangedAction.UpdateAndReorder));
 
             if (CurrentPosition.Artikel == null)
             {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -144,7 +145,7 @@ namespace DalsaVia.ViewModels.Wareneingang
             switch (key)
             {
                 case PhysicalKey.Up:
-                    SelectedBestellung = SelectNext(_bestellungen, anzeigen, SelectedBestellung);
+                    SelectedBestellung = SelectNext(_bestellungen, anzeigen, SelectedBestellung, true);
                     IsArtikelUnknown = false;
                     break;
                 case PhysicalKey.Down:

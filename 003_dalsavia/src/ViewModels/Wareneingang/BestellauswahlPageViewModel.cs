@@ -195,7 +195,7 @@ namespace DalsaVia.ViewModels.Wareneingang
             }
             else
             {
-                CodeScanned(new AIT2StrichcodeLightPoco() { Code = data.PPN, Typ = AIT2StrichcodeEnum.IndividualPPN });
+                CodeScanned(new AIT2StrichcodeLightPoco() { Code = data.PPN, Typ = AIT2StrichcodeEnum.PPN });
             }
         }
 

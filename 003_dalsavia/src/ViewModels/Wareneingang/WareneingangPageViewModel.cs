@@ -404,7 +404,7 @@ namespace DalsaVia.ViewModels.Wareneingang
 				PlayWarning();
 				if (IsProcessingScan)
 				{
-					ShowScanError("Der Scan wurde nicht verarbeitet. Die letzte Position wurde noch nicht abgeschlossen.", IsKeyboardCollapsed ? MessageLocation.Footer : MessageLocation.Header);
+					ShowScanError("Der Scan wurde nicht verarbeitet. Die letzte Position wurde noch nicht abgeschlossen.", IsKeyboardCollapsed ? MessageLocation.BOTTOM : MessageLocation.TOP);
 				}
 
 				return false;
@@ -437,7 +437,7 @@ namespace DalsaVia.ViewModels.Wareneingang
 
 					if (IsProcessingScan)
 					{
-						ShowScanError("Der Scan wurde nicht verarbeitet. Die letzte Position wurde noch nicht abgeschlossen.", IsKeyboardCollapsed ? MessageLocation.Footer : MessageLocation.Header);
+						ShowScanError("Der Scan wurde nicht verarbeitet. Die letzte Position wurde noch nicht abgeschlossen.", IsKeyboardCollapsed ? MessageLocation.BOTTOM : MessageLocation.TOP);
 					}
 				}
 			}

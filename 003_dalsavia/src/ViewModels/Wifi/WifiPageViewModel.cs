@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using DalsaVia.Dependencies;
 using DalsaVia.Helper;
 using DalsaVia.Resources;
+using DalsaVia.Resources.Texts;
 using DalsaVia.Services;
 using DalsaVia.Services.Exceptions;
 using DalsaVia.ViewModels.Common;

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalsaVia.Views.Einstellungen {
 
-    [XamlFilePath("Views\\Einstellungen\\EinstellungenPage.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EinstellungenPage : BaseContentPage {
 

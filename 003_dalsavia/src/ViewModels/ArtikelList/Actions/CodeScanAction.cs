@@ -114,7 +114,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                     case ArtikelChangedAction.CommitAndAdd:
                         // The open position is committed before another article is handled; a
                         // failed commit aborts the scan.
-                        if (VM.CurrentPosition != null && !await VM.CommitCurrentPosition(showCheckCodePopup: true))
+                        if (VM.CurrentPosition != null && !await VM.CommitCurrentPosition())
                         {
                             // Fehler bei Commit
                             return false;
@@ -148,7 +148,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                         break;
 
                     case ArtikelChangedAction.UpdateAndReorder:
-                        if (VM.CurrentPosition != null && !await VM.CommitCurrentPosition(showCheckCodePopup: true))
+                        if (VM.CurrentPosition != null && !await VM.CommitCurrentPosition())
                         {
                             // Fehler bei Commit
                             return false;

@@ -107,7 +107,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                     return new SelectVerfalldatumJahrAction(viewModel, jahr);
                 }
             }
-            else if (strichcode.Typ == AIT2StrichcodeEnum.Ean13 && strichcode.Code.StartsWith("26") && strichcode.Code.Length == 13)
+            else if (strichcode.Typ == AIT2StrichcodeEnum.EAN13 && strichcode.Code.StartsWith("26") && strichcode.Code.Length == 13)
             {
                 // Unlike the Code128 branch, this month value is not checked against the range 1
                 // to 12.

@@ -1,4 +1,4 @@
-using JALVORA.Poco.Light;
+using AIT2.Poco.Light;
 using VelviTix.Data;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,13 @@
+using Xamarin.Forms.Xaml;
+
+namespace DalsaVia.Views.PermanenteInventur
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PermanenteInventurPage : Common.BaseContentPage
+    {
+        public PermanenteInventurPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Xamarin.Forms.Xaml;
+
+namespace DalsaVia.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class StartPage : Views.Common.BaseContentPage
+    {
+        public StartPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

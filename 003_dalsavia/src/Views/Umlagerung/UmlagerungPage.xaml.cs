@@ -1,0 +1,13 @@
+using Xamarin.Forms.Xaml;
+
+namespace DalsaVia.Views.Umlagerung
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class UmlagerungPage : Common.BaseContentPage
+    {
+        public UmlagerungPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
