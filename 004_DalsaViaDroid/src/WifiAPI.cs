@@ -13,6 +13,7 @@ using BDS.Threading;
 using Android.Content.PM;
 using Android.Runtime;
 using System.Resources;
+using WifiState = Android.Net.Wifi.WifiState;
 
 namespace DalsaVia.Droid
 {

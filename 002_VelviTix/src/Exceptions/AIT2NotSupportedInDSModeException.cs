@@ -8,6 +8,7 @@ namespace VelviTix.Exceptions
     /// Carries the server's data service mode so a client can tell why an operation was refused.
     /// </summary>
     [Serializable]
+    [KnownType( typeof( AIT2DataServiceModeEnum ) )]
     public class AIT2NotSupportedInDSModeException : Exception
     {
         public AIT2DataServiceModeEnum ServerMode { get; set; }

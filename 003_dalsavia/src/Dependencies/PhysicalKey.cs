@@ -37,6 +37,13 @@ namespace DalsaVia.Dependencies
         LeftUp,
         LeftDown,
         RightUp,
-        RightDown
+        RightDown,
+        VolumeUp,
+        VolumeDown,
+        ScanQr,
+        ScanBarcode,
+        SelectPerson,
+        Record,
+        GoTop
     }
 }

@@ -14,13 +14,12 @@ namespace DalsaVia.Persistence.Mapper
     public static class ArtikelMapper
     {
         /// <summary>
-        /// Prices are stored scaled by 100; this divides them back down. The result type depends on
-        /// the poco's property types, so with integer arithmetic a stored 1299 becomes 12, not
+        /// Prices are stored scaled by 100; this divides them back down, so a stored 1299 becomes
         /// 12.99.
         /// </summary>
         public static AIT2ArtikelLightPocoV3 ToPoco(this ArtikelEntity e)
         {
-            var vpMultiplicator = 100;
+            decimal vpMultiplicator = 100;
 
             // Child lists start empty so callers get empty lists, never null, when the entity has
             // no entries.

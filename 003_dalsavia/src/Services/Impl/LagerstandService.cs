@@ -151,7 +151,6 @@ namespace DalsaVia.Services.Impl
                             {
                                 ExceptionHandler.WrapInRemoteExceptionWithUserMsg("beim Abfragen des Sortiments").Execute(() =>
                                 {
-                                    _artikelLightServiceQuery.GetSortimentWithDetailedLagerstand();
                                     _sortiment = new Dictionary<int, AIT2LagerstaendeLightPocoV2>();
                                     foreach (AIT2LagerstaendeLightPocoV2 d in _artikelLightServiceQuery.GetSortimentWithDetailedLagerstand())
                                     {

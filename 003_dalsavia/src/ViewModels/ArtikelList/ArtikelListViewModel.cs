@@ -130,7 +130,7 @@ namespace DalsaVia.ViewModels.ArtikelList
                 var ok = true;
                 if (IsEnteringMenge)
                 {
-                    await ExecuteAction(new CommitMengeAction(this, true));
+                    ok = await ExecuteAction(new CommitMengeAction(this, true));
                 }
                 if (ok) IsPositionMenuOpen = true;
             });

@@ -1003,7 +1003,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
                         ID = sourceLager.Lagerort.ID,
                         IsVorratsLager = sourceLager.Lagerort.IsVorrat,
                         Kuerzel = sourceLager.Lagerort.Kuerzel,
-                        Name = sourceLager.Lagerort.Kuerzel,
+                        Name = sourceLager.Lagerort.Name,
                     };
                     // A missing location entity is added to the session so the new position can
                     // refer to it.

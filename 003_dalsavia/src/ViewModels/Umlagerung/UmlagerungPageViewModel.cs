@@ -126,7 +126,7 @@ namespace DalsaVia.ViewModels.Umlagerung
                         umlagerungService.CurrentSession.Lagerort = new LagerortEntity()
                         {
                             ID = lagerort.ID,
-                            Kuerzel = lagerort.DisplayName,
+                            Kuerzel = lagerort.Kuerzel,
                             Name = lagerort.Bezeichnung
                         };
 

@@ -1,0 +1,230 @@
+// Does Android's part for the app on this machine: starts MainActivity on the Android stand-in,
+// shows the current screen as text and passes on touches, typing, scans and keys.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Android.Views;
+using AndroidStandIn;
+using Xamarin.Forms;
+
+namespace DalsaVia.Host
+{
+    public class Device
+    {
+        private readonly List<(string Text, Action Touch, Action<string> Type)> _touchables = new List<(string, Action, Action<string>)>();
+
+        /// <summary>
+        /// The device keeps the app's files (HOME, where the runtime's personal folder lies) and its
+        /// shared storage in this folder; the WLAN offers the given networks.
+        /// </summary>
+        public Device(string folder, IDictionary<string, string> networks)
+        {
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("HOME", folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            AndroidStandIn.Host.BaseFolder = folder;
+            foreach (var network in networks)
+                AndroidStandIn.Host.Wifi.AddNetwork(network.Key, network.Value);
+        }
+
+        public void Start()
+        {
+            AndroidStandIn.Host.Launch<DalsaVia.Droid.MainActivity>();
+            Settle();
+        }
+
+        /// <summary>
+        /// Waits until the app has done what the last input started.
+        /// </summary>
+        public void Settle() => AndroidStandIn.Host.WaitIdle(TimeSpan.FromMilliseconds(400));
+
+        /// <summary>
+        /// The screen as text: title, texts, numbered touchable elements, an open alert or picker.
+        /// </summary>
+        public string Screen()
+        {
+            return AndroidStandIn.Host.Run(() =>
+            {
+                _touchables.Clear();
+                var text = new StringBuilder();
+                var page = AndroidStandIn.Host.CurrentPage;
+                text.AppendLine($"== {page?.Title} ==");
+                if (page != null)
+                    Read(page, text);
+                var alert = AndroidStandIn.Host.CurrentAlert;
+                if (alert != null)
+                {
+                    text.AppendLine($"-- {alert.Title} --").AppendLine(alert.Message);
+                    foreach (var button in new[] { alert.Accept, alert.Cancel }.Where(b => b != null))
+                        Add(text, button, () => AndroidStandIn.Host.AnswerAlert(button));
+                }
+                if (AndroidStandIn.Host.CurrentDialog is Android.App.Dialog dialog)
+                {
+                    text.AppendLine($"-- {dialog} -- (date YYYY-MM-DD, time HH:MM)");
+                    Add(text, "Abbrechen", () => AndroidStandIn.Host.Back());
+                }
+                return text.ToString();
+            });
+        }
+
+        /// <summary>
+        /// One line of input: tap, enter, scan, key, back, date, time.
+        /// </summary>
+        public void Input(string line)
+        {
+            var parts = line.Trim().Split(' ', 2);
+            string arg = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0])
+            {
+                case "tap":
+                    AndroidStandIn.Host.Run(Find(arg).Touch);
+                    break;
+                case "enter":
+                    var enter = arg.Split(' ', 2);
+                    var field = Find(enter[0]);
+                    AndroidStandIn.Host.Run(() => field.Type(enter.Length > 1 ? enter[1] : ""));
+                    break;
+                case "scan":
+                    var scan = arg.Split(' ');
+                    if (!AndroidStandIn.Host.Scan(scan[0], scan.Length > 1 ? scan[1] : null))
+                        throw new InvalidOperationException("Der Scanner ist nicht bereit.");
+                    break;
+                case "key":
+                    AndroidStandIn.Host.KeyDown(int.TryParse(arg, out int code) ? (Keycode)code : Enum.Parse<Keycode>(arg, true));
+                    break;
+                case "back":
+                    AndroidStandIn.Host.Back();
+                    break;
+                case "date":
+                    AndroidStandIn.Host.AnswerDate(DateTime.Parse(arg));
+                    break;
+                case "time":
+                    AndroidStandIn.Host.AnswerTime(TimeSpan.Parse(arg));
+                    break;
+                default:
+                    throw new ArgumentException($"Unbekannte Eingabe: {line}");
+            }
+            Settle();
+        }
+
+        private (string Text, Action Touch, Action<string> Type) Find(string what)
+        {
+            if (_touchables.Count == 0)
+                Screen();
+            if (int.TryParse(what, out int n) && n >= 1 && n <= _touchables.Count)
+                return _touchables[n - 1];
+            return _touchables.FirstOrDefault(t => string.Equals(t.Text, what, StringComparison.OrdinalIgnoreCase)) is var exact && exact.Touch != null
+                ? exact
+                : _touchables.FirstOrDefault(t => t.Text.IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0) is var part && part.Touch != null
+                    ? part
+                    : throw new ArgumentException($"Nichts zum Antippen: {what}");
+        }
+
+        private void Add(StringBuilder text, string label, Action touch, Action<string> type = null)
+        {
+            _touchables.Add((label, touch, type ?? (_ => touch())));
+            text.AppendLine($"[{_touchables.Count}] {label}");
+        }
+
+        private static bool Shown(Element element) =>
+            !(element is VisualElement v) || (v.IsVisible && v.Opacity > 0);
+
+        private void Read(Element element, StringBuilder text)
+        {
+            if (!Shown(element))
+                return;
+            switch (element)
+            {
+                case Button button:
+                    if (button.IsEnabled && !string.IsNullOrEmpty(button.Text))
+                        Add(text, button.Text, () => ((IButtonController)button).SendClicked());
+                    return;
+                case Entry entry:
+                    Add(text, $"{entry.Placeholder}: {entry.Text}", () => entry.Focus(), value => entry.Text = value);
+                    return;
+                case Switch toggle:
+                    Add(text, $"{Texts(toggle.Parent)} [{(toggle.IsToggled ? "an" : "aus")}]", () => toggle.IsToggled = !toggle.IsToggled);
+                    return;
+                case Label label:
+                    if (!string.IsNullOrWhiteSpace(label.Text ?? label.FormattedText?.ToString()))
+                        text.AppendLine(label.Text ?? label.FormattedText.ToString());
+                    return;
+                case ListView list:
+                    ReadItems(list, text);
+                    return;
+            }
+            if (element is View view && Touch(view) is Action touch)
+            {
+                string label = Texts(view);
+                Add(text, label.Length > 0 ? label : view.AutomationId ?? view.GetType().Name, touch);
+                return;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                Read(child, text);
+        }
+
+        /// <summary>
+        /// How a finger acts on a view: its tap gesture, its MR.Gestures down and up, or the
+        /// platform's touch handling (touch effect, renderer).
+        /// </summary>
+        private static Action Touch(View view)
+        {
+            var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+            if (tap != null)
+                return () => tap.SendTapped(view);
+            if (view is MR.Gestures.Grid grid)
+                return () =>
+                {
+                    grid.RaiseDown(new MR.Gestures.DownUpEventArgs());
+                    grid.RaiseUp(new MR.Gestures.DownUpEventArgs());
+                };
+            if (view.Effects.Any(e => e is RoutingEffect))
+                return () => AndroidStandIn.Host.Tap(view);
+            return null;
+        }
+
+        private static string Texts(Element element)
+        {
+            if (!Shown(element))
+                return "";
+            if (element is Label label)
+                return label.Text ?? "";
+            if (element is Button button)
+                return button.Text ?? "";
+            return string.Join(" ", ((IElementController)element).LogicalChildren.Select(Texts).Where(t => t.Length > 0));
+        }
+
+        /// <summary>
+        /// A list shows one row per item, made from its template; touching a row taps it.
+        /// </summary>
+        private void ReadItems(ListView list, StringBuilder text)
+        {
+            var groups = list.IsGroupingEnabled
+                ? (list.ItemsSource ?? new object[0]).Cast<object>().Select(g => ((IEnumerable)g).Cast<object>().ToList()).ToList()
+                : new List<List<object>> { (list.ItemsSource ?? new object[0]).Cast<object>().ToList() };
+            for (int g = 0; g < groups.Count; g++)
+            {
+                for (int i = 0; i < groups[g].Count; i++)
+                {
+                    object item = groups[g][i];
+                    var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
+                    var cell = template?.CreateContent() as Cell ?? new TextCell { Text = item?.ToString() };
+                    cell.BindingContext = item;
+                    cell.Parent = list;
+                    string label = cell is ViewCell viewCell ? Texts(viewCell.View) : cell is TextCell textCell ? textCell.Text : item?.ToString();
+                    int group = g, index = i;
+                    Add(text, label, () =>
+                    {
+                        if (list.IsGroupingEnabled)
+                            list.NotifyRowTapped(group, index, cell);
+                        else
+                            list.NotifyRowTapped(index, cell);
+                    });
+                }
+            }
+        }
+    }
+}
