@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Android.Views;
+using Keycode = Android.Views.Keycode;
 using AndroidStandIn;
 using Xamarin.Forms;
 
