@@ -156,7 +156,7 @@ namespace DalsaVia.Host
                     ReadItems(list, text);
                     return;
             }
-            if (element is View view && Touch(view) is Action touch)
+            if (element is View view && Touch(view) is Action touch && !HasTouchableInside(view))
             {
                 string label = Texts(view);
                 Add(text, label.Length > 0 ? label : view.AutomationId ?? view.GetType().Name, touch);
@@ -185,6 +185,12 @@ namespace DalsaVia.Host
                 return () => AndroidStandIn.Host.Tap(view);
             return null;
         }
+
+        /// <summary>
+        /// A touchable area that holds smaller ones (a keyboard and its keys) is read key by key.
+        /// </summary>
+        private static bool HasTouchableInside(Element element) =>
+            ((IElementController)element).LogicalChildren.Any(c => Shown(c) && (c is Button || (c is View v && Touch(v) != null) || HasTouchableInside(c)));
 
         private static string Texts(Element element)
         {

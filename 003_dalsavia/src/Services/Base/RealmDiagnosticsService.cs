@@ -99,9 +99,8 @@ namespace DalsaVia.Services.Base
                     if (name is null || file.Name == RealmHelper.SETTINGS_realm || file.Name == name + RealmHelper.EXT)
                     {
                         var settingsName = file.Name;
-                        // File.Copy does not overwrite, so two backups within the same second make
-                        // this throw.
-                        File.Copy(RealmHelper.CreateConfiguration(settingsName).DatabasePath, Path.Combine(folder, settingsName));
+                        // Two backups within the same second share a folder; the later copy wins.
+                        File.Copy(RealmHelper.CreateConfiguration(settingsName).DatabasePath, Path.Combine(folder, settingsName), true);
                         result++;
                     }
                 }

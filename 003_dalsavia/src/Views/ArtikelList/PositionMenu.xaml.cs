@@ -91,6 +91,8 @@ namespace DalsaVia.Views.ArtikelList
 		{
 			var menu = (PositionMenu)bindable;
 			menu.BestellenBtn.IsVisible = (bool)newValue;
+			// Only a view model that offers ordering has ShowBestellMenu, so the command is bound only where the button shows.
+			if ((bool)newValue) menu.BestellenBtn.SetBinding(Button.CommandProperty, "ShowBestellMenu");
 		}
 
 		private static void ChangeLagerortCmdLabelChanged(BindableObject bindable, object oldValue, object newValue)

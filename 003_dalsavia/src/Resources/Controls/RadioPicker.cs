@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace DalsaVia.Resources.Controls
+{
+    /// <summary>
+    /// A picker for a few fixed options (Items, SelectedIndex, Title); the platform may show them as radio buttons.
+    /// </summary>
+    public class RadioPicker : Picker
+    {
+    }
+}
