@@ -39,7 +39,28 @@ namespace DalsaVia.Host
         /// <summary>
         /// Waits until the app has done what the last input started.
         /// </summary>
-        public void Settle() => AndroidStandIn.Host.WaitIdle(TimeSpan.FromMilliseconds(400));
+        public void Settle()
+        {
+            AndroidStandIn.Host.WaitIdle(TimeSpan.FromMilliseconds(400));
+            // A page that shows it is loading is waited for, up to a minute.
+            if (AndroidStandIn.Host.WaitUntil(() => !(AndroidStandIn.Host.CurrentPage?.BindingContext?.GetType().GetProperty("IsLoading")
+                    ?.GetValue(AndroidStandIn.Host.CurrentPage.BindingContext) is true) || AndroidStandIn.Host.CurrentAlert != null, TimeSpan.FromMinutes(1)))
+                AndroidStandIn.Host.WaitIdle(TimeSpan.FromMilliseconds(400));
+        }
+
+        /// <summary>
+        /// Waits until the screen shows the text, and gives the screen.
+        /// </summary>
+        public string WaitFor(string text, int seconds = 30)
+        {
+            string screen = Screen();
+            for (int i = 0; i < seconds * 5 && screen.IndexOf(text, StringComparison.OrdinalIgnoreCase) < 0; i++)
+            {
+                System.Threading.Thread.Sleep(200);
+                screen = Screen();
+            }
+            return screen;
+        }
 
         /// <summary>
         /// The screen as text: title, texts, numbered touchable elements, an open alert or picker.
