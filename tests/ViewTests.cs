@@ -26,6 +26,8 @@ namespace DalsaVia.Tests
             IPlatformServices platform = null;
             try { platform = Device.PlatformServices; } catch (InvalidOperationException) { }
             Application application = Application.Current;
+            // Xamarin.Forms finds its XAML resource loader among the assemblies loaded when it first looks.
+            _ = typeof(Xamarin.Forms.Xaml.Extensions).Assembly;
             Device.PlatformServices = new HeadlessPlatform();
             if (DependencyService.Get<ISystemResourcesProvider>() == null)
                 DependencyService.Register<ISystemResourcesProvider, HeadlessPlatform>();
