@@ -129,11 +129,13 @@ namespace DalsaVia.Host
                     throw new ArgumentException($"Unbekannte Eingabe: {line}");
             }
             Settle();
+            // The next input finds its element on the screen as it is then.
+            _touchables.Clear();
         }
 
         private (string Text, Action Touch, Action<string> Type) Find(string what)
         {
-            if (_touchables.Count == 0)
+            if (_touchables.Count == 0 || !int.TryParse(what, out _))
                 Screen();
             if (int.TryParse(what, out int n) && n >= 1 && n <= _touchables.Count)
                 return _touchables[n - 1];
@@ -168,6 +170,11 @@ namespace DalsaVia.Host
                     return;
                 case Switch toggle:
                     Add(text, $"{Texts(toggle.Parent)} [{(toggle.IsToggled ? "an" : "aus")}]", () => toggle.IsToggled = !toggle.IsToggled);
+                    return;
+                case Picker picker:
+                    // Entering an item's text chooses it, as touching it in the picker's list would.
+                    Add(text, $"{picker.Title}: {picker.SelectedItem} ({string.Join(", ", picker.Items)})", () => picker.Focus(),
+                        value => picker.SelectedIndex = picker.Items.IndexOf(value) is int i && i >= 0 ? i : throw new ArgumentException($"Keine Auswahl: {value}"));
                     return;
                 case Label label:
                     if (!string.IsNullOrWhiteSpace(label.Text ?? label.FormattedText?.ToString()))

@@ -57,7 +57,15 @@ namespace Xamarin.Forms
                 Device.Info = new Platform.Android.HeadlessDeviceInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, Platform.Android.HeadlessResourcesProvider>();
-                MessagingCenter.Subscribe<Page, AlertArguments>(AlertSubscriber, Page.AlertSignalName, (page, alert) => Host.ShowAlert(alert));
+                MessagingCenter.Subscribe<Page, AlertArguments>(AlertSubscriber, Page.AlertSignalName, (page, alert) =>
+                {
+                    // A page of an application left behind by a recreated activity shows no alert.
+                    Element root = page;
+                    while (root.Parent != null)
+                        root = root.Parent;
+                    if (root == Application.Current)
+                        Host.ShowAlert(alert);
+                });
                 IsInitialized = true;
             }
             foreach (var name in activity.GetType().Assembly.GetReferencedAssemblies())

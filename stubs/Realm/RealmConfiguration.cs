@@ -9,21 +9,26 @@ namespace Realms
     /// <summary>
     /// Where a realm lives. A relative path is placed in the personal folder, as Realm does (on
     /// Android the app's files folder; on Linux .NET gives $HOME/Documents, or $XDG_DOCUMENTS_DIR).
+    /// The folder is looked up when the path is read, so a configuration kept in a static field
+    /// follows the device that runs now (tests start several in one process).
     /// </summary>
     public class RealmConfiguration
     {
+        private readonly string _path;
+
         public RealmConfiguration(string optionalPath = null)
         {
-            var path = string.IsNullOrEmpty(optionalPath) ? "default.realm" : optionalPath;
-            if (!Path.IsPathRooted(path))
-            {
-                var folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify);
-                path = Path.Combine(string.IsNullOrEmpty(folder) ? Directory.GetCurrentDirectory() : folder, path);
-            }
-            DatabasePath = Path.GetFullPath(path);
+            _path = string.IsNullOrEmpty(optionalPath) ? "default.realm" : optionalPath;
         }
 
-        public string DatabasePath { get; }
+        public string DatabasePath
+        {
+            get
+            {
+                var folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify);
+                return Path.GetFullPath(Path.Combine(string.IsNullOrEmpty(folder) ? Directory.GetCurrentDirectory() : folder, _path));
+            }
+        }
 
         public ulong SchemaVersion { get; set; }
 
