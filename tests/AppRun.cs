@@ -40,6 +40,13 @@ namespace DalsaVia.Tests
         {
             AndroidStandIn.Host.Reset();
             Server.Dispose();
+            try
+            {
+                Directory.Delete(Folder, true);
+            }
+            catch (IOException)
+            {
+            }
         }
     }
 }

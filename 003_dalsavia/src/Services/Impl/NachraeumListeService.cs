@@ -228,7 +228,7 @@ namespace DalsaVia.Services.Impl
                         {
                             Amount = p.MengeErfasst + p.CurrentVerkaufsLagerstand,
                             ArtikelNr = p.Artikel.ArtikelTypNr.Value
-                        })
+                        }).ToList()
                 };
                 umlagerungList.Add(umlagerung);
             }

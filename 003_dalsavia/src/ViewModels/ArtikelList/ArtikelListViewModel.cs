@@ -419,6 +419,7 @@ namespace DalsaVia.ViewModels.ArtikelList
                     _positionen.CollectionChanged -= Positionen_CollectionChanged;
                 }
                 SetProperty(ref _positionen, value);
+                RaisePropertyChanged(nameof(MengeGesamt));
                 if (_positionen != null)
                 {
                     _positionen.CollectionChanged += Positionen_CollectionChanged;

@@ -100,6 +100,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
                     sichtkontrolleService.CurrentSession.Realm.RemoveAll<ArtikelEntity>();
                     sichtkontrolleService.CurrentSession.Realm.RemoveAll<StrichcodeEntity>();
                     sichtkontrolleService.CurrentSession.Realm.RemoveAll<BesorgerEntity>();
+                    sichtkontrolleService.CurrentSession.Realm.RemoveAll<SichtkontrollePositionEntity>();
                     Positionen.Clear();
                     CurrentPosition = null;
                 });
@@ -334,7 +335,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
                 NavigationParameters parameters = new NavigationParameters();
                 // Nachgeräumte Artikel aufs Sammelrezept schreiben
                 var nachraeumArtikel = new List<ArtikelPositionViewModel>();
-                foreach (var position in Positionen.Where(p => p.Menge > 0))
+                foreach (var position in Positionen.Where(p => p.Menge > 0 && p.Artikel != null))
                 {
                     var strichcode = position.Strichcode
                         ?? position.ScannedCodes?.FirstOrDefault()?.Strichcode
@@ -865,7 +866,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
         /// </summary>
         private async Task<bool> CheckMengeValid()
         {
-            if (CurrentPosition.Artikel.Lagerstand.HasValue && CurrentPosition.Menge > CurrentPosition.Artikel.Lagerstand)
+            if (CurrentPosition.Artikel?.Lagerstand != null && CurrentPosition.Menge > CurrentPosition.Artikel.Lagerstand)
             {
                 await DialogService.DisplayAlertAsync("Lagerstand darf nicht geändert werden",
                         $"Der Gesamtlagerstand darf beim Nachräumen nicht geändert werden. " +

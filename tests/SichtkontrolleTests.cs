@@ -1,0 +1,49 @@
+using Xunit;
+
+namespace DalsaVia.Tests
+{
+    public class SichtkontrolleTests
+    {
+        [Fact]
+        public void RestockListIsSubmittedAndItsKeptRestSurvivesARestart()
+        {
+            using var run = JobSteps.Start();
+            // A code of no known article, scanned twice: the list keeps it, the restock list leaves it out.
+            run.Do("tap Sichtkontrolle", "tap Sichtwahl", "scan 4150123456782", "scan 4150123456782");
+            Assert.Contains("Code anlernen!", run.Screen);
+            run.Do("scan 9001234001017");
+            run.Keys("2");
+            run.Do("scan 9001234004049");
+            run.Keys("4");
+            Assert.Contains("Von welchem Lagerort wird nachgeräumt?", run.Do("tap Bestätigen"));
+            Assert.Contains("nachräumen 2", run.Do("tap VL"));
+            run.Keys("2");
+            Assert.Contains("1 von 2 Positionen erledigt", run.Do("tap OK"));
+            Assert.Contains("Sollen die nicht nachgeräumten Mengen behalten oder verworfen werden?", run.Do("tap Bestätigen"));
+            run.Do("tap Behalten");
+            run.AtStart();
+            // Ibuprofen's shelf gets the 2 from its Vorratslager; Salbeitee stays on the list.
+            Assert.Equal("SW 10 VL 22", run.Lager(2458714));
+            Assert.Equal("FW 12 VL 30", run.Lager(6231858));
+            run.Restart();
+            string screen = run.Do("tap Sichtkontrolle");
+            Assert.Contains("Nachräumen", screen);
+            Assert.Contains("0 von 1 Positionen erledigt", screen);
+            Assert.Empty(AndroidStandIn.Host.Crashes);
+        }
+
+        [Fact]
+        public void PrescriptionArticleInSichtwahlIsWarnedAboutAndTheClearedListStaysEmpty()
+        {
+            using var run = JobSteps.Start();
+            run.Do("tap Sichtkontrolle", "tap Sichtwahl", "scan 9001234001017", "scan 9001234003035");
+            Assert.Contains("Amoxicillin 1000 mg Filmtabletten 12 St ist ein rezeptpflichtiger Artikel und sollte sich nicht in der Sichtwahl befinden.", run.Screen);
+            Assert.Contains("In welchem Bereich wird kontrolliert?", run.Do("tap Ja"));
+            Assert.Contains("Kontrolle in Lager", run.Do("tap Lager"));
+            run.Do("tap Position", "tap Leeren");
+            run.Restart();
+            Assert.Contains("Keine Position hinzugefügt.", run.Do("tap Sichtkontrolle"));
+            Assert.Empty(AndroidStandIn.Host.Crashes);
+        }
+    }
+}
