@@ -152,8 +152,9 @@ namespace DalsaVia.Host
             text.AppendLine($"[{_touchables.Count}] {label}");
         }
 
+        // A view moved aside by its whole width (a swiped keyboard panel) is off the screen.
         private static bool Shown(Element element) =>
-            !(element is VisualElement v) || (v.IsVisible && v.Opacity > 0);
+            !(element is VisualElement v) || (v.IsVisible && v.Opacity > 0 && !(v.Width > 0 && Math.Abs(v.TranslationX) >= v.Width));
 
         private void Read(Element element, StringBuilder text)
         {

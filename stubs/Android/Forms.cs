@@ -334,7 +334,11 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var page in Enumerable.Reverse(shown).Where(p => !pages.Contains(p)))
                 page.SendDisappearing();
             foreach (var page in pages.Where(p => !shown.Contains(p)))
+            {
+                // Android lays the page out on the screen, which gives its views their sizes.
+                page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
                 page.SendAppearing();
+            }
         }
 
         public void Dispose()

@@ -537,6 +537,8 @@ namespace DalsaVia.ViewModels.Wareneingang
 			{
 				case nameof(ArtikelPositionViewModel.VerfalldatumLabel):
 					IsVerfalldatumMissing = IsVerfalldatumMissingNow();
+					// The label changes with the scanned codes, on which the expiry entry depends.
+					RaisePropertyChanged(nameof(CanEnterVerfalldatum));
 					break;
 			}
 		}
