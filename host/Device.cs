@@ -174,7 +174,7 @@ namespace DalsaVia.Host
                     return;
                 case Picker picker:
                     // Entering an item's text chooses it, as touching it in the picker's list would.
-                    Add(text, $"{picker.Title}: {picker.SelectedItem} ({string.Join(", ", picker.Items)})", () => picker.Focus(),
+                    Add(text, $"{picker.Title}: {(picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "")} ({string.Join(", ", picker.Items)})", () => picker.Focus(),
                         value => picker.SelectedIndex = picker.Items.IndexOf(value) is int i && i >= 0 ? i : throw new ArgumentException($"Keine Auswahl: {value}"));
                     return;
                 case Label label:
