@@ -14,9 +14,7 @@ namespace DalsaVia.Tests
         public static AppRun Start()
         {
             var run = new AppRun("ait2.json");
-            run.Do("tap Apotheke", "enter 3 geheim", "enter 4 127.0.0.1:" + run.Server.Port, "tap Bestätigen");
-            run.Device.WaitFor("Apotheke zum Löwen");
-            run.Device.Settle();
+            WifiTests.SetUp(run);
             return run;
         }
 

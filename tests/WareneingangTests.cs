@@ -13,18 +13,9 @@ namespace DalsaVia.Tests
         {
             var run = new AppRun(data);
             Go(run, "Apotheke");
-            Do(run, "tap Apotheke", "enter 3 geheim", "enter 4 127.0.0.1:" + run.Server.Port, "tap Bestätigen");
+            WifiTests.SetUp(run);
             Go(run, "Wareneingang");
             return run;
-        }
-
-        // One input at a time: each one finds its element on the screen the one before left.
-        private static string Do(AppRun run, params string[] inputs)
-        {
-            string screen = null;
-            foreach (string input in inputs)
-                screen = run.Do(input);
-            return screen;
         }
 
         // Waits for a page to show the text and to take input.
@@ -61,7 +52,7 @@ namespace DalsaVia.Tests
             // Amoxicillin is only in B-24002: its code opens that order at once.
             Assert.Contains("Bestellung B-24002", Go(run, "Amoxicillin", "scan 9001234003035"));
             Assert.Contains("Lager 10", run.Device.WaitFor("Lager 10"));
-            Do(run, Key(run, "2"), "tap Datum");
+            run.Do(Key(run, "2"), "tap Datum");
             run.Do(Key(run, "Dez"));
             Assert.Contains("Verfall  12.2028", run.Do(Key(run, "2028")));
             for (int i = 1; i <= 3; i++)
@@ -86,10 +77,10 @@ namespace DalsaVia.Tests
         {
             using AppRun run = Start("ait.json");
             Go(run, "Pharma-Großhandel Süd", "tap Wareneingang");
-            Do(run, "tap Pharma-Großhandel Süd", "tap 11.03.2025 - 09:30", "tap 11.03.2025 - 14:00");
+            run.Do("tap Pharma-Großhandel Süd", "tap 11.03.2025 - 09:30", "tap 11.03.2025 - 14:00");
             Assert.Contains("Mehrere Rufzeiten - Pharma-Großhandel Süd", Go(run, "Positionen", "tap Wareneingang starten"));
             Assert.Contains("bestellt 8", run.Do("scan 9001234002021"));
-            Do(run, Key(run, "8"), "scan 9001234001017");
+            run.Do(Key(run, "8"), "scan 9001234001017");
             run.Do(Key(run, "1"));
             run.Do(Key(run, "0"));
             Go(run, "== Start ==", "tap Bestätigen");
