@@ -72,8 +72,13 @@ namespace Android.Content
         {
             List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> matching;
             lock (Receivers) matching = Receivers.Where(r => r.Filter.HasAction(intent.Action)).ToList();
+            // As on a device, a receiver unregistered before delivery gets no queued broadcast.
             foreach (var r in matching)
-                Host.Post(() => r.Receiver.OnReceive(r.Context, intent));
+                Host.Post(() =>
+                {
+                    lock (Receivers) if (!Receivers.Contains(r)) return;
+                    r.Receiver.OnReceive(r.Context, intent);
+                });
         }
 
         /// <summary>
