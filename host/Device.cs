@@ -15,10 +15,14 @@ namespace DalsaVia.Host
     public class Device
     {
         private readonly List<(string Text, Action Touch, Action<string> Type)> _touchables = new List<(string, Action, Action<string>)>();
+        // Toasts from _toastsFrom on are new since the last input's screen; a screen has shown
+        // those before _toastsShown.
+        private int _toastsFrom, _toastsShown;
 
         /// <summary>
-        /// The device keeps the app's files (HOME, where the runtime's personal folder lies) and its
-        /// shared storage in this folder; the WLAN offers the given networks.
+        /// The device keeps the app's files (HOME, where the runtime's personal folder lies), its
+        /// shared storage and its saved WLANs in this folder; the WLAN offers the given networks and
+        /// joins the saved one it was connected to.
         /// </summary>
         public Device(string folder, IDictionary<string, string> networks)
         {
@@ -28,6 +32,7 @@ namespace DalsaVia.Host
             AndroidStandIn.Host.BaseFolder = folder;
             foreach (var network in networks)
                 AndroidStandIn.Host.Wifi.AddNetwork(network.Key, network.Value);
+            AndroidStandIn.Host.Wifi.Restore();
         }
 
         public void Start()
@@ -63,7 +68,8 @@ namespace DalsaVia.Host
         }
 
         /// <summary>
-        /// The screen as text: title, texts, numbered touchable elements, an open alert or picker.
+        /// The screen as text: title, texts, numbered touchable elements, an open alert or picker
+        /// (which covers the page: only its buttons are listed), the toasts shown since the last input.
         /// </summary>
         public string Screen()
         {
@@ -73,9 +79,9 @@ namespace DalsaVia.Host
                 var text = new StringBuilder();
                 var page = AndroidStandIn.Host.CurrentPage;
                 text.AppendLine($"== {page?.Title} ==");
-                if (page != null)
-                    Read(page, text);
                 var alert = AndroidStandIn.Host.CurrentAlert;
+                if (page != null && alert == null && AndroidStandIn.Host.CurrentDialog == null)
+                    Read(page, text);
                 if (alert != null)
                 {
                     text.AppendLine($"-- {alert.Title} --").AppendLine(alert.Message);
@@ -87,6 +93,10 @@ namespace DalsaVia.Host
                     text.AppendLine($"-- {dialog} -- (date YYYY-MM-DD, time HH:MM)");
                     Add(text, "Abbrechen", () => AndroidStandIn.Host.Back());
                 }
+                var toasts = AndroidStandIn.Host.Toasts;
+                foreach (string toast in toasts.Skip(_toastsFrom))
+                    text.AppendLine("(Toast) " + toast.Replace('\n', ' '));
+                _toastsShown = toasts.Count;
                 return text.ToString();
             });
         }
@@ -98,6 +108,7 @@ namespace DalsaVia.Host
         {
             var parts = line.Trim().Split(' ', 2);
             string arg = parts.Length > 1 ? parts[1].Trim() : "";
+            _toastsFrom = _toastsShown;
             switch (parts[0])
             {
                 case "tap":

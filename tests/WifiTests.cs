@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -30,6 +31,13 @@ namespace DalsaVia.Tests
             Assert.Equal("Apotheke", AndroidStandIn.Host.Wifi.ConnectedSsid);
             Assert.Equal("127.0.0.1:" + run.Server.Port, File.ReadAllText(Path.Combine(run.Folder, "Documents", "server.config")));
             Assert.Contains("\"Betriebsnummer\":" + run.Server.State.Apotheke.Betriebsnummer, File.ReadAllText(Path.Combine(run.Folder, "Documents", "settings.realm")));
+            // A second start on the same device folder rejoins the saved WLAN: the header shows the pharmacy.
+            AndroidStandIn.Host.Reset();
+            var again = new Host.Device(run.Folder, new Dictionary<string, string> { ["Apotheke"] = "geheim" });
+            again.Start();
+            screen = again.WaitFor("Apotheke zum Löwen");
+            Assert.Contains("Apotheke zum Löwen", screen);
+            Assert.DoesNotContain("Verbindung getrennt", screen);
         }
 
         [Fact]

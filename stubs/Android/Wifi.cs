@@ -3,6 +3,7 @@
 // configurations, connecting by key, scans with their broadcast, and signal levels act on it.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Android.Content;
 using AndroidStandIn;
@@ -167,7 +168,8 @@ namespace AndroidStandIn
 
     /// <summary>
     /// The device's WLAN: networks in reach (set by the host), saved configurations and the
-    /// connection. Kept in memory for the process.
+    /// connection. After Restore the saved configurations and the connection are also kept in the
+    /// device folder (wifi.json in Host.BaseFolder), as a device keeps them across starts.
     /// </summary>
     public sealed class WifiDevice
     {
@@ -178,6 +180,7 @@ namespace AndroidStandIn
         private int _nextId;
         private int _current = -1;
         private bool _enabled = true;
+        private string _file;
 
         public bool Enabled
         {
@@ -241,7 +244,8 @@ namespace AndroidStandIn
         }
 
         /// <summary>
-        /// Forgets every saved network, drops the networks in reach and turns WLAN on.
+        /// Forgets every saved network, drops the networks in reach and turns WLAN on; the device
+        /// folder is left as it is and no longer written.
         /// </summary>
         public void Reset()
         {
@@ -251,6 +255,27 @@ namespace AndroidStandIn
                 _saved.Clear();
                 _current = -1;
                 _enabled = true;
+                _file = null;
+            }
+        }
+
+        /// <summary>
+        /// The device starts: takes the saved networks and the connection from the device folder
+        /// and keeps them there from now on. The network it was connected to is joined again when
+        /// it is in reach with the same key.
+        /// </summary>
+        public void Restore()
+        {
+            lock (_gate)
+            {
+                _file = Path.Combine(Host.BaseFolder, "wifi.json");
+                if (!File.Exists(_file))
+                    return;
+                var state = System.Text.Json.JsonSerializer.Deserialize<SavedState>(File.ReadAllText(_file));
+                _saved.Clear();
+                _saved.AddRange(state.Saved.Select(c => new WifiConfiguration { Ssid = c.Ssid, PreSharedKey = c.PreSharedKey, NetworkId = c.NetworkId, StatusField = c.Status }));
+                _nextId = state.NextId;
+                _current = _saved.Any(c => c.NetworkId == state.Current && InReach(c)) ? state.Current : -1;
             }
         }
 
@@ -297,6 +322,7 @@ namespace AndroidStandIn
                 var saved = config.Copy(WifiStatus.Disabled);
                 saved.NetworkId = _nextId++;
                 _saved.Add(saved);
+                Save();
                 return saved.NetworkId;
             }
         }
@@ -310,6 +336,7 @@ namespace AndroidStandIn
                     return -1;
                 saved.Ssid = config.Ssid ?? saved.Ssid;
                 saved.PreSharedKey = config.PreSharedKey ?? saved.PreSharedKey;
+                Save();
                 return saved.NetworkId;
             }
         }
@@ -320,7 +347,9 @@ namespace AndroidStandIn
             {
                 if (_current == netId)
                     _current = -1;
-                return _saved.RemoveAll(c => c.NetworkId == netId) > 0;
+                bool removed = _saved.RemoveAll(c => c.NetworkId == netId) > 0;
+                Save();
+                return removed;
             }
         }
 
@@ -342,6 +371,7 @@ namespace AndroidStandIn
                     if (_current != netId)
                         _current = -1;
                 }
+                Save();
                 return true;
             }
         }
@@ -351,6 +381,7 @@ namespace AndroidStandIn
             lock (_gate)
             {
                 _current = -1;
+                Save();
                 return _enabled;
             }
         }
@@ -366,12 +397,46 @@ namespace AndroidStandIn
                     return false;
                 if (_current != -1)
                     return true;
-                var match = _saved.FirstOrDefault(c => c.StatusField == WifiStatus.Enabled
-                    && _inReach.Any(n => Quote(n.Ssid) == c.Ssid && (string.IsNullOrEmpty(n.Password) || Quote(n.Password) == c.PreSharedKey)));
+                var match = _saved.FirstOrDefault(c => c.StatusField == WifiStatus.Enabled && InReach(c));
                 if (match != null)
                     _current = match.NetworkId;
+                Save();
                 return true;
             }
+        }
+
+        /// <summary>
+        /// A network with the configuration's SSID is in reach, open or with its key.
+        /// </summary>
+        private bool InReach(WifiConfiguration config) =>
+            _inReach.Any(n => Quote(n.Ssid) == config.Ssid && (string.IsNullOrEmpty(n.Password) || Quote(n.Password) == config.PreSharedKey));
+
+        private void Save()
+        {
+            if (_file == null)
+                return;
+            var state = new SavedState
+            {
+                Saved = _saved.Select(c => new SavedNetwork { Ssid = c.Ssid, PreSharedKey = c.PreSharedKey, NetworkId = c.NetworkId, Status = c.StatusField }).ToList(),
+                Current = _current,
+                NextId = _nextId
+            };
+            File.WriteAllText(_file, System.Text.Json.JsonSerializer.Serialize(state));
+        }
+
+        private sealed class SavedState
+        {
+            public List<SavedNetwork> Saved { get; set; }
+            public int Current { get; set; }
+            public int NextId { get; set; }
+        }
+
+        private sealed class SavedNetwork
+        {
+            public string Ssid { get; set; }
+            public string PreSharedKey { get; set; }
+            public int NetworkId { get; set; }
+            public WifiStatus Status { get; set; }
         }
 
         private static string Quote(string text) => "\"" + text + "\"";
