@@ -17,7 +17,12 @@ namespace DalsaVia.Tests
             run.Keys("4");
             Assert.Contains("Von welchem Lagerort wird nachgeräumt?", run.Do("tap Bestätigen"));
             Assert.Contains("nachräumen 2", run.Do("tap VL"));
-            run.Keys("2");
+            // 99 is above the stock: the alert covers the page, and its Bestätigen undoes the last digit.
+            string alert = run.Keys("99");
+            Assert.Contains("Lagerstand darf nicht geändert werden", alert);
+            Assert.DoesNotContain("[2]", alert);
+            Assert.Contains("NRL 9", run.Do("tap Bestätigen"));
+            run.Keys("C2");
             Assert.Contains("1 von 2 Positionen erledigt", run.Do("tap OK"));
             Assert.Contains("Sollen die nicht nachgeräumten Mengen behalten oder verworfen werden?", run.Do("tap Bestätigen"));
             run.Do("tap Behalten");
@@ -40,7 +45,9 @@ namespace DalsaVia.Tests
             Assert.Contains("Amoxicillin 1000 mg Filmtabletten 12 St ist ein rezeptpflichtiger Artikel und sollte sich nicht in der Sichtwahl befinden.", run.Screen);
             Assert.Contains("In welchem Bereich wird kontrolliert?", run.Do("tap Ja"));
             Assert.Contains("Kontrolle in Lager", run.Do("tap Lager"));
-            run.Do("tap Position", "tap Leeren");
+            run.Do("tap Position", "tap Leeren", "tap Menü", "tap Einstellungen");
+            // The scanner still runs, and the settings page refuses its scan with a toast.
+            Assert.Contains("(Toast) Der Scan wurde nicht verarbeitet. Auf dieser Seite werden keine Scans verarbeitet.", run.Do("scan 9001234001017"));
             run.Restart();
             Assert.Contains("Keine Position hinzugefügt.", run.Do("tap Sichtkontrolle"));
             Assert.Empty(AndroidStandIn.Host.Crashes);
