@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace DalsaVia.Tests
@@ -28,14 +27,10 @@ namespace DalsaVia.Tests
             return run.Screen;
         }
 
-        // Taps the key showing exactly this text (the keyboard's digits, months and years).
-        private static string Key(AppRun run, string text) =>
-            "tap " + Regex.Match(run.Screen, @"(?m)^\[(\d+)\] " + Regex.Escape(text) + "$").Groups[1].Value;
-
         private static int Lager(AppRun run, int pzn, string lagerort)
         {
             lock (run.Server.State)
-                return run.Server.State.Artikel.Single(a => a.PZN == pzn).Lager.Single(l => l.Lagerort == lagerort).Menge;
+                return run.Artikel(pzn).Lager.Single(l => l.Lagerort == lagerort).Menge;
         }
 
         private static bool Eingegangen(AppRun run, string vorgang)
@@ -52,9 +47,10 @@ namespace DalsaVia.Tests
             // Amoxicillin is only in B-24002: its code opens that order at once.
             Assert.Contains("Bestellung B-24002", Go(run, "Amoxicillin", "scan 9001234003035"));
             Assert.Contains("Lager 10", run.Device.WaitFor("Lager 10"));
-            run.Do(Key(run, "2"), "tap Datum");
-            run.Do(Key(run, "Dez"));
-            Assert.Contains("Verfall  12.2028", run.Do(Key(run, "2028")));
+            run.Tap("2");
+            run.Do("tap Datum");
+            run.Tap("Dez");
+            Assert.Contains("Verfall  12.2028", run.Tap("2028"));
             for (int i = 1; i <= 3; i++)
                 run.Do($"scan (01)09001234005053(17)281200(10)CH1(21)SN{i} DATAMATRIX");
             Assert.Contains("WE 3", run.Screen);
@@ -80,9 +76,9 @@ namespace DalsaVia.Tests
             run.Do("tap Pharma-Großhandel Süd", "tap 11.03.2025 - 09:30", "tap 11.03.2025 - 14:00");
             Assert.Contains("Mehrere Rufzeiten - Pharma-Großhandel Süd", Go(run, "Positionen", "tap Wareneingang starten"));
             Assert.Contains("bestellt 8", run.Do("scan 9001234002021"));
-            run.Do(Key(run, "8"), "scan 9001234001017");
-            run.Do(Key(run, "1"));
-            run.Do(Key(run, "0"));
+            run.Tap("8");
+            run.Do("scan 9001234001017");
+            run.Keys("10");
             Go(run, "== Start ==", "tap Bestätigen");
 
             Assert.Equal(13, Lager(run, 3184029, "SW"));
