@@ -399,8 +399,10 @@ namespace AndroidStandIn
                     return true;
                 var match = _saved.FirstOrDefault(c => c.StatusField == WifiStatus.Enabled && InReach(c));
                 if (match != null)
+                {
                     _current = match.NetworkId;
-                Save();
+                    Save();
+                }
                 return true;
             }
         }
