@@ -47,15 +47,21 @@ namespace SellaNia.Service.v4
 	    /// </summary>
 	    public VelviTix.Data.PermInventurenLightPocoV1 GetPermanenteInventuren()
 	    {
+	        VelviTix.Service.v4.IAIT2InventurLightServiceQuery remoteService = null;
 	        try
             {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    remoteService = this._remoteService;
+                }
                 // Without a status holder the call goes straight to the channel and skips the
                 // connection check.
                 if (this._statusHolder != null)
                 {
                     this._statusHolder.EnsureConnected();
                 }
-                return this._remoteService.GetPermanenteInventuren();
+                return remoteService.GetPermanenteInventuren();
             }
             catch (FaultException fe)
             {
@@ -66,7 +72,7 @@ namespace SellaNia.Service.v4
                 // exception so callers can catch it by type.
                 if (detailType != null && detailType.Equals(typeof(VelviTix.Exceptions.AIT2OfflineModusException).FullName))
                 {
-                    Close();
+                    CloseIfCurrent(remoteService);
                     InitServiceClient();
                     throw new VelviTix.Exceptions.AIT2OfflineModusException("Operation is Offline.", fe);
                 }
@@ -74,25 +80,25 @@ namespace SellaNia.Service.v4
                 // exception type to tell it apart from a connection lost by this client.
                 if (detailType != null && detailType.Equals(typeof(VelviTix.Exceptions.AIT2LostWCFRemoteException).FullName))
                 {
-                    Close();
+                    CloseIfCurrent(remoteService);
                     InitServiceClient();
                     throw new SellaNia.Exceptions.AIT2RemoteLostWCFRemoteException("Im Remotedataservice ist eine AIT2LostWCFRemoteException aufgetreten.", fe);
                 }
                 // Any other fault still recycles the channel, because a fault can leave it
                 // unusable.
-                Close();
+                CloseIfCurrent(remoteService);
                 InitServiceClient();
                 throw fe;
             }
             catch (ServerTooBusyException e)
             {
-                Close();
+                CloseIfCurrent(remoteService);
                 InitServiceClient();
                 throw new SellaNia.Exceptions.AIT2DataServiceConfigurationException("", e);
             }
             catch (CommunicationException e)
             {
-                Close();
+                CloseIfCurrent(remoteService);
                 InitServiceClient();
                 // The handler runs after the channel has been rebuilt and before the exception is
                 // thrown, so it sees a usable client.
@@ -104,7 +110,7 @@ namespace SellaNia.Service.v4
             }
             catch (WebException e)
             {
-                Close();
+                CloseIfCurrent(remoteService);
                 InitServiceClient();
                 if (this._useLostConnectionHandler)
                 { 
@@ -114,7 +120,7 @@ namespace SellaNia.Service.v4
             }
             catch (TimeoutException e)
             {
-                Close();
+                CloseIfCurrent(remoteService);
                 InitServiceClient();
                 if (this._useLostConnectionHandler)
                 { 
@@ -124,7 +130,7 @@ namespace SellaNia.Service.v4
             }
             catch (XmlException e)
             {
-                Close();
+                CloseIfCurrent(remoteService);
                 InitServiceClient();
                 throw new SellaNia.Exceptions.AIT2DataServiceConfigurationException("", e);
             }
@@ -137,44 +143,50 @@ namespace SellaNia.Service.v4
 	    /// </summary>
 	    public int GetInvGebuchtFor(int artikelTypNr, DateTime utcInventurStart)
 	    {
+	        VelviTix.Service.v4.IAIT2InventurLightServiceQuery remoteService = null;
 	        try
             {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    remoteService = this._remoteService;
+                }
                 if (this._statusHolder != null)
                 {
                     this._statusHolder.EnsureConnected();
                 }
                 // The caller must pass the inventory start time in UTC, as the parameter name
                 // requires. No conversion happens here.
-                return ((VelviTix.Service.v3.IAIT2InventurLightServiceQuery)this._remoteService).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
+                return ((VelviTix.Service.v3.IAIT2InventurLightServiceQuery)remoteService).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
             }
             catch (FaultException fe)
             {
                 String detailType = (fe as FaultException<ExceptionDetail>)?.Detail?.Type;
                 if (detailType != null && detailType.Equals(typeof(VelviTix.Exceptions.AIT2OfflineModusException).FullName))
                 {
-                    Close();
+                    CloseIfCurrent(remoteService);
                     InitServiceClient();
                     throw new VelviTix.Exceptions.AIT2OfflineModusException("Operation is Offline.", fe);
                 }
                 if (detailType != null && detailType.Equals(typeof(VelviTix.Exceptions.AIT2LostWCFRemoteException).FullName))
                 {
-                    Close();
+                    CloseIfCurrent(remoteService);
                     InitServiceClient();
                     throw new SellaNia.Exceptions.AIT2RemoteLostWCFRemoteException("Im Remotedataservice ist eine AIT2LostWCFRemoteException aufgetreten.", fe);
                 }
-                Close();
+                CloseIfCurrent(remoteService);
                 InitServiceClient();
                 throw fe;
             }
             catch (ServerTooBusyException e)
             {
-                Close();
+                CloseIfCurrent(remoteService);
                 InitServiceClient();
                 throw new SellaNia.Exceptions.AIT2DataServiceConfigurationException("", e);
             }
             catch (CommunicationException e)
             {
-                Close();
+                CloseIfCurrent(remoteService);
                 InitServiceClient();
                 if (this._useLostConnectionHandler)
                 {
@@ -184,7 +196,7 @@ namespace SellaNia.Service.v4
             }
             catch (WebException e)
             {
-                Close();
+                CloseIfCurrent(remoteService);
                 InitServiceClient();
                 if (this._useLostConnectionHandler)
                 { 
@@ -194,7 +206,7 @@ namespace SellaNia.Service.v4
             }
             catch (TimeoutException e)
             {
-                Close();
+                CloseIfCurrent(remoteService);
                 InitServiceClient();
                 if (this._useLostConnectionHandler)
                 { 
@@ -204,7 +216,7 @@ namespace SellaNia.Service.v4
             }
             catch (XmlException e)
             {
-                Close();
+                CloseIfCurrent(remoteService);
                 InitServiceClient();
                 throw new SellaNia.Exceptions.AIT2DataServiceConfigurationException("", e);
             }
@@ -310,6 +322,21 @@ namespace SellaNia.Service.v4
                     // Cleared in every case, so the next InitServiceClient always builds a new
                     // channel.
                     this._remoteService = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Closes the channel only if it is still the one that failed, so a channel already
+        /// rebuilt by another thread stays open.
+        /// </summary>
+        private void CloseIfCurrent(VelviTix.Service.v4.IAIT2InventurLightServiceQuery failed)
+        {
+            lock (_lock)
+            {
+                if (failed == null || this._remoteService == failed)
+                {
+                    Close();
                 }
             }
         }
