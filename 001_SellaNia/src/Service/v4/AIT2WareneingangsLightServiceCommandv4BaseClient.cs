@@ -51,7 +51,13 @@ namespace SellaNia.Service.v4
                 {
                     this._statusHolder.EnsureConnected();
                 }
-                ((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand)this._remoteService).CreateWareneingang(wareneingang);
+                VelviTix.Service.v4.IAIT2WareneingangsLightServiceCommand remoteService;
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    remoteService = this._remoteService;
+                }
+                ((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand)remoteService).CreateWareneingang(wareneingang);
             }
             catch (FaultException <VelviTix.Exceptions.AIT2CouldNotWriteToDataStoreException> ex)
             {
