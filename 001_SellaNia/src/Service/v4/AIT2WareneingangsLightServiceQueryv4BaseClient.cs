@@ -49,7 +49,16 @@ namespace SellaNia.Service.v4
                 {
                     this._statusHolder.EnsureConnected();
                 }
-                return this._remoteService.GetBestaetigteBestellungen();
+                VelviTix.Service.v4.IAIT2WareneingangsLightServiceQuery remoteService;
+                lock (_lock)
+                {
+                    if (this._remoteService == null)
+                    {
+                        InitServiceClient();
+                    }
+                    remoteService = this._remoteService;
+                }
+                return remoteService.GetBestaetigteBestellungen();
             }
             catch (FaultException fe)
             {
