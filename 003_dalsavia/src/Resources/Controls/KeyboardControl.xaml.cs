@@ -402,7 +402,7 @@ namespace DalsaVia.Resources.Controls
 			// The date panel is kept hidden until the control has a width, then parked off screen
 			// with a zero-length translate and shown, so it never flashes over the quantity panel;
 			// CollapseDateInput keeps it hidden.
-			if (!DatumGrid.IsVisible && SwipeGrid.Width >= 0 && !CollapseDateInput)
+			if (!DatumGrid.IsVisible && SwipeGrid.Width > 0 && !CollapseDateInput)
 			{
 				DatumGrid.TranslateTo(SwipeGrid.Width + SWIPE_OFFSET, 0, 0);
 				DatumGrid.IsVisible = true;
