@@ -111,7 +111,7 @@ namespace DalsaVia.Services.Impl
         {
             if (_isUpdating)
             {
-                await _load;
+                await (_load ?? Task.CompletedTask);
             }
             return _lastUpdateSuccessful;
         }
@@ -142,7 +142,6 @@ namespace DalsaVia.Services.Impl
                 {
                     if (_isUpdating == false)
                     {
-                        _isUpdating = true;
                         // All RemoteExceptions are caught inside the task, so awaiting _load does
                         // not throw them. Success or failure is recorded only in the state fields.
                         _load = Task.Factory.StartNew(() =>
@@ -151,13 +150,14 @@ namespace DalsaVia.Services.Impl
                             {
                                 ExceptionHandler.WrapInRemoteExceptionWithUserMsg("beim Abfragen des Sortiments").Execute(() =>
                                 {
-                                    _sortiment = new Dictionary<int, AIT2LagerstaendeLightPocoV2>();
+                                    var sortiment = new Dictionary<int, AIT2LagerstaendeLightPocoV2>();
                                     foreach (AIT2LagerstaendeLightPocoV2 d in _artikelLightServiceQuery.GetSortimentWithDetailedLagerstand())
                                     {
                                         // A duplicate ArtikelTypNr in the server result makes Add
                                         // throw.
-                                        _sortiment.Add(d.ArtikelTypNr, d);
+                                        sortiment.Add(d.ArtikelTypNr, d);
                                     }
+                                    _sortiment = sortiment;
                                     _lastUpdateSuccessfulSet = true;
                                     _lastUpdateSuccessful = true;
                                     LastSuccessfulUpdate = DateTime.Now;
@@ -172,6 +172,7 @@ namespace DalsaVia.Services.Impl
                                 LastException = ex;
                             }
                         });
+                        _isUpdating = true;
                         await _load;
                         // The flag is cleared only after the task has finished, so callers that
                         // saw it set can still await a valid _load.
@@ -182,7 +183,11 @@ namespace DalsaVia.Services.Impl
             }
             else
             {
-                await _load;
+                Task load = _load;
+                if (load != null)
+                {
+                    await load;
+                }
             }
         }
 
@@ -194,7 +199,7 @@ namespace DalsaVia.Services.Impl
         {
             if (_isUpdating)
             {
-                await _load;
+                await (_load ?? Task.CompletedTask);
             }
             _sortiment = new Dictionary<int, AIT2LagerstaendeLightPocoV2>();
             _lastUpdateSuccessful = false;
