@@ -92,7 +92,7 @@ namespace DalsaVia.Services.Impl
         {
             if (_isUpdating)
             {
-                await _load;
+                await (_load ?? Task.CompletedTask);
             }
             return _lastUpdateSuccessful;
         }
@@ -107,7 +107,6 @@ namespace DalsaVia.Services.Impl
                     // this one was waiting.
                     if (!_isUpdating)
                     {
-                        _isUpdating = true;
                         _load = Task.Factory.StartNew(() =>
                         {
                             try
@@ -134,6 +133,7 @@ namespace DalsaVia.Services.Impl
                                 LastException = ex;
                             }
                         });
+                        _isUpdating = true;
 
                         await _load;
                         // Cleared only after the load finished; from here on a new call starts a
@@ -145,7 +145,9 @@ namespace DalsaVia.Services.Impl
             }
             else
             {
-                await _load;
+                var load = _load;
+                if (load != null)
+                    await load;
             }
         }
 
@@ -157,7 +159,7 @@ namespace DalsaVia.Services.Impl
         {
             if (_isUpdating)
             {
-                await _load;
+                await (_load ?? Task.CompletedTask);
             }
 
             _sortiment = new List<AIT2ArtikelLightPocoV3>();
