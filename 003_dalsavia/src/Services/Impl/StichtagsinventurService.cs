@@ -232,7 +232,7 @@ namespace DalsaVia.Services.Impl
             }
 
             // The server is queried with the session start converted to UTC.
-            DateTime invStart = CurrentSession.Started.DateTime.ToUniversalTime();
+            DateTime invStart = CurrentSession.Started.UtcDateTime;
 
             return await Task.Factory.StartNew(() =>
             {
