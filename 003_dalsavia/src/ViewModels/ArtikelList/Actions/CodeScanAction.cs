@@ -168,6 +168,8 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                         {
                             posOld.Artikel = _result.Artikel;
                             posOld.UpdateTimestamp();
+                            _mengeBefore = posOld.Menge;
+                            _mengeSetBefore = posOld.IsMengeSet2;
                             // Changing the current position can change whether scan info is shown,
                             // so the flag is saved and set back.
                             bool isShowingScanInfo = VM.IsShowingScanInfo;
@@ -224,6 +226,8 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                                 break;
 
                             case CustomActionResult.ChangedToPosition:
+                                _mengeBefore = VM.CurrentPosition.Menge;
+                                _mengeSetBefore = VM.CurrentPosition.IsMengeSet2;
                                 _entryAddedOrChanged = AddCode();
                                 await CheckCode();
                                 break;
