@@ -19,6 +19,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
         private readonly int _monat;
         private string _eingabeBefore;
         private int? _monatBefore;
+        private bool _missingBefore;
         #endregion
 
         #region EXECUTION
@@ -30,6 +31,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             }
             _monatBefore = VM.CurrentPosition.VerfalldatumMonat;
             _eingabeBefore = VM.CurrentPosition.VerfalldatumEingabe;
+            _missingBefore = VM.IsVerfalldatumMissing;
             VM.KeyboardMode = 1;
             VM.CurrentPosition.VerfalldatumMonat = _monat;
             VM.CurrentPosition.VerfalldatumEingabe = "";
@@ -50,6 +52,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             VM.CurrentPosition.VerfalldatumEingabe = _eingabeBefore;
             VM.IsEnteringVerfalldatum = !string.IsNullOrEmpty(_eingabeBefore);
             VM.SelectedMonth = _monatBefore ?? 0;
+            VM.IsVerfalldatumMissing = _missingBefore;
         }
 
         public override bool SameAction(IUndoableAction otherAction)
