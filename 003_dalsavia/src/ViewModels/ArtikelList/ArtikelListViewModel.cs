@@ -1445,6 +1445,7 @@ namespace DalsaVia.ViewModels.ArtikelList
             if (entity == null)
             {
                 entity = ArtikelMapper.ToEntity(artikel);
+                realm.Write(() => entity = realm.Add(entity, true));
             }
             else
             {
