@@ -625,6 +625,7 @@ namespace DalsaVia.ViewModels.ArtikelList
                 // Article notes are joined one per line; no notes gives null, which HasAnyNotiz
                 // treats as empty.
                 this.Artikelnotiz = this.Artikel.Notizen == null ? null : string.Join("\n", this.Artikel.Notizen);
+                this.RaisePropertyChanged(nameof(this.HasAnyNotiz));
             }
         }
 
@@ -639,6 +640,7 @@ namespace DalsaVia.ViewModels.ArtikelList
             // A new collection, so scans added to the clone do not appear on the original; the
             // ScanViewModel items are still shared.
             clone.ScannedCodes = new ObservableCollection<ScanViewModel>(clone.ScannedCodes);
+            clone.ScannedCodes.CollectionChanged += clone.ScannedCodes_CollectionChanged;
             return clone;
         }
     }
