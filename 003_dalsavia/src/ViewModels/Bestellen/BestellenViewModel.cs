@@ -108,9 +108,9 @@ namespace DalsaVia.ViewModels.Bestellen
         {
             get
             {
-                // Confirm needs a changed quantity and an article type number.
+                // Confirm needs a changed quantity, an article type number and a PZN.
                 if (CurrentBestellMengeModified)
-                    return Artikel.ArtikelTypNr != null;
+                    return Artikel.ArtikelTypNr != null && Artikel.PZN.HasValue;
                 else
                     return false;
             }
