@@ -150,6 +150,8 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 
 	private bool _cleanedUp;
 
+	protected bool IsDestroyed { get; private set; }
+
 	private string _title;
 
 	private bool _firstAppearance = true;
@@ -869,6 +871,7 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 
 	public virtual void Destroy()
 	{
+		IsDestroyed = true;
 	}
 
 	protected bool CanExecuteBase()
@@ -1156,10 +1159,14 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 		if (CanShowWifiStatus)
 		{
 			UpdateWifiStatus();
-			// Returning true keeps the timer repeating every 5 seconds. OnAppearing calls Load
+			// The timer repeats every 5 seconds until Destroy runs. OnAppearing calls Load
 			// only on the first appearance of an instance.
 			Device.StartTimer(TimeSpan.FromSeconds(5.0), delegate
 			{
+				if (IsDestroyed)
+				{
+					return false;
+				}
 				UpdateWifiStatus();
 				return true;
 			});
