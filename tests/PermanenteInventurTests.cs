@@ -53,11 +53,15 @@ namespace DalsaVia.Tests
             using var run = new AppRun();
             WifiTests.SetUp(run);
             run.Do("tap Permanente Inventur", "tap PI-SW bis", "tap SW");
+            // Sollbestand per location: each article shows its own stock at SW, Ibuprofen 8 and then Paracetamol 5.
+            run.Do("tap Menü", "tap Einstellungen", "enter Sollbestand pro Lager anzeigen", "tap Bestätigen");
+            Assert.Contains("Soll 8", run.Device.WaitFor("Soll 8"));
             // A code of an article not on the list: the page's message, nothing counted.
             Assert.Contains("Tetanus-Impfstoff Fertigspritze 1 St ist nicht in der aktuellen Erfassungsliste.", run.Do("scan 9001234005053"));
             Assert.Contains("Pkg 0", run.Do("tap Weiter"));
             Tap(run, "6");
             run.Do("tap OK");
+            Assert.Contains("Soll 5", run.Device.WaitFor("Soll 5", 5));
             Assert.Contains("1 vollständig gezählter Artikel gespeichert und 1 unvollständig gezählter Artikel verworfen.", run.Do("tap Bestätigen"));
             run.Do("tap Übernehmen");
             StartMenu(run);

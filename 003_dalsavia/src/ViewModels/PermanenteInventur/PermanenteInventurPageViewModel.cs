@@ -131,9 +131,12 @@ namespace DalsaVia.ViewModels.PermanenteInventur
 
                 // Stock figures for the current position's article are loaded after the next
                 // article is chosen; if SelectNextArtikel has not set CurrentPosition by then,
-                // this throws.
-                var tmpStand = await _lagerstandService.GetDetailedLagerstand(this.CurrentPosition.Artikel.ArtikelTypNr.Value);
-                this._lagerstaende = tmpStand;
+                // nothing is loaded here.
+                if (this.CurrentPosition != null)
+                {
+                    var tmpStand = await _lagerstandService.GetDetailedLagerstand(this.CurrentPosition.Artikel.ArtikelTypNr.Value);
+                    this._lagerstaende = tmpStand;
+                }
                 this.ConfirmCommand.ChangeCanExecute();
             });
 
@@ -568,6 +571,9 @@ namespace DalsaVia.ViewModels.PermanenteInventur
                         SelectedLagerort = CurrentPosition.LagerortVM;
                     }
 
+                    if (CurrentPosition != null)
+                        LoadLagerstaende(CurrentPosition);
+
                     RaisePropertyChanged(nameof(CanSubmitPosition));
                     ConfirmCommand.ChangeCanExecute();
                     RaisePropertyChanged( "IsZaehlungVollstaendig" );
@@ -579,6 +585,23 @@ namespace DalsaVia.ViewModels.PermanenteInventur
                 case nameof(IsProcessingScan):
                     ConfirmCommand.ChangeCanExecute();
                     break;
+            }
+        }
+
+        private async void LoadLagerstaende(ArtikelPositionViewModel position)
+        {
+            try
+            {
+                var tmpStand = await _lagerstandService.GetDetailedLagerstand(position.Artikel.ArtikelTypNr.Value);
+                if (position == CurrentPosition)
+                {
+                    _lagerstaende = tmpStand;
+                    RaisePropertyChanged(nameof(ArtikelMengeSoll));
+                }
+            }
+            catch (RemoteException ex)
+            {
+                _logger.LogError(ex, "Fehler beim Abfragen des Lagerstands");
             }
         }
 
@@ -644,7 +667,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
             {
                 // Open positions remain at other locations, so the picker opens; when everything
                 // is counted, only the completion state is refreshed.
-                if (Positionen.Count != AvailablePositionen.Count)
+                if (!IsZaehlungVollstaendig)
                 {
                     await NavigateToLagerauswahl();
                 }
