@@ -140,7 +140,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
 
         public override int? ArtikelMengeExtern => 0;
 
-        public override int? ArtikelMengeIst => CurrentPosition.Menge;
+        public override int? ArtikelMengeIst => CurrentPosition?.Menge;
 
         public override int? ArtikelMengeSoll
         {
@@ -624,7 +624,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
             UpdateLagerorte(distinctLocations);
 
             Positionen = new ObservableCollection<ArtikelPositionViewModel>();
-            var foundArtikels = nachraeumListeService.CurrentSession.NachraeumPositionen.Where(p => p.IsUebernommen).Select(p => new ArtikelPositionViewModel(p));
+            var foundArtikels = nachraeumListeService.CurrentSession.NachraeumPositionen.Where(p => p.IsUebernommen).Select(p => new ArtikelPositionViewModel(p)).ToList();
             Positionen.AddRange(foundArtikels);
             _artikel = nachraeumListeService.CurrentSession.NachraeumPositionen.Select(p => p.Artikel).Distinct().ToList();
 
