@@ -191,7 +191,7 @@ namespace DalsaVia.ViewModels.Umlagerung
         public int? NewVorratsLagerAmount => SelectedUmlagerungsOrt != null ? SelectedUmlagerungsOrt.IsVorratsLager ?
                        CurrentPosition?.Menge == VorratsLagerAmount ?
                             CurrentPosition?.Menge
-                            : (VorratsLagerAmount - CurrentPosition?.Menge > CurrentPosition?.VerkaufsLagerKapazitaet) ?
+                            : (CurrentPosition?.Menge < VorratsLagerAmount && VorratsLagerAmount - CurrentPosition?.Menge + VerkaufsLagerAmount > CurrentPosition?.VerkaufsLagerKapazitaet) ?
                                 CurrentPosition?.Artikel.Lagerstand - CurrentPosition?.VerkaufsLagerKapazitaet
                                 : CurrentPosition?.Menge
                         : SelectedUmlagerungsOrt.IsVorratsLager ?
