@@ -200,8 +200,14 @@ namespace DalsaVia.Droid
             await Task.Factory.StartNew(() =>
             {
                 wifiManager = GetWifiManager();
-                context.RegisterReceiver(new WifiReceiver(wifiManager, taskCompletionSource), new IntentFilter(WifiManager.ScanResultsAvailableAction));
-                wifiManager.StartScan();
+                var receiver = new WifiReceiver(wifiManager, taskCompletionSource);
+                context.RegisterReceiver(receiver, new IntentFilter(WifiManager.ScanResultsAvailableAction));
+                if (!wifiManager.StartScan())
+                {
+                    // No broadcast follows a refused scan, so the cached results are used instead.
+                    try { context.UnregisterReceiver(receiver); } catch (Java.Lang.IllegalArgumentException) { }
+                    taskCompletionSource.TrySetResult(wifiManager.ScanResults);
+                }
             });
             var results = await taskCompletionSource.Task;
 

@@ -61,7 +61,7 @@ namespace Android.Content
             lock (Receivers)
             {
                 if (Receivers.RemoveAll(r => r.Receiver == receiver) == 0)
-                    throw new ArgumentException("Receiver not registered: " + receiver);
+                    throw new Java.Lang.IllegalArgumentException("Receiver not registered: " + receiver);
             }
         }
 

@@ -1,5 +1,6 @@
-// Stands in for the Java peer types of Mono.Android (Java.Lang.Object, Throwable, Exception, Enum,
-// Java.Util.BitSet, Java.IO.File): plain managed objects, as this host runs no Java VM.
+// Stands in for the Java peer types of Mono.Android (Java.Lang.Object, Throwable, Exception,
+// IllegalArgumentException, Enum, Java.Util.BitSet, Java.IO.File): plain managed objects, as this
+// host runs no Java VM.
 using System;
 using System.Collections.Generic;
 using Android.Runtime;
@@ -88,6 +89,13 @@ namespace Java.Lang
         }
 
         protected Exception(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+    }
+
+    public class IllegalArgumentException : Exception
+    {
+        public IllegalArgumentException(string message) : base(message)
         {
         }
     }
