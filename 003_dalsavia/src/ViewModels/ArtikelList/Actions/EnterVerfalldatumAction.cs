@@ -24,6 +24,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
         private string _eingabeVorher;
         private int? _verfalldatumMonatVorher;
         private int? _verfalldatumJahrVorher;
+        private bool _isVerfalldatumMissingVorher;
         #endregion
 
         #region COMMAND EXECUTION
@@ -116,6 +117,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                 _eingabeVorher = VM.CurrentPosition.VerfalldatumEingabe;
                 _verfalldatumMonatVorher = VM.CurrentPosition.VerfalldatumMonat;
                 _verfalldatumJahrVorher = VM.CurrentPosition.VerfalldatumJahr;
+                _isVerfalldatumMissingVorher = VM.IsVerfalldatumMissing;
                 VM.IsEnteringVerfalldatum = true;
                 // A complete entry clears the typed buffer; the month and year are stored instead.
                 VM.CurrentPosition.VerfalldatumEingabe = eingabe.Length == 4 ? "" : eingabe;
@@ -155,6 +157,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             VM.CurrentPosition.VerfalldatumJahr = _verfalldatumJahrVorher;
             VM.SelectedMonth = _verfalldatumMonatVorher ?? 0;
             VM.SelectedYear = VM.Years.FirstOrDefault(y => y == _verfalldatumJahrVorher);
+            VM.IsVerfalldatumMissing = _isVerfalldatumMissingVorher;
         }
         #endregion
     }

@@ -20,6 +20,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
         private readonly int _jahr;
         private string _eingabeBefore;
         private int? _jahrBefore;
+        private bool _missingBefore;
         #endregion
 
         #region EXECUTION
@@ -35,6 +36,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             }
             _jahrBefore = VM.CurrentPosition.VerfalldatumJahr;
             _eingabeBefore = VM.CurrentPosition.VerfalldatumEingabe;
+            _missingBefore = VM.IsVerfalldatumMissing;
             VM.KeyboardMode = 1;
             VM.CurrentPosition.VerfalldatumJahr = _jahr;
             VM.CurrentPosition.VerfalldatumEingabe = "";
@@ -55,6 +57,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             VM.CurrentPosition.VerfalldatumEingabe = _eingabeBefore;
             VM.IsEnteringVerfalldatum = !string.IsNullOrEmpty(_eingabeBefore);
             VM.SelectedYear = VM.Years.SingleOrDefault(y => y == _jahrBefore);
+            VM.IsVerfalldatumMissing = _missingBefore;
         }
 
         public override bool SameAction(IUndoableAction otherAction)
