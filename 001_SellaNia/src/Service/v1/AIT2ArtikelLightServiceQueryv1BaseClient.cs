@@ -44,7 +44,7 @@ namespace SellaNia.Service.v1
                 {
                     _statusHolder.EnsureConnected();
                 }
-                return _remoteService.GetSortiment();
+                return RemoteService.GetSortiment();
             }
             catch (FaultException ex)
             {
@@ -132,7 +132,7 @@ namespace SellaNia.Service.v1
                 {
                     _statusHolder.EnsureConnected();
                 }
-                return _remoteService.GetLagerstand(artikelTypNr);
+                return RemoteService.GetLagerstand(artikelTypNr);
             }
             catch (FaultException ex)
             {
@@ -209,9 +209,25 @@ namespace SellaNia.Service.v1
 
         /// <summary>
         /// This lock guards _remoteService between InitServiceClient and Close. The service calls
-        /// themselves read the field without the lock.
+        /// read the field through RemoteService, under the lock.
         /// </summary>
         readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2ArtikelLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         /// <summary>
         /// The channel is created eagerly here, so a bad uri fails at construction.
         /// _useClientCreationErrorHandler is stored but is never read in this class.

@@ -36,7 +36,7 @@ namespace SellaNia.Service.v1
                 {
                     _statusHolder.EnsureConnected();
                 }
-                _remoteService.CreateWareneingang(wareneingang);
+                RemoteService.CreateWareneingang(wareneingang);
             }
             catch (FaultException<AIT2CouldNotWriteWareneingangToDataStoreException> ex)
             {
@@ -133,6 +133,22 @@ namespace SellaNia.Service.v1
         /// This lock serialises channel creation and teardown only.
         /// </summary>
         readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2WareneingangsLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         protected AIT2WareneingangsLightServiceCommandv1BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
         {
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

@@ -39,7 +39,7 @@ namespace SellaNia.Service.v1
                 {
                     _statusHolder.EnsureConnected();
                 }
-                return _remoteService.GetBestaetigteBestellungen();
+                return RemoteService.GetBestaetigteBestellungen();
             }
             catch (FaultException ex)
             {
@@ -121,6 +121,22 @@ namespace SellaNia.Service.v1
         }
 
         readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2WareneingangsLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         protected AIT2WareneingangsLightServiceQueryv1BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
         {
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

@@ -22,6 +22,22 @@ namespace SellaNia.Service.v2 {
         private readonly string _serviceAddress;
         private readonly string _uri;
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2ArtikelLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         private readonly bool _useClientCreationErrorHandler;
         private readonly bool _useLostConnectionHandler;
         private IStatusHolder _statusHolder;
@@ -41,7 +57,7 @@ namespace SellaNia.Service.v2 {
         public List<AIT2ArtikelLightPoco> FindByStrichcode(AIT2StrichcodeLightPoco strichcode) {
             try {
                 _statusHolder?.EnsureConnected();
-                return _remoteService.FindByStrichcode(strichcode);
+                return RemoteService.FindByStrichcode(strichcode);
             } catch (FaultException fe) {
                 // Only faults that carry an ExceptionDetail have a type name. Typed or plain
                 // faults leave this null and go to the generic rethrow below.
@@ -116,7 +132,7 @@ namespace SellaNia.Service.v2 {
         public List<AIT2ArtikelLightPoco> GetSortiment() {
             try {
                 _statusHolder?.EnsureConnected();
-                return _remoteService.GetSortiment();
+                return RemoteService.GetSortiment();
             } catch (FaultException fe) {
                 string typeName = (fe as FaultException<ExceptionDetail>)?.Detail?.Type;
                 if (typeName != null && typeName.Equals(typeof(AIT2OfflineModusException).FullName)) {
@@ -179,7 +195,7 @@ namespace SellaNia.Service.v2 {
         public int? GetLagerstand(int artikelTypNr) {
             try {
                 _statusHolder?.EnsureConnected();
-                return _remoteService.GetLagerstand(artikelTypNr);
+                return RemoteService.GetLagerstand(artikelTypNr);
             } catch (FaultException fe) {
                 string typeName = (fe as FaultException<ExceptionDetail>)?.Detail?.Type;
                 if (typeName != null && typeName.Equals(typeof(AIT2OfflineModusException).FullName)) {

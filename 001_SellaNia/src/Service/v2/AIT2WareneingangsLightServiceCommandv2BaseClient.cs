@@ -20,6 +20,22 @@ namespace SellaNia.Service.v2 {
         private readonly string _serviceAddress;
         private readonly string _uri;
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v2.IAIT2WareneingangsLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         private readonly bool _useClientCreationErrorHandler;
         private readonly bool _useLostConnectionHandler;
         private IStatusHolder _statusHolder;
@@ -35,7 +51,7 @@ namespace SellaNia.Service.v2 {
         public void CreateWareneingang(AIT2WareneingangLightPoco wareneingang) {
             try {
                 _statusHolder?.EnsureConnected();
-                _remoteService.CreateWareneingang(wareneingang);
+                RemoteService.CreateWareneingang(wareneingang);
             } catch (FaultException<AIT2CouldNotWriteWareneingangToDataStoreException> fexCwwetds) {
                 // The exception object travels as fault detail. Throwing it here gives callers the
                 // server-side exception type directly.

@@ -20,6 +20,22 @@ namespace SellaNia.Service.v2 {
         private readonly string _serviceAddress;
         private readonly string _uri;
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2WareneingangsLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         private readonly bool _useClientCreationErrorHandler;
         private readonly bool _useLostConnectionHandler;
         private IStatusHolder _statusHolder;
@@ -34,7 +50,7 @@ namespace SellaNia.Service.v2 {
         public BestaetigteBestellungenV2 GetBestaetigteBestellungen() {
             try {
                 _statusHolder?.EnsureConnected();
-                return _remoteService.GetBestaetigteBestellungen();
+                return RemoteService.GetBestaetigteBestellungen();
             } catch (FaultException fe) {
                 // Null unless the fault carries an ExceptionDetail, in which case the generic
                 // rethrow below applies.

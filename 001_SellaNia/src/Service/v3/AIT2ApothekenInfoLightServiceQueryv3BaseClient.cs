@@ -33,7 +33,7 @@ namespace SellaNia.Service.v3
                     _statusHolder.EnsureConnected();
                 }
 
-                return _remoteService.GetGeneralInfo();
+                return RemoteService.GetGeneralInfo();
             }
             catch (FaultException faultException)
             {
@@ -129,6 +129,22 @@ namespace SellaNia.Service.v3
         }
 
         readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2ApothekenInfoLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         protected AIT2ApothekenInfoLightServiceQueryv3BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
         {
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

@@ -35,7 +35,7 @@ namespace SellaNia.Service.v3
                 }
 
                 // The barcode lookup is invoked through the v2 contract view of the same channel.
-                return ((VelviTix.Service.v2.IAIT2ArtikelLightServiceQuery) _remoteService).FindByStrichcode(strichcode);
+                return ((VelviTix.Service.v2.IAIT2ArtikelLightServiceQuery) RemoteService).FindByStrichcode(strichcode);
             }
             catch (FaultException faultException)
             {
@@ -127,7 +127,7 @@ namespace SellaNia.Service.v3
                 }
 
                 // The assortment and stock level calls go through the v1 contract view.
-                return ((VelviTix.Service.v1.IAIT2ArtikelLightServiceQuery) _remoteService).GetSortiment();
+                return ((VelviTix.Service.v1.IAIT2ArtikelLightServiceQuery) RemoteService).GetSortiment();
             }
             catch (FaultException faultException)
             {
@@ -216,7 +216,7 @@ namespace SellaNia.Service.v3
                     _statusHolder.EnsureConnected();
                 }
 
-                return ((VelviTix.Service.v1.IAIT2ArtikelLightServiceQuery) _remoteService).GetLagerstand(artikelTypNr);
+                return ((VelviTix.Service.v1.IAIT2ArtikelLightServiceQuery) RemoteService).GetLagerstand(artikelTypNr);
             }
             catch (FaultException faultException)
             {
@@ -302,6 +302,22 @@ namespace SellaNia.Service.v3
         }
 
         readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2ArtikelLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         protected AIT2ArtikelLightServiceQueryv3BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
         {
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

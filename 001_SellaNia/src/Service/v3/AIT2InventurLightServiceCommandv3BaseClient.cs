@@ -32,7 +32,7 @@ namespace SellaNia.Service.v3
                     _statusHolder.EnsureConnected();
                 }
 
-                _remoteService.SubmitStichtagsinventurliste(inventur);
+                RemoteService.SubmitStichtagsinventurliste(inventur);
             }
             catch (FaultException<AIT2CouldNotWriteToDataStoreException> detailException)
             {
@@ -137,6 +137,22 @@ namespace SellaNia.Service.v3
         }
 
         readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2InventurLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         protected AIT2InventurLightServiceCommandv3BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
         {
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

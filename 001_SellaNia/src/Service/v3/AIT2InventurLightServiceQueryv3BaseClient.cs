@@ -37,7 +37,7 @@ namespace SellaNia.Service.v3
         {
           _statusHolder.EnsureConnected();
         }
-        return _remoteService.GetInvGebuchtFor(artikelTypNr, utcInventurStart);
+        return RemoteService.GetInvGebuchtFor(artikelTypNr, utcInventurStart);
       }
       catch(FaultException f)
       {
@@ -125,6 +125,22 @@ namespace SellaNia.Service.v3
     {
     }
     private readonly object _lock = new object();
+
+    /// <summary>
+    /// The channel, read under the lock and rebuilt first when a failed call on another thread
+    /// has just closed it.
+    /// </summary>
+    private IAIT2InventurLightServiceQuery RemoteService
+    {
+        get
+        {
+            lock (_lock)
+            {
+                InitServiceClient();
+                return _remoteService;
+            }
+        }
+    }
     /// <summary>
     /// Builds the channel immediately, so a malformed address fails during construction rather than
     /// on first use.

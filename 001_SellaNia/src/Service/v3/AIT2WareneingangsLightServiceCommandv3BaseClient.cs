@@ -38,7 +38,7 @@ namespace SellaNia.Service.v3
         {
           _statusHolder.EnsureConnected();
         }
-        _remoteService.CreateWareneingang(wareneingang);
+        RemoteService.CreateWareneingang(wareneingang);
       }
       catch(FaultException<AIT2CouldNotWriteToDataStoreException> f)
       {
@@ -135,6 +135,22 @@ namespace SellaNia.Service.v3
     {
     }
     private readonly object _lock = new object();
+
+    /// <summary>
+    /// The channel, read under the lock and rebuilt first when a failed call on another thread
+    /// has just closed it.
+    /// </summary>
+    private IAIT2WareneingangsLightServiceCommand RemoteService
+    {
+        get
+        {
+            lock (_lock)
+            {
+                InitServiceClient();
+                return _remoteService;
+            }
+        }
+    }
     protected AIT2WareneingangsLightServiceCommandv3BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
     {
       _useClientCreationErrorHandler = useClientCreationErrorHandler;

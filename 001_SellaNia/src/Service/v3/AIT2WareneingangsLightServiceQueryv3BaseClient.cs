@@ -39,7 +39,7 @@ namespace SellaNia.Service.v3
         }
         // The v3 channel is cast to the v2 contract, which only works when the v3 contract
         // includes the v2 operation.
-        return ((VelviTix.Service.v2.IAIT2WareneingangsLightServiceQuery)_remoteService).GetBestaetigteBestellungen();
+        return ((VelviTix.Service.v2.IAIT2WareneingangsLightServiceQuery)RemoteService).GetBestaetigteBestellungen();
       }
       catch(FaultException f)
       {
@@ -122,6 +122,22 @@ namespace SellaNia.Service.v3
     {
     }
     private readonly object _lock = new object();
+
+    /// <summary>
+    /// The channel, read under the lock and rebuilt first when a failed call on another thread
+    /// has just closed it.
+    /// </summary>
+    private IAIT2WareneingangsLightServiceQuery RemoteService
+    {
+        get
+        {
+            lock (_lock)
+            {
+                InitServiceClient();
+                return _remoteService;
+            }
+        }
+    }
     protected AIT2WareneingangsLightServiceQueryv3BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
     {
       _useClientCreationErrorHandler = useClientCreationErrorHandler;

@@ -39,7 +39,7 @@ namespace SellaNia.Service.v4
                 }
                 // The cast to the v3 interface selects the inherited operation; the channel itself
                 // is always created for the v4 contract in InitServiceClient.
-                return ((VelviTix.Service.v3.IAIT2ApothekenInfoLightServiceQuery)_remoteService).GetGeneralInfo();
+                return ((VelviTix.Service.v3.IAIT2ApothekenInfoLightServiceQuery)RemoteService).GetGeneralInfo();
             }
             catch (FaultException f)
             {
@@ -136,6 +136,22 @@ namespace SellaNia.Service.v4
         #endregion
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v4.IAIT2ApothekenInfoLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         #region basic
 
         protected AIT2ApothekenInfoLightServiceQueryv4BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)

@@ -43,7 +43,7 @@ namespace SellaNia.Service.v4
                 }
                 // The cast selects the operation as inherited from v2. The channel is always the
                 // v4 contract.
-                return ((VelviTix.Service.v2.IAIT2ArtikelLightServiceQuery)_remoteService).FindByStrichcode(strichcode);
+                return ((VelviTix.Service.v2.IAIT2ArtikelLightServiceQuery)RemoteService).FindByStrichcode(strichcode);
             }
             catch (FaultException f)
             {
@@ -129,7 +129,7 @@ namespace SellaNia.Service.v4
                 {
                     _statusHolder.EnsureConnected();
                 }
-                return ((VelviTix.Service.v1.IAIT2ArtikelLightServiceQuery)_remoteService).GetSortiment();
+                return ((VelviTix.Service.v1.IAIT2ArtikelLightServiceQuery)RemoteService).GetSortiment();
             }
             catch (FaultException f)
             {
@@ -210,7 +210,7 @@ namespace SellaNia.Service.v4
                 {
                     _statusHolder.EnsureConnected();
                 }
-                return ((VelviTix.Service.v1.IAIT2ArtikelLightServiceQuery)_remoteService).GetLagerstand(artikelTypNr);
+                return ((VelviTix.Service.v1.IAIT2ArtikelLightServiceQuery)RemoteService).GetLagerstand(artikelTypNr);
             }
             catch (FaultException f)
             {
@@ -296,6 +296,22 @@ namespace SellaNia.Service.v4
         #endregion
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v4.IAIT2ArtikelLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         #region basic
 
         protected AIT2ArtikelLightServiceQueryv4BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)

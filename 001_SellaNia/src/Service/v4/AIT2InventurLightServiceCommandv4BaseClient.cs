@@ -40,7 +40,7 @@ namespace SellaNia.Service.v4
                 {
                     _statusHolder.EnsureConnected();
                 }
-                _remoteService.SubmitPermInventurliste(liste);
+                RemoteService.SubmitPermInventurliste(liste);
             }
             catch (FaultException f)
             {
@@ -125,7 +125,7 @@ namespace SellaNia.Service.v4
                 {
                     _statusHolder.EnsureConnected();
                 }
-                ((VelviTix.Service.v3.IAIT2InventurLightServiceCommand)_remoteService).SubmitStichtagsinventurliste(inventur);
+                ((VelviTix.Service.v3.IAIT2InventurLightServiceCommand)RemoteService).SubmitStichtagsinventurliste(inventur);
             }
             catch (FaultException<AIT2CouldNotWriteToDataStoreException> de)
             {
@@ -225,6 +225,22 @@ namespace SellaNia.Service.v4
         #endregion
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v4.IAIT2InventurLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         #region basic
 
         protected AIT2InventurLightServiceCommandv4BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)

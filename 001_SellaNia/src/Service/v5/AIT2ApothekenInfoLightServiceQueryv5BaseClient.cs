@@ -33,7 +33,7 @@ namespace SellaNia.Service.v5
 			// Check status
 			if (_statusHolder != null) { _statusHolder.EnsureConnected(); }
 			// Invoke operation
-			return ((VelviTix.Service.v3.IAIT2ApothekenInfoLightServiceQuery)this._remoteService).GetGeneralInfo();
+			return ((VelviTix.Service.v3.IAIT2ApothekenInfoLightServiceQuery)RemoteService).GetGeneralInfo();
 		}
 		catch (FaultException e) {
 				// A fault detail's type name is compared as text with the local exception names to
@@ -94,6 +94,22 @@ namespace SellaNia.Service.v5
 	/// </summary>
 	public AIT2ApothekenInfoLightServiceQueryv5BaseClient( string uri) : this(uri, true, true, @"v5/IAIT2ApothekenInfoLightServiceQuery") {} 
 	public AIT2ApothekenInfoLightServiceQueryv5BaseClient( string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler) : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, @"v5/IAIT2ApothekenInfoLightServiceQuery") {} 	private readonly object _lock = new object();
+
+	/// <summary>
+	/// The channel, read under the lock and rebuilt first when a failed call on another thread
+	/// has just closed it.
+	/// </summary>
+	private VelviTix.Service.v5.IAIT2ApothekenInfoLightServiceQuery RemoteService
+	{
+		get
+		{
+			lock (_lock)
+			{
+				InitServiceClient();
+				return _remoteService;
+			}
+		}
+	}
 	protected AIT2ApothekenInfoLightServiceQueryv5BaseClient( string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
 		{
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

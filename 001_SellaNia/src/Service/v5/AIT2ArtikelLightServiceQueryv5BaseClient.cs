@@ -68,7 +68,7 @@ namespace SellaNia.Service.v5
 			    if (_statusHolder != null)
 			        _statusHolder.EnsureConnected();
 
-				return _remoteService.FindByStrichcode(strichcode);
+				return RemoteService.FindByStrichcode(strichcode);
 			}
 			catch (FaultException exception)
 			{
@@ -164,7 +164,7 @@ namespace SellaNia.Service.v5
 			    if (_statusHolder != null)
 			        _statusHolder.EnsureConnected();
 
-				return _remoteService.GetSortiment();
+				return RemoteService.GetSortiment();
 			}
             catch (FaultException exception)
             {
@@ -248,7 +248,7 @@ namespace SellaNia.Service.v5
 			    if (_statusHolder != null)
 			        _statusHolder.EnsureConnected();
 
-				return _remoteService.GetLagerstand(artikelTypNr);
+				return RemoteService.GetLagerstand(artikelTypNr);
 			}
             catch (FaultException exception)
             {
@@ -314,6 +314,22 @@ namespace SellaNia.Service.v5
         /// Lock-Object to prevent concurrent WCFClient-(re)creations.
         /// </summary>
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2ArtikelLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
         /// <summary>
         /// Constructor accepting clientremote-uri and -serviceaddress to construct ServiceClient to access remote service.

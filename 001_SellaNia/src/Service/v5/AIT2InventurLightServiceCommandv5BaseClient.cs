@@ -68,7 +68,7 @@ namespace SellaNia.Service.v5
 			    if (_statusHolder != null)
 			    _statusHolder.EnsureConnected();
 
-				_remoteService.SubmitPermInventurliste(liste);
+				RemoteService.SubmitPermInventurliste(liste);
 			}
 			catch (FaultException<AIT2ElementNotFoundException> exception)
 			{
@@ -184,7 +184,7 @@ namespace SellaNia.Service.v5
 
 				// The key-date submit declares no element-not-found fault. That fault, if sent,
 				// falls into the generic path.
-				_remoteService.SubmitStichtagsinventurliste(inventur);
+				RemoteService.SubmitStichtagsinventurliste(inventur);
 			}
 			catch (FaultException<AIT2CouldNotWriteToDataStoreException> exception)
 			{
@@ -262,6 +262,22 @@ namespace SellaNia.Service.v5
         /// Lock-Object to prevent concurrent WCFClient-(re)creations.
         /// </summary>
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2InventurLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
         /// <summary>
         /// Constructor accepting clientremote-uri and -serviceaddress to construct ServiceClient to access remote service.

@@ -44,7 +44,7 @@ namespace SellaNia.Service.v5
 				{
 					_statusHolder.EnsureConnected();
 				}
-				return _remoteService.GetPermanenteInventuren();
+				return RemoteService.GetPermanenteInventuren();
 			}
 			catch (FaultException f)
 			{
@@ -129,7 +129,7 @@ namespace SellaNia.Service.v5
 				}
 				// The v5 channel is cast to the v3 contract because this operation is declared
 				// there.
-				return ((VelviTix.Service.v3.IAIT2InventurLightServiceQuery)_remoteService).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
+				return ((VelviTix.Service.v3.IAIT2InventurLightServiceQuery)RemoteService).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
 			}
 			catch (FaultException f)
 			{
@@ -210,6 +210,22 @@ namespace SellaNia.Service.v5
 		}
 
 		private readonly object _lock = new object();
+
+		/// <summary>
+		/// The channel, read under the lock and rebuilt first when a failed call on another thread
+		/// has just closed it.
+		/// </summary>
+		private VelviTix.Service.v5.IAIT2InventurLightServiceQuery RemoteService
+		{
+			get
+			{
+				lock (_lock)
+				{
+					InitServiceClient();
+					return _remoteService;
+				}
+			}
+		}
 
 		/// <summary>
 		/// Both public constructors pass the fixed relative address, which is appended to uri as

@@ -40,7 +40,7 @@ namespace SellaNia.Service.v5
 				{
 					_statusHolder.EnsureConnected();
 				}
-				((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand)_remoteService).CreateWareneingang(wareneingang);
+				((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand)RemoteService).CreateWareneingang(wareneingang);
 			}
 			catch (FaultException<AIT2CouldNotWriteToDataStoreException> f)
 			{
@@ -135,6 +135,22 @@ namespace SellaNia.Service.v5
 		}
 
 		private readonly object _lock = new object();
+
+		/// <summary>
+		/// The channel, read under the lock and rebuilt first when a failed call on another thread
+		/// has just closed it.
+		/// </summary>
+		private VelviTix.Service.v5.IAIT2WareneingangsLightServiceCommand RemoteService
+		{
+			get
+			{
+				lock (_lock)
+				{
+					InitServiceClient();
+					return _remoteService;
+				}
+			}
+		}
 
 		protected AIT2WareneingangsLightServiceCommandv5BaseClient(string uri, bool useClientCreationErrorHandler,
 			bool useLostConnectionHandler, string serviceAddress)

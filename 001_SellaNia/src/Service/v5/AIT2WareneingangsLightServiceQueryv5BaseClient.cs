@@ -40,7 +40,7 @@ namespace SellaNia.Service.v5
 					_statusHolder.EnsureConnected();
 				}
 				// This operation is declared on the v2 contract, hence the cast of the v5 channel.
-				return ((VelviTix.Service.v2.IAIT2WareneingangsLightServiceQuery)_remoteService).GetBestaetigteBestellungen();
+				return ((VelviTix.Service.v2.IAIT2WareneingangsLightServiceQuery)RemoteService).GetBestaetigteBestellungen();
 			}
 			catch (FaultException f)
 			{
@@ -123,6 +123,22 @@ namespace SellaNia.Service.v5
 		}
 
 		private readonly object _lock = new object();
+
+		/// <summary>
+		/// The channel, read under the lock and rebuilt first when a failed call on another thread
+		/// has just closed it.
+		/// </summary>
+		private VelviTix.Service.v5.IAIT2WareneingangsLightServiceQuery RemoteService
+		{
+			get
+			{
+				lock (_lock)
+				{
+					InitServiceClient();
+					return _remoteService;
+				}
+			}
+		}
 
 		protected AIT2WareneingangsLightServiceQueryv5BaseClient(string uri, bool useClientCreationErrorHandler,
 			bool useLostConnectionHandler, string serviceAddress)

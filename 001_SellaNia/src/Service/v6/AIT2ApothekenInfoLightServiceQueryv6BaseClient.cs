@@ -44,7 +44,7 @@ namespace SellaNia.Service.v6
                     _statusHolder.EnsureConnected();
                 // Any exception from EnsureConnected that no clause below catches goes to the
                 // caller without a channel reset.
-                return _remoteService.GetGeneralInfo();
+                return RemoteService.GetGeneralInfo();
             }
             catch (FaultException exc)
             {
@@ -120,6 +120,22 @@ namespace SellaNia.Service.v6
         }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2ApothekenInfoLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         protected AIT2ApothekenInfoLightServiceQueryv6BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
         {
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

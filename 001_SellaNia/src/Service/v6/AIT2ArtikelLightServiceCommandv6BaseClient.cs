@@ -55,7 +55,7 @@ namespace SellaNia.Service.v6
                 // connection before each call.
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
 
-                _remoteService.ExecuteLagerkorrektur(neueLagerstaende, grund, user);
+                RemoteService.ExecuteLagerkorrektur(neueLagerstaende, grund, user);
             }
             catch (FaultException<VelviTix.Exceptions.AIT2CouldNotWriteToDataStoreException> aIT2CouldNotWriteToDataStoreException)
             {
@@ -155,7 +155,7 @@ namespace SellaNia.Service.v6
             {
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
 
-                _remoteService.CreateInventurvormerkung(artikelTypNr);
+                RemoteService.CreateInventurvormerkung(artikelTypNr);
             }
             catch (FaultException<VelviTix.Exceptions.AIT2ElementNotFoundException> aIT2ElementNotFoundException)
             {
@@ -251,6 +251,22 @@ namespace SellaNia.Service.v6
 
         #region Private Methods
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2ArtikelLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
         /// <summary>
         /// Builds the channel at once, so a bad address or binding fails at construction time.

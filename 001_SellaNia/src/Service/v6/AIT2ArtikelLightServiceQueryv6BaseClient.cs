@@ -53,7 +53,7 @@ namespace SellaNia.Service.v6
                 // The connection is checked only when a status holder has been injected.
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
 
-                return _remoteService.GetSortiment();
+                return RemoteService.GetSortiment();
             }
             catch (FaultException faultException)
             {
@@ -138,7 +138,7 @@ namespace SellaNia.Service.v6
             {
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
 
-                return _remoteService.GetLagerstand(artikelTypNr);
+                return RemoteService.GetLagerstand(artikelTypNr);
             }
             catch (FaultException faultException)
             {
@@ -216,7 +216,7 @@ namespace SellaNia.Service.v6
             {
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
 
-                return _remoteService.FindByStrichcode(strichcode);
+                return RemoteService.FindByStrichcode(strichcode);
             }
             catch (FaultException faultException)
             {
@@ -295,7 +295,7 @@ namespace SellaNia.Service.v6
             {
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
 
-                return _remoteService.GetDetailedLagerstand(artikelTypNr);
+                return RemoteService.GetDetailedLagerstand(artikelTypNr);
             }
             catch (FaultException faultException)
             {
@@ -374,7 +374,7 @@ namespace SellaNia.Service.v6
             {
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
 
-                return _remoteService.GetSortimentWithDetailedLagerstand();
+                return RemoteService.GetSortimentWithDetailedLagerstand();
             }
             catch (FaultException faultException)
             {
@@ -453,7 +453,7 @@ namespace SellaNia.Service.v6
             {
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
 
-                return _remoteService.GetLagerkorrekturGruende();
+                return RemoteService.GetLagerkorrekturGruende();
             }
             catch (FaultException<VelviTix.Exceptions.AIT2NotSupportedInDSModeException> aIT2NotSupportedInDsModeException)
             {
@@ -538,6 +538,22 @@ namespace SellaNia.Service.v6
 
         #region Private Methods
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2ArtikelLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
         /// <summary>
         /// Opens the channel at once. The public constructors only choose the endpoint suffix.

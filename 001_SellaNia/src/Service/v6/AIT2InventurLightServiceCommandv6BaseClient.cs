@@ -30,7 +30,7 @@ public void SubmitPermInventurliste(VelviTix.Data.PermInventurLightPocoV2 liste)
     try
     {
         if(_statusHolder != null) _statusHolder.EnsureConnected();
-        (_remoteService as VelviTix.Service.v5.IAIT2InventurLightServiceCommand).SubmitPermInventurliste(liste);
+        (RemoteService as VelviTix.Service.v5.IAIT2InventurLightServiceCommand).SubmitPermInventurliste(liste);
     }
     catch (FaultException<AIT2ElementNotFoundException> ex)
     {
@@ -137,7 +137,7 @@ public void SubmitStichtagsinventurliste(VelviTix.Data.InventurLightPocoV1 inven
     try
     {
         if(_statusHolder != null) _statusHolder.EnsureConnected();
-        (_remoteService as VelviTix.Service.v3.IAIT2InventurLightServiceCommand).SubmitStichtagsinventurliste(inventur);
+        (RemoteService as VelviTix.Service.v3.IAIT2InventurLightServiceCommand).SubmitStichtagsinventurliste(inventur);
     }
     catch (FaultException<AIT2CouldNotWriteToDataStoreException> ex)
     {
@@ -251,6 +251,22 @@ public void SubmitStichtagsinventurliste(VelviTix.Data.InventurLightPocoV1 inven
         }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v6.IAIT2InventurLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
         protected AIT2InventurLightServiceCommandv6BaseClient(
                     string uri,

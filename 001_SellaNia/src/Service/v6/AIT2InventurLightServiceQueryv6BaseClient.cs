@@ -30,7 +30,7 @@ public VelviTix.Data.PermInventurenLightPocoV3 GetPermanenteInventuren()
     try
     {
         if(_statusHolder != null) _statusHolder.EnsureConnected();
-        return _remoteService.GetPermanenteInventuren();
+        return RemoteService.GetPermanenteInventuren();
     }
     catch (FaultException ex)
     {
@@ -121,7 +121,7 @@ public int GetInvGebuchtFor(int artikelTypNr, DateTime utcInventurStart)
     try
     {
         if(_statusHolder != null) _statusHolder.EnsureConnected();
-        return (_remoteService as VelviTix.Service.v3.IAIT2InventurLightServiceQuery).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
+        return (RemoteService as VelviTix.Service.v3.IAIT2InventurLightServiceQuery).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
     }
     catch (FaultException ex)
     {
@@ -223,6 +223,22 @@ public int GetInvGebuchtFor(int artikelTypNr, DateTime utcInventurStart)
         }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v6.IAIT2InventurLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
         protected AIT2InventurLightServiceQueryv6BaseClient(
                     string uri,

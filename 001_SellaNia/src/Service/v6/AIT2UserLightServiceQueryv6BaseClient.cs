@@ -31,7 +31,7 @@ public System.Collections.Generic.List<VelviTix.Data.UserLightPocoV1> GetUsers()
     try
     {
         if(_statusHolder != null) _statusHolder.EnsureConnected();
-        return _remoteService.GetUsers();
+        return RemoteService.GetUsers();
     }
      catch(FaultException<AIT2NotSupportedInDSModeException> ex)
     {
@@ -137,6 +137,22 @@ public System.Collections.Generic.List<VelviTix.Data.UserLightPocoV1> GetUsers()
         }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v6.IAIT2UserLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
         protected AIT2UserLightServiceQueryv6BaseClient(
                     string uri,

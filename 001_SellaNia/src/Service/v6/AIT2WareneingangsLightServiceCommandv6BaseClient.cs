@@ -34,7 +34,7 @@ namespace SellaNia.Service.v6
 			// Check status
 			if (_statusHolder != null) { _statusHolder.EnsureConnected(); }
 			// Invoke operation
-			((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand)this._remoteService).CreateWareneingang(wareneingang);
+			((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand)RemoteService).CreateWareneingang(wareneingang);
 		}
 		catch (FaultException<VelviTix.Exceptions.AIT2CouldNotWriteToDataStoreException> e) { throw e.Detail;}
 			catch (FaultException<ArgumentException> e) { throw e.Detail;}
@@ -105,6 +105,22 @@ namespace SellaNia.Service.v6
 	/// calls InitServiceClient.
 	/// </summary>
 	public AIT2WareneingangsLightServiceCommandv6BaseClient( string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler) : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, @"v6/IAIT2WareneingangsLightServiceCommand") {} 	private readonly object _lock = new object();
+
+	/// <summary>
+	/// The channel, read under the lock and rebuilt first when a failed call on another thread
+	/// has just closed it.
+	/// </summary>
+	private VelviTix.Service.v6.IAIT2WareneingangsLightServiceCommand RemoteService
+	{
+		get
+		{
+			lock (_lock)
+			{
+				InitServiceClient();
+				return _remoteService;
+			}
+		}
+	}
 	protected AIT2WareneingangsLightServiceCommandv6BaseClient( string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
 		{
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

@@ -32,7 +32,7 @@ namespace SellaNia.Service.v6
 			// Check status
 			if (_statusHolder != null) { _statusHolder.EnsureConnected(); }
 			// Invoke operation
-			return this._remoteService.GetBestaetigteBestellungen();
+			return RemoteService.GetBestaetigteBestellungen();
 		}
 		catch (FaultException e) {
 				// The exception type is recognised by comparing the full type name carried in the
@@ -92,6 +92,22 @@ namespace SellaNia.Service.v6
 	/// </summary>
 	public AIT2WareneingangsLightServiceQueryv6BaseClient( string uri) : this(uri, true, true, @"v6/IAIT2WareneingangsLightServiceQuery") {} 
 	public AIT2WareneingangsLightServiceQueryv6BaseClient( string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler) : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, @"v6/IAIT2WareneingangsLightServiceQuery") {} 	private readonly object _lock = new object();
+
+	/// <summary>
+	/// The channel, read under the lock and rebuilt first when a failed call on another thread
+	/// has just closed it.
+	/// </summary>
+	private VelviTix.Service.v6.IAIT2WareneingangsLightServiceQuery RemoteService
+	{
+		get
+		{
+			lock (_lock)
+			{
+				InitServiceClient();
+				return _remoteService;
+			}
+		}
+	}
 	protected AIT2WareneingangsLightServiceQueryv6BaseClient( string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
 		{
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

@@ -57,7 +57,7 @@ namespace SellaNia.Service.v7
                     _statusHolder.EnsureConnected();
                 }
                 // Called through the v6 interface, and it returns the V2 data type.
-                return ((VelviTix.Service.v6.IAIT2ApothekenInfoLightServiceQuery)_remoteService).GetGeneralInfo();
+                return ((VelviTix.Service.v6.IAIT2ApothekenInfoLightServiceQuery)RemoteService).GetGeneralInfo();
             }
             catch (FaultException e)
             {
@@ -142,6 +142,22 @@ namespace SellaNia.Service.v7
         }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v7.IAIT2ApothekenInfoLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
         protected AIT2ApothekenInfoLightServiceQueryv7BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
         {

@@ -49,7 +49,7 @@ namespace SellaNia.Service.v7
                 if (_statusHolder != null)
                     _statusHolder.EnsureConnected();
 
-                _remoteService.UpdateVerkaufsLagerKapazitaet(capacity);
+                RemoteService.UpdateVerkaufsLagerKapazitaet(capacity);
             }
             catch (FaultException<AIT2ElementNotFoundException> e)
             {
@@ -139,7 +139,7 @@ namespace SellaNia.Service.v7
                 if (_statusHolder != null)
                     _statusHolder.EnsureConnected();
 
-                _remoteService.ExecuteLagerkorrektur(neueLagerstaende, grund, user);
+                RemoteService.ExecuteLagerkorrektur(neueLagerstaende, grund, user);
             }
             catch (FaultException<AIT2CouldNotWriteToDataStoreException> e)
             {
@@ -219,7 +219,7 @@ namespace SellaNia.Service.v7
                 if (_statusHolder != null)
                     _statusHolder.EnsureConnected();
 
-                _remoteService.CreateInventurvormerkung(artikelTypNr);
+                RemoteService.CreateInventurvormerkung(artikelTypNr);
             }
             catch (FaultException<AIT2ElementNotFoundException> e)
             {
@@ -307,6 +307,22 @@ namespace SellaNia.Service.v7
         }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v7.IAIT2ArtikelLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         /// <summary>
         /// The service address is appended to uri without a separator, so uri must end with "/"
         /// when the address has no leading slash.

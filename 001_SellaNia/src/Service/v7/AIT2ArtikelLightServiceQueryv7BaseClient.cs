@@ -47,7 +47,7 @@ namespace SellaNia.Service.v7
                 if (StatusHolder != null)
                     StatusHolder.EnsureConnected();
 
-                return _remoteService.GetSortiment();
+                return RemoteService.GetSortiment();
             }
             catch (FaultException f)
             {
@@ -133,7 +133,7 @@ namespace SellaNia.Service.v7
                 if (StatusHolder != null)
                     StatusHolder.EnsureConnected();
 
-                return _remoteService.GetLagerstand(artikelTypNr);
+                return RemoteService.GetLagerstand(artikelTypNr);
             }
             catch (FaultException f)
             {
@@ -206,7 +206,7 @@ namespace SellaNia.Service.v7
                 if (StatusHolder != null)
                     StatusHolder.EnsureConnected();
 
-                return _remoteService.FindByStrichcode(strichcode);
+                return RemoteService.FindByStrichcode(strichcode);
             }
             catch (FaultException f)
             {
@@ -279,7 +279,7 @@ namespace SellaNia.Service.v7
                 if (StatusHolder != null)
                     StatusHolder.EnsureConnected();
 
-                return _remoteService.GetDetailedLagerstand(artikelTypNr);
+                return RemoteService.GetDetailedLagerstand(artikelTypNr);
             }
             catch (FaultException f)
             {
@@ -352,7 +352,7 @@ namespace SellaNia.Service.v7
                 if (StatusHolder != null)
                     StatusHolder.EnsureConnected();
 
-                return _remoteService.GetSortimentWithDetailedLagerstand();
+                return RemoteService.GetSortimentWithDetailedLagerstand();
             }
             catch (FaultException f)
             {
@@ -422,7 +422,7 @@ namespace SellaNia.Service.v7
                 if (StatusHolder != null)
                     StatusHolder.EnsureConnected();
 
-                return _remoteService.GetLagerkorrekturGruende();
+                return RemoteService.GetLagerkorrekturGruende();
             }
             catch(FaultException<AIT2NotSupportedInDSModeException> e)
             {
@@ -497,6 +497,22 @@ namespace SellaNia.Service.v7
         public AIT2ArtikelLightServiceQueryv7BaseClient(String uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler) : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, "v7/IAIT2ArtikelLightServiceQuery") { }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2ArtikelLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
         // Special Constructor to support not standard Servicename. (e.g. Versioniert)
         protected AIT2ArtikelLightServiceQueryv7BaseClient(String uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, String serviceAddress)

@@ -37,7 +37,7 @@ namespace SellaNia.Service.v7
                 if (StatusHolder != null)
                     StatusHolder.EnsureConnected();
 
-                _remoteService.SubmitPermInventurliste(liste);
+                RemoteService.SubmitPermInventurliste(liste);
             }
             catch (FaultException<AIT2ElementNotFoundException> e)
             {
@@ -128,7 +128,7 @@ namespace SellaNia.Service.v7
                 if (StatusHolder != null)
                     StatusHolder.EnsureConnected();
 
-                _remoteService.SubmitStichtagsinventurliste(inventur);
+                RemoteService.SubmitStichtagsinventurliste(inventur);
             }
             catch (FaultException<AIT2CouldNotWriteToDataStoreException> e)
             {
@@ -211,6 +211,22 @@ namespace SellaNia.Service.v7
         public AIT2InventurLightServiceCommandv7BaseClient(String uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler) : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, "v7/IAIT2InventurLightServiceCommand") { }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2InventurLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
         // Special Constructor to support not standard Servicename. (e.g. Versioniert)
         protected AIT2InventurLightServiceCommandv7BaseClient(String uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, String serviceAddress)

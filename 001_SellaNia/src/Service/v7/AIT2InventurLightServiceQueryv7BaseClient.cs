@@ -38,7 +38,7 @@ namespace SellaNia.Service.v7
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
                 // Called through the v6 interface, so the v7 contract must keep inheriting this
                 // operation or the cast fails at runtime.
-                return ((VelviTix.Service.v6.IAIT2InventurLightServiceQuery)_remoteService).GetPermanenteInventuren();
+                return ((VelviTix.Service.v6.IAIT2InventurLightServiceQuery)RemoteService).GetPermanenteInventuren();
             }
             catch (FaultException fault)
             {
@@ -114,7 +114,7 @@ namespace SellaNia.Service.v7
             try
             {
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
-                return ((VelviTix.Service.v3.IAIT2InventurLightServiceQuery)_remoteService).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
+                return ((VelviTix.Service.v3.IAIT2InventurLightServiceQuery)RemoteService).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
             }
             catch (FaultException fault)
             {
@@ -185,10 +185,26 @@ namespace SellaNia.Service.v7
             : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, "v7/IAIT2InventurLightServiceQuery") { }
 
         /// <summary>
-        /// Guards the swap of _remoteService between Close and InitServiceClient; the remote call
-        /// itself runs without the lock.
+        /// Guards the swap of _remoteService between Close and InitServiceClient, and its read in
+        /// RemoteService; the remote call itself runs without the lock.
         /// </summary>
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2InventurLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         protected AIT2InventurLightServiceQueryv7BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, String serviceAddress)
         {
             // _useClientCreationErrorHandler is stored but read nowhere in this class.

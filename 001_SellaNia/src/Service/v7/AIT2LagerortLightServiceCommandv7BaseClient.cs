@@ -37,7 +37,7 @@ namespace SellaNia.Service.v7
             try
             {
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
-                _remoteService.UpdateLagerortForArtikelList(umlagerungPoco);
+                RemoteService.UpdateLagerortForArtikelList(umlagerungPoco);
             }
             catch (FaultException fault)
             {
@@ -115,6 +115,22 @@ namespace SellaNia.Service.v7
             : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, "v7/IAIT2LagerortLightServiceCommand") { }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2LagerortLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         protected AIT2LagerortLightServiceCommandv7BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, String serviceAddress)
         {
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

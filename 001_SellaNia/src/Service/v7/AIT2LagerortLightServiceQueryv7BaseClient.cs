@@ -38,7 +38,7 @@ namespace SellaNia.Service.v7
             try
             {
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
-                return _remoteService.GetLagerorteLightPocos();
+                return RemoteService.GetLagerorteLightPocos();
             }
             catch (FaultException fault)
             {
@@ -114,6 +114,22 @@ namespace SellaNia.Service.v7
             : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, "v7/IAIT2LagerortLightServiceQuery") { }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2LagerortLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         protected AIT2LagerortLightServiceQueryv7BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, String serviceAddress)
         {
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

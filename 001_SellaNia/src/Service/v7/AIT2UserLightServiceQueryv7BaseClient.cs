@@ -36,7 +36,7 @@ namespace SellaNia.Service.v7
                 if (_statusHolder != null) _statusHolder.EnsureConnected();
                 // Goes through the v6 interface, so the v7 contract must keep this operation
                 // inherited.
-                return ((VelviTix.Service.v6.IAIT2UserLightServiceQuery)_remoteService).GetUsers();
+                return ((VelviTix.Service.v6.IAIT2UserLightServiceQuery)RemoteService).GetUsers();
             }
             catch (FaultException<AIT2NotSupportedInDSModeException> detail)
             {
@@ -115,6 +115,22 @@ namespace SellaNia.Service.v7
             : this(uri, useClientCreationErrorHandler, useLostConnectionHandler, "v7/IAIT2UserLightServiceQuery") { }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2UserLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         protected AIT2UserLightServiceQueryv7BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, String serviceAddress)
         {
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

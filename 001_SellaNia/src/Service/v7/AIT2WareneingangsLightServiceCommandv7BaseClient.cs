@@ -47,7 +47,7 @@ namespace SellaNia.Service.v7
             {
                 if (_statusHolder != null)
                     _statusHolder.EnsureConnected();
-                ((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand)_remoteService).CreateWareneingang(wareneingang);
+                ((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand)RemoteService).CreateWareneingang(wareneingang);
             }
             catch (FaultException<AIT2CouldNotWriteToDataStoreException> exc) { throw exc.Detail; }
             catch (FaultException<ArgumentException> exc) { throw exc.Detail; }
@@ -125,6 +125,22 @@ namespace SellaNia.Service.v7
         }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2WareneingangsLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         protected AIT2WareneingangsLightServiceCommandv7BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
         {
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

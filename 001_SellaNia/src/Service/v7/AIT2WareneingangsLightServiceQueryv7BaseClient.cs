@@ -45,7 +45,7 @@ namespace SellaNia.Service.v7
                     _statusHolder.EnsureConnected();
                 // The v6 cast only selects the interface method; the channel itself is typed to
                 // the v7 contract.
-                return ((VelviTix.Service.v6.IAIT2WareneingangsLightServiceQuery)_remoteService).GetBestaetigteBestellungen();
+                return ((VelviTix.Service.v6.IAIT2WareneingangsLightServiceQuery)RemoteService).GetBestaetigteBestellungen();
             }
             catch (FaultException exc)
             {
@@ -120,6 +120,22 @@ namespace SellaNia.Service.v7
         }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2WareneingangsLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         protected AIT2WareneingangsLightServiceQueryv7BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
         {
             _useClientCreationErrorHandler = useClientCreationErrorHandler;

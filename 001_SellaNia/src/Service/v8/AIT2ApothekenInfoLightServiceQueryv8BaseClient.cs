@@ -26,6 +26,22 @@ namespace SellaNia.Service.v8
 		/// </summary>
 		private IAIT2ApothekenInfoLightServiceQuery _remoteService;
 		private readonly Object _lock = new object ();
+
+		/// <summary>
+		/// The channel, read under the lock and rebuilt first when a failed call on another thread
+		/// has just closed it.
+		/// </summary>
+		private IAIT2ApothekenInfoLightServiceQuery RemoteService
+		{
+			get
+			{
+				lock (_lock)
+				{
+					InitServiceClient();
+					return _remoteService;
+				}
+			}
+		}
 		private readonly string _serviceAddress;
 		private readonly string _uri;
 		private readonly bool _useClientCreationErrorHandler;
@@ -52,7 +68,7 @@ namespace SellaNia.Service.v8
 
 				// The v8 channel is called through the v6 contract interface. This relies on the
 				// v8 contract inheriting that operation.
-				return ((VelviTix.Service.v6.IAIT2ApothekenInfoLightServiceQuery) _remoteService).GetGeneralInfo ();
+				return ((VelviTix.Service.v6.IAIT2ApothekenInfoLightServiceQuery) RemoteService).GetGeneralInfo ();
 			}
 			catch (System.ServiceModel.FaultException fe)
 			{

@@ -43,7 +43,7 @@ namespace SellaNia.Service.v8
                 {
                     _statusHolder.EnsureConnected();
                 }
-                ((VelviTix.Service.v7.IAIT2ArtikelLightServiceCommand)_remoteService).UpdateVerkaufsLagerKapazitaet(capacity);
+                ((VelviTix.Service.v7.IAIT2ArtikelLightServiceCommand)RemoteService).UpdateVerkaufsLagerKapazitaet(capacity);
             }
             catch (FaultException<AIT2ElementNotFoundException> ex)
             {
@@ -139,7 +139,7 @@ namespace SellaNia.Service.v8
                 {
                     _statusHolder.EnsureConnected();
                 }
-                ((VelviTix.Service.v6.IAIT2ArtikelLightServiceCommand)_remoteService).ExecuteLagerkorrektur(neueLagerstaende, grund, user);
+                ((VelviTix.Service.v6.IAIT2ArtikelLightServiceCommand)RemoteService).ExecuteLagerkorrektur(neueLagerstaende, grund, user);
             }
             catch (FaultException<AIT2CouldNotWriteToDataStoreException> ex)
             {
@@ -221,7 +221,7 @@ namespace SellaNia.Service.v8
                 {
                     _statusHolder.EnsureConnected();
                 }
-                ((VelviTix.Service.v6.IAIT2ArtikelLightServiceCommand)_remoteService).CreateInventurvormerkung(artikelTypNr);
+                ((VelviTix.Service.v6.IAIT2ArtikelLightServiceCommand)RemoteService).CreateInventurvormerkung(artikelTypNr);
             }
             catch (FaultException<AIT2ElementNotFoundException> ex)
             {
@@ -315,14 +315,30 @@ namespace SellaNia.Service.v8
         /// </summary>
         private readonly object _lock = new object();
 
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v8.IAIT2ArtikelLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
+
         protected AIT2ArtikelLightServiceCommandv8BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
         {
             _useClientCreationErrorHandler = useClientCreationErrorHandler;
             _useLostConnectionHandler = useLostConnectionHandler;
             _uri = uri;
             _serviceAddress = serviceAddress;
-            // The channel is created eagerly in the constructor, and each method assumes
-            // _remoteService is non-null when it is entered.
+            // The channel is created eagerly in the constructor; each method takes it through
+            // RemoteService, which rebuilds it if another thread has just closed it.
             InitServiceClient();
         }
 

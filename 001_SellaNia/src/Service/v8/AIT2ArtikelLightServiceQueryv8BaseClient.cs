@@ -62,7 +62,7 @@ namespace SellaNia.Service.v8
 
 
 
-                return _remoteService.GetSortiment();
+                return RemoteService.GetSortiment();
                 }
             catch (FaultException ex)
                 {
@@ -173,7 +173,7 @@ namespace SellaNia.Service.v8
 
 
 
-                return _remoteService.GetLagerstand(artikelTypNr);
+                return RemoteService.GetLagerstand(artikelTypNr);
                 }
             catch (FaultException ex)
                 {
@@ -266,7 +266,7 @@ namespace SellaNia.Service.v8
 
 
 
-                return _remoteService.FindByStrichcode(strichcode);
+                return RemoteService.FindByStrichcode(strichcode);
                 }
             catch (FaultException ex)
                 {
@@ -359,7 +359,7 @@ namespace SellaNia.Service.v8
 
 
 
-                return _remoteService.GetDetailedLagerstand(artikelTypNr);
+                return RemoteService.GetDetailedLagerstand(artikelTypNr);
                 }
             catch (FaultException ex)
                 {
@@ -452,7 +452,7 @@ namespace SellaNia.Service.v8
 
 
 
-                return _remoteService.GetSortimentWithDetailedLagerstand();
+                return RemoteService.GetSortimentWithDetailedLagerstand();
                 }
             catch (FaultException ex)
                 {
@@ -545,7 +545,7 @@ namespace SellaNia.Service.v8
 
 
 
-                return _remoteService.GetLagerkorrekturGruende();
+                return RemoteService.GetLagerkorrekturGruende();
                 }
             catch (FaultException<AIT2NotSupportedInDSModeException> ex)
                 {
@@ -654,6 +654,22 @@ namespace SellaNia.Service.v8
         /// channel at the same time.
         /// </summary>
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
 
 

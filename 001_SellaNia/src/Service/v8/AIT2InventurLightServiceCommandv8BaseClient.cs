@@ -70,7 +70,7 @@ namespace SellaNia.Service.v8
 
 
 
-                 _remoteService.SubmitPermInventurliste(liste);
+                 RemoteService.SubmitPermInventurliste(liste);
                 }
             catch (FaultException<AIT2ElementNotFoundException> ex)
                 {
@@ -192,7 +192,7 @@ namespace SellaNia.Service.v8
 
 
 
-                 _remoteService.SubmitStichtagsinventurliste(inventur);
+                 RemoteService.SubmitStichtagsinventurliste(inventur);
                 }
             catch (FaultException<AIT2CouldNotWriteToDataStoreException> ex)
                 {
@@ -302,6 +302,22 @@ namespace SellaNia.Service.v8
             }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v8.IAIT2InventurLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
 
 

@@ -23,6 +23,22 @@ namespace SellaNia.Service.v8
     public class AIT2InventurLightServiceQueryv8BaseClient : VelviTix.Service.v8.IAIT2InventurLightServiceQuery, VelviTix.Service.v3.IAIT2InventurLightServiceQuery, IDisposable
     {
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v8.IAIT2InventurLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         private VelviTix.Service.v8.IAIT2InventurLightServiceQuery _remoteService;
         private readonly string _serviceAddress;
         private readonly string _uri;
@@ -44,7 +60,7 @@ namespace SellaNia.Service.v8
                     _statusHolder.EnsureConnected();
                 }
 
-                return _remoteService.GetPermanenteInventuren();
+                return RemoteService.GetPermanenteInventuren();
             }
             catch (FaultException ex0)
             {
@@ -134,7 +150,7 @@ namespace SellaNia.Service.v8
 
                 // The v3 operation is reached through the v8 channel; this only works while the v8
                 // contract still includes the v3 one.
-                return ((VelviTix.Service.v3.IAIT2InventurLightServiceQuery)_remoteService).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
+                return ((VelviTix.Service.v3.IAIT2InventurLightServiceQuery)RemoteService).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
             }
             catch (FaultException ex0)
             {

@@ -21,6 +21,22 @@ namespace SellaNia.Service.v8
     public class AIT2LagerortLightServiceCommandv8BaseClient : VelviTix.Service.v8.IAIT2LagerortLightServiceCommand, VelviTix.Service.v7.IAIT2LagerortLightServiceCommand, IDisposable
     {
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v8.IAIT2LagerortLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         private VelviTix.Service.v8.IAIT2LagerortLightServiceCommand _remoteService;
         private readonly string _serviceAddress;
         private readonly string _uri;
@@ -42,7 +58,7 @@ namespace SellaNia.Service.v8
                     _statusHolder.EnsureConnected();
                 }
 
-                ((VelviTix.Service.v7.IAIT2LagerortLightServiceCommand)_remoteService).UpdateLagerortForArtikelList(umlagerungPoco);
+                ((VelviTix.Service.v7.IAIT2LagerortLightServiceCommand)RemoteService).UpdateLagerortForArtikelList(umlagerungPoco);
             }
             catch (FaultException ex0)
             {

@@ -22,6 +22,22 @@ namespace SellaNia.Service.v8
     public class AIT2LagerortLightServiceQueryv8BaseClient : VelviTix.Service.v8.IAIT2LagerortLightServiceQuery, VelviTix.Service.v7.IAIT2LagerortLightServiceQuery, IDisposable
     {
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v8.IAIT2LagerortLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         private VelviTix.Service.v8.IAIT2LagerortLightServiceQuery _remoteService;
         private readonly string _serviceAddress;
         private readonly string _uri;
@@ -45,7 +61,7 @@ namespace SellaNia.Service.v8
 
                 // Returned sequence comes from the deserialized reply, so enumeration does not
                 // call the service again.
-                return ((VelviTix.Service.v7.IAIT2LagerortLightServiceQuery)_remoteService).GetLagerorteLightPocos();
+                return ((VelviTix.Service.v7.IAIT2LagerortLightServiceQuery)RemoteService).GetLagerorteLightPocos();
             }
             catch (FaultException ex0)
             {

@@ -22,6 +22,22 @@ namespace SellaNia.Service.v8
     public class AIT2UserLightServiceQueryv8BaseClient : VelviTix.Service.v8.IAIT2UserLightServiceQuery, VelviTix.Service.v7.IAIT2UserLightServiceQuery, VelviTix.Service.v6.IAIT2UserLightServiceQuery, IDisposable
     {
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v8.IAIT2UserLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         private VelviTix.Service.v8.IAIT2UserLightServiceQuery _remoteService;
         private readonly string _serviceAddress;
         private readonly string _uri;
@@ -44,7 +60,7 @@ namespace SellaNia.Service.v8
                 }
 
                 // Served by the v6 operation reached through the v8 channel.
-                return ((VelviTix.Service.v6.IAIT2UserLightServiceQuery)_remoteService).GetUsers();
+                return ((VelviTix.Service.v6.IAIT2UserLightServiceQuery)RemoteService).GetUsers();
             }
             catch (FaultException<AIT2NotSupportedInDSModeException> ex0)
             {

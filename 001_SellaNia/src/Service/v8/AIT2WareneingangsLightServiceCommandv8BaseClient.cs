@@ -61,7 +61,7 @@ namespace SellaNia.Service.v8
                 {
                     _statusHolder.EnsureConnected();
                 }
-                ((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand)_remoteService).CreateWareneingang(wareneingang);
+                ((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand)RemoteService).CreateWareneingang(wareneingang);
             }
             catch (FaultException<VelviTix.Exceptions.AIT2CouldNotWriteToDataStoreException> e)
             {
@@ -161,6 +161,22 @@ namespace SellaNia.Service.v8
         }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v8.IAIT2WareneingangsLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
         protected AIT2WareneingangsLightServiceCommandv8BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
         {

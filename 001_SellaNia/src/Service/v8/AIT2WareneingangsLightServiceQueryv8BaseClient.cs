@@ -56,7 +56,7 @@ namespace SellaNia.Service.v8
                 {
                     _statusHolder.EnsureConnected();
                 }
-                return _remoteService.GetBestaetigteBestellungen();
+                return RemoteService.GetBestaetigteBestellungen();
             }
             catch (FaultException e)
             {
@@ -141,6 +141,22 @@ namespace SellaNia.Service.v8
         }
 
         private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v8.IAIT2WareneingangsLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
         protected AIT2WareneingangsLightServiceQueryv8BaseClient(string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, string serviceAddress)
         {

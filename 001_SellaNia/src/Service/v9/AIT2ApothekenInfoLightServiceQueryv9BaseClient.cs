@@ -69,7 +69,7 @@ namespace SellaNia.Service.v9
             {
                 _statusHolder?.EnsureConnected();
                 // The call is made through the V6 contract's GetGeneralInfo on the v9 channel.
-                return ((IAIT2ApothekenInfoLightServiceQueryV6)_remoteService).GetGeneralInfo();
+                return ((IAIT2ApothekenInfoLightServiceQueryV6)RemoteService).GetGeneralInfo();
             }
             catch (FaultException exception)
             {
@@ -138,6 +138,22 @@ namespace SellaNia.Service.v9
         /// Guards _remoteService, so that a Close and a rebuild cannot interleave across threads.
         /// </summary>
         private readonly Object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2ApothekenInfoLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         internal void InitServiceClient()
         {
             lock (_lock)

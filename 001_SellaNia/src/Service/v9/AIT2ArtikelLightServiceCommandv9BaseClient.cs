@@ -46,7 +46,7 @@ public class AIT2ArtikelLightServiceCommandv9BaseClient: IAIT2ArtikelLightServic
         try
         {
             _statusHolder?.EnsureConnected();
-            _remoteService.UpdateVerkaufsLagerKapazitaet(capacity);
+            RemoteService.UpdateVerkaufsLagerKapazitaet(capacity);
         }
         catch (System.ServiceModel.FaultException<VelviTix.Exceptions.AIT2ElementNotFoundException> ex)
         {
@@ -149,7 +149,7 @@ public class AIT2ArtikelLightServiceCommandv9BaseClient: IAIT2ArtikelLightServic
         try
         {
             _statusHolder?.EnsureConnected();
-            _remoteService.ExecuteLagerkorrektur(neueLagerstaende, grund, user);
+            RemoteService.ExecuteLagerkorrektur(neueLagerstaende, grund, user);
         }
         catch (System.ServiceModel.FaultException<VelviTix.Exceptions.AIT2CouldNotWriteToDataStoreException> ex)
         {
@@ -238,7 +238,7 @@ public class AIT2ArtikelLightServiceCommandv9BaseClient: IAIT2ArtikelLightServic
         try
         {
             _statusHolder?.EnsureConnected();
-            _remoteService.CreateInventurvormerkung(artikelTypNr);
+            RemoteService.CreateInventurvormerkung(artikelTypNr);
         }
         catch (System.ServiceModel.FaultException<VelviTix.Exceptions.AIT2ElementNotFoundException> ex)
         {
@@ -336,6 +336,22 @@ public class AIT2ArtikelLightServiceCommandv9BaseClient: IAIT2ArtikelLightServic
 
 
     private readonly object _lock = new object();
+
+    /// <summary>
+    /// The channel, read under the lock and rebuilt first when a failed call on another thread
+    /// has just closed it.
+    /// </summary>
+    private IAIT2ArtikelLightServiceCommand RemoteService
+    {
+        get
+        {
+            lock (_lock)
+            {
+                InitServiceClient();
+                return _remoteService;
+            }
+        }
+    }
     /// <summary>
     /// The channel is built eagerly here, so a client starts ready to call.
     /// </summary>

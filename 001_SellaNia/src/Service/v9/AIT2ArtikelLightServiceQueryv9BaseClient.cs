@@ -24,6 +24,22 @@ namespace SellaNia.Service.v9
 		private readonly bool _useLostConnectionHandler;
 		private SellaNia.Helper.IStatusHolder _statusHolder;
 		private readonly Object _lock = new Object();
+
+		/// <summary>
+		/// The channel, read under the lock and rebuilt first when a failed call on another thread
+		/// has just closed it.
+		/// </summary>
+		private VelviTix.Service.v9.IAIT2ArtikelLightServiceQuery RemoteService
+		{
+			get
+			{
+				lock (_lock)
+				{
+					InitServiceClient();
+					return _remoteService;
+				}
+			}
+		}
 		
 		
 		/// <summary>
@@ -50,7 +66,7 @@ namespace SellaNia.Service.v9
 				}
 				// The call goes through the v8 interface, so it is dispatched to the operation
 				// that this contract declares.
-				return ((VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery) _remoteService).GetSortiment();
+				return ((VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery) RemoteService).GetSortiment();
 			}
 			catch (FaultException fe)
 			{
@@ -133,7 +149,7 @@ namespace SellaNia.Service.v9
 				{
 					_statusHolder.EnsureConnected();
 				}
-				return ((VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery) _remoteService).GetLagerstand(artikelTypNr);
+				return ((VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery) RemoteService).GetLagerstand(artikelTypNr);
 			}
 			catch (FaultException fe)
 			{
@@ -211,7 +227,7 @@ namespace SellaNia.Service.v9
 				{
 					_statusHolder.EnsureConnected();
 				}
-				return ((VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery) _remoteService).FindByStrichcode(strichcode);
+				return ((VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery) RemoteService).FindByStrichcode(strichcode);
 			}
 			catch (FaultException fe)
 			{
@@ -289,7 +305,7 @@ namespace SellaNia.Service.v9
 				{
 					_statusHolder.EnsureConnected();
 				}
-				return ((VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery) _remoteService).GetDetailedLagerstand(artikelTypNr);
+				return ((VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery) RemoteService).GetDetailedLagerstand(artikelTypNr);
 			}
 			catch (FaultException fe)
 			{
@@ -367,7 +383,7 @@ namespace SellaNia.Service.v9
 				{
 					_statusHolder.EnsureConnected();
 				}
-				return ((VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery) _remoteService).GetSortimentWithDetailedLagerstand();
+				return ((VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery) RemoteService).GetSortimentWithDetailedLagerstand();
 			}
 			catch (FaultException fe)
 			{
@@ -445,7 +461,7 @@ namespace SellaNia.Service.v9
 				{
 					_statusHolder.EnsureConnected();
 				}
-				return ((VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery) _remoteService).GetLagerkorrekturGruende();
+				return ((VelviTix.Service.v8.IAIT2ArtikelLightServiceQuery) RemoteService).GetLagerkorrekturGruende();
 			}
 			catch (FaultException<VelviTix.Exceptions.AIT2NotSupportedInDSModeException> ex)
 			{

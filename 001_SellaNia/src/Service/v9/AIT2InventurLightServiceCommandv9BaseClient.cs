@@ -61,7 +61,7 @@ namespace SellaNia.Service.v9
 				{
 					_statusHolder.EnsureConnected();
 				}
-                ((VelviTix.Service.v5.IAIT2InventurLightServiceCommand) _remoteService).SubmitPermInventurliste(liste);
+                ((VelviTix.Service.v5.IAIT2InventurLightServiceCommand) RemoteService).SubmitPermInventurliste(liste);
             }
 			catch (FaultException<AIT2ElementNotFoundException> aIT2ErrorException)
 			{
@@ -161,7 +161,7 @@ namespace SellaNia.Service.v9
 				{
 					_statusHolder.EnsureConnected();
 				}
-                ((VelviTix.Service.v3.IAIT2InventurLightServiceCommand) _remoteService).SubmitStichtagsinventurliste(inventur);
+                ((VelviTix.Service.v3.IAIT2InventurLightServiceCommand) RemoteService).SubmitStichtagsinventurliste(inventur);
             }
 			catch (FaultException<AIT2CouldNotWriteToDataStoreException> aIT2ErrorException)
 			{
@@ -239,6 +239,22 @@ namespace SellaNia.Service.v9
         #endregion helper v9 operations
 
 		private readonly object _lock=new object();
+
+		/// <summary>
+		/// The channel, read under the lock and rebuilt first when a failed call on another thread
+		/// has just closed it.
+		/// </summary>
+		private VelviTix.Service.v9.IAIT2InventurLightServiceCommand RemoteService
+		{
+			get
+			{
+				lock (_lock)
+				{
+					InitServiceClient();
+					return _remoteService;
+				}
+			}
+		}
 		/// <summary>
         /// Constructor
         /// </summary>

@@ -52,7 +52,7 @@ namespace SellaNia.Service.v9
 					_statusHolder.EnsureConnected();
 				}
                 // Called through the v8 contract view of the v9 channel.
-                return ((VelviTix.Service.v8.IAIT2InventurLightServiceQuery) _remoteService).GetPermanenteInventuren();
+                return ((VelviTix.Service.v8.IAIT2InventurLightServiceQuery) RemoteService).GetPermanenteInventuren();
             }
 			catch (FaultException faultException)
 			{
@@ -130,7 +130,7 @@ namespace SellaNia.Service.v9
 				{
 					_statusHolder.EnsureConnected();
 				}
-                return ((VelviTix.Service.v3.IAIT2InventurLightServiceQuery) _remoteService).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
+                return ((VelviTix.Service.v3.IAIT2InventurLightServiceQuery) RemoteService).GetInvGebuchtFor(artikelTypNr, utcInventurStart);
             }
 			catch (FaultException faultException)
 			{
@@ -196,6 +196,22 @@ namespace SellaNia.Service.v9
         #endregion helper v9 operations
 
 		private readonly object _lock=new object();
+
+		/// <summary>
+		/// The channel, read under the lock and rebuilt first when a failed call on another thread
+		/// has just closed it.
+		/// </summary>
+		private VelviTix.Service.v9.IAIT2InventurLightServiceQuery RemoteService
+		{
+			get
+			{
+				lock (_lock)
+				{
+					InitServiceClient();
+					return _remoteService;
+				}
+			}
+		}
 		/// <summary>
         /// Constructor
         /// </summary>

@@ -51,7 +51,7 @@ namespace SellaNia.Service.v9
 				{
 					_statusHolder.EnsureConnected();
 				}
-                ((VelviTix.Service.v7.IAIT2LagerortLightServiceCommand) _remoteService).UpdateLagerortForArtikelList(umlagerungPoco);
+                ((VelviTix.Service.v7.IAIT2LagerortLightServiceCommand) RemoteService).UpdateLagerortForArtikelList(umlagerungPoco);
             }
 			catch (FaultException faultException)
 			{
@@ -119,6 +119,22 @@ namespace SellaNia.Service.v9
         #endregion helper v9 operations
 
 		private readonly object _lock=new object();
+
+		/// <summary>
+		/// The channel, read under the lock and rebuilt first when a failed call on another thread
+		/// has just closed it.
+		/// </summary>
+		private VelviTix.Service.v9.IAIT2LagerortLightServiceCommand RemoteService
+		{
+			get
+			{
+				lock (_lock)
+				{
+					InitServiceClient();
+					return _remoteService;
+				}
+			}
+		}
 		/// <summary>
         /// Constructor
         /// </summary>

@@ -52,7 +52,7 @@ namespace SellaNia.Service.v9
             // Checked before every call; when no status holder was set the call goes straight to
             // the channel.
             _statusHolder?.EnsureConnected();           
-            return ((VelviTix.Service.v7.IAIT2LagerortLightServiceQuery) _remoteService).GetLagerorteLightPocos();
+            return ((VelviTix.Service.v7.IAIT2LagerortLightServiceQuery) RemoteService).GetLagerorteLightPocos();
          }
          catch (FaultException f)
          {
@@ -139,6 +139,22 @@ namespace SellaNia.Service.v9
       /// interleave.
       /// </summary>
       private readonly object _lock = new object();
+
+      /// <summary>
+      /// The channel, read under the lock and rebuilt first when a failed call on another thread
+      /// has just closed it.
+      /// </summary>
+      private VelviTix.Service.v9.IAIT2LagerortLightServiceQuery RemoteService
+      {
+          get
+          {
+              lock (_lock)
+              {
+                  InitServiceClient();
+                  return _remoteService;
+              }
+          }
+      }
 
       protected AIT2LagerortLightServiceQueryv9BaseClient(string uri,
          bool useClientCreationErrorHandler,

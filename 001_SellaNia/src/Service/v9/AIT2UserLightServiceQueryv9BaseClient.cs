@@ -45,7 +45,7 @@ namespace SellaNia.Service.v9
          try
          {
             _statusHolder?.EnsureConnected();           
-            return ((VelviTix.Service.v6.IAIT2UserLightServiceQuery) _remoteService).GetUsers();
+            return ((VelviTix.Service.v6.IAIT2UserLightServiceQuery) RemoteService).GetUsers();
          }
          catch (FaultException<AIT2NotSupportedInDSModeException> exception)
          {
@@ -130,6 +130,22 @@ namespace SellaNia.Service.v9
       { }
 
       private readonly object _lock = new object();
+
+      /// <summary>
+      /// The channel, read under the lock and rebuilt first when a failed call on another thread
+      /// has just closed it.
+      /// </summary>
+      private VelviTix.Service.v9.IAIT2UserLightServiceQuery RemoteService
+      {
+          get
+          {
+              lock (_lock)
+              {
+                  InitServiceClient();
+                  return _remoteService;
+              }
+          }
+      }
 
       protected AIT2UserLightServiceQueryv9BaseClient(string uri,
          bool useClientCreationErrorHandler,

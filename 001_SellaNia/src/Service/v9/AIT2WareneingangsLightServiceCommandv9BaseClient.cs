@@ -49,7 +49,7 @@ using System;
          {
             // Checks the connection before sending; when no status holder is set it is skipped.
             _statusHolder?.EnsureConnected();           
-            _remoteService.CreateOrderFor(createOrder,
+            RemoteService.CreateOrderFor(createOrder,
                               erpUserId,
                               positionsNotiz);
          }
@@ -132,7 +132,7 @@ using System;
          try
          {
             _statusHolder?.EnsureConnected();           
-            ((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand) _remoteService).CreateWareneingang(wareneingang);
+            ((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand) RemoteService).CreateWareneingang(wareneingang);
          }
          catch (FaultException<VelviTix.Exceptions.AIT2CouldNotWriteToDataStoreException> exception)
          {
@@ -220,6 +220,22 @@ using System;
       { }
 
       private readonly object _lock = new object();
+
+      /// <summary>
+      /// The channel, read under the lock and rebuilt first when a failed call on another thread
+      /// has just closed it.
+      /// </summary>
+      private VelviTix.Service.v9.IAIT2WareneingangsLightServiceCommand RemoteService
+      {
+          get
+          {
+              lock (_lock)
+              {
+                  InitServiceClient();
+                  return _remoteService;
+              }
+          }
+      }
 
       protected AIT2WareneingangsLightServiceCommandv9BaseClient(string uri,
          bool useClientCreationErrorHandler,

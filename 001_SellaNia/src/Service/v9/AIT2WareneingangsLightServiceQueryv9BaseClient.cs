@@ -28,6 +28,22 @@ namespace SellaNia.Service.v9
 		/// </summary>
 		private IAIT2WareneingangsLightServiceQuery _remoteService;
 		private readonly Object _lock = new object ();
+
+		/// <summary>
+		/// The channel, read under the lock and rebuilt first when a failed call on another thread
+		/// has just closed it.
+		/// </summary>
+		private IAIT2WareneingangsLightServiceQuery RemoteService
+		{
+			get
+			{
+				lock (_lock)
+				{
+					InitServiceClient();
+					return _remoteService;
+				}
+			}
+		}
 		private readonly string _serviceAddress;
 		private readonly string _uri;
 		private readonly bool _useClientCreationErrorHandler;
@@ -55,7 +71,7 @@ namespace SellaNia.Service.v9
 
 				// The channel is cast to the v8 contract to make the call. This only works because
 				// the v9 contract exposes the v8 operation.
-				return ((VelviTix.Service.v8.IAIT2WareneingangsLightServiceQuery) _remoteService).GetBestaetigteBestellungen ();
+				return ((VelviTix.Service.v8.IAIT2WareneingangsLightServiceQuery) RemoteService).GetBestaetigteBestellungen ();
 			}
 			catch (System.ServiceModel.FaultException fe)
 			{

@@ -74,7 +74,7 @@ namespace SellaNia.StatusService.v1
             try
             {
                 _statusHolder?.EnsureConnected();
-                return _remoteService.GetMode();
+                return RemoteService.GetMode();
             }
             catch (FaultException exception)
             {
@@ -150,7 +150,7 @@ namespace SellaNia.StatusService.v1
             try
             {
                 _statusHolder?.EnsureConnected();
-                return _remoteService.GetSupportedStatusLightVersions();
+                return RemoteService.GetSupportedStatusLightVersions();
             }
             catch (FaultException exception)
             {
@@ -216,7 +216,7 @@ namespace SellaNia.StatusService.v1
             try
             {
                 _statusHolder?.EnsureConnected();
-                return _remoteService.GetSupportedContractLightVersions();
+                return RemoteService.GetSupportedContractLightVersions();
             }
             catch (FaultException exception)
             {
@@ -282,7 +282,7 @@ namespace SellaNia.StatusService.v1
             try
             {
                 _statusHolder?.EnsureConnected();
-                return _remoteService.GetStatus();
+                return RemoteService.GetStatus();
             }
             catch (FaultException exception)
             {
@@ -351,6 +351,22 @@ namespace SellaNia.StatusService.v1
         /// interleave.
         /// </summary>
         private readonly Object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private IAIT2StatusLightService RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
         internal void InitServiceClient()
         {
             lock (_lock)
