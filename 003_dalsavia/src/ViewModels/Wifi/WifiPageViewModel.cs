@@ -234,7 +234,7 @@ namespace DalsaVia.ViewModels.Wifi
 
             Device.StartTimer(TimeSpan.FromSeconds(UPDATE_INTERVAL), () =>
             {
-                if (!IsWifiSelected)
+                if (!IsWifiSelected && !IsDestroyed)
                 {
                     if (_loadWifiTask == null || _loadWifiTask.IsCompleted)
                     {
@@ -242,7 +242,7 @@ namespace DalsaVia.ViewModels.Wifi
                     }
                 }
 
-                return !IsWifiSelected;
+                return !IsWifiSelected && !IsDestroyed;
             });
         }
 
