@@ -680,18 +680,18 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 	{
 		bool wasLoading = IsLoading;
 		_physicalKeyboard.KeyPressed += DoOnPhysicalKeyPressed;
-		bool flag = Scanner.Preference == ScannerPreference.Enabled;
-		bool flag2 = Scanner.Preference == ScannerPreference.Disabled;
+		bool startScanner = Scanner.Preference == ScannerPreference.Enabled;
+		bool stopScanner = Scanner.Preference == ScannerPreference.Disabled;
 		// Handlers are always removed before they are added, so repeated appearances never
 		// subscribe twice. A double subscription would deliver each scan twice.
-		UnregisterBacodeScanners();
+		UnregisterBarcodeScanners();
 		// Ignore still registers the handlers, so scans on such pages get an explanatory message
 		// instead of being dropped.
 		if (Scanner.Preference != ScannerPreference.Disabled)
 		{
 			RegisterBarcodeScanners();
 		}
-		if (flag2)
+		if (stopScanner)
 		{
 			_barcodeScanner.Stop();
 		}
@@ -699,21 +699,21 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 		{
 			if (_firstAppearance)
 			{
-				Task val = Load();
+				Task loadTask = Load();
 				// Load, the scanner start and a 500 ms minimum run together, so the loading screen
 				// lasts at least 500 ms.
-				Task obj = (flag ? _barcodeScanner.Start() : Task.CompletedTask);
-				Task val2 = Task.Delay(500);
-				await Task.WhenAll(val, obj, val2);
+				Task scannerStartTask = (startScanner ? _barcodeScanner.Start() : Task.CompletedTask);
+				Task minimumDelayTask = Task.Delay(DELAY_DEFAULT_MS);
+				await Task.WhenAll(loadTask, scannerStartTask, minimumDelayTask);
 				// The extra 1000 ms runs only the first time a page type loads in the process,
 				// because _classesLoaded is static.
 				if (!_classesLoaded.Contains(GetType()))
 				{
 					_classesLoaded.Add(GetType());
-					await Task.Delay(1000);
+					await Task.Delay(DELAY_DEFAULT_FIRST_MS);
 				}
 			}
-			else if (flag && !Scanner.Service.IsRunning)
+			else if (startScanner && !Scanner.Service.IsRunning)
 			{
 				if (!wasLoading)
 				{
@@ -971,10 +971,10 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 			await Task.Delay(500);
 			// The absolute URI replaces the navigation stack with the start page. A failed result
 			// is turned into an exception.
-			INavigationResult val = await NavigationService.NavigateAsync("/NavigationPage/StartPage");
-			if (!val.Success)
+			INavigationResult result = await NavigationService.NavigateAsync("/NavigationPage/StartPage");
+			if (!result.Success)
 			{
-				throw new Exception("Navigation fehlgeschlagen", val.Exception);
+				throw new Exception("Navigation fehlgeschlagen", result.Exception);
 			}
 		}
 		else
@@ -1065,10 +1065,10 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 		// _isNavigatingAway can be cleared before NavigateAsync runs.
 		NavigatedAway = true;
 		_isNavigatingAway = false;
-		INavigationResult val2 = await NavigationService.NavigateAsync(uri, parameters);
-		if (!val2.Success)
+		INavigationResult result = await NavigationService.NavigateAsync(uri, parameters);
+		if (!result.Success)
 		{
-			throw new Exception("Navigation fehlgeschlagen", val2.Exception);
+			throw new Exception("Navigation fehlgeschlagen", result.Exception);
 		}
 		IsLoading = false;
 		IsLoadingWithAnimation = true;
@@ -1161,7 +1161,7 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 			UpdateWifiStatus();
 			// The timer repeats every 5 seconds until Destroy runs. OnAppearing calls Load
 			// only on the first appearance of an instance.
-			Device.StartTimer(TimeSpan.FromSeconds(5.0), delegate
+			Device.StartTimer(TimeSpan.FromSeconds(WIFI_UPDATE_INTERVAL), delegate
 			{
 				if (IsDestroyed)
 				{
@@ -1193,19 +1193,19 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 	{
 		if (list != null)
 		{
-			int num;
+			int index;
 			// Leaving the button moves to the last item when going up and to the first when going
 			// down. On an empty list the button is selected again.
 			if (button != null && button.IsSelected)
 			{
 				button.IsSelected = false;
-				num = (up ? (list.Count - 1) : 0);
+				index = (up ? (list.Count - 1) : 0);
 			}
 			else
 			{
-				num = list.IndexOf(selectedItem) + (up ? (-1) : 1);
+				index = list.IndexOf(selectedItem) + (up ? (-1) : 1);
 			}
-			if (num < 0)
+			if (index < 0)
 			{
 				if (button != null)
 				{
@@ -1213,10 +1213,10 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 				}
 				else
 				{
-					num = (cycle ? (list.Count - 1) : (-1));
+					index = (cycle ? (list.Count - 1) : (-1));
 				}
 			}
-			else if (num >= list.Count)
+			else if (index >= list.Count)
 			{
 				if (button != null)
 				{
@@ -1224,12 +1224,12 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 				}
 				else
 				{
-					num = (cycle ? 0 : (-1));
+					index = (cycle ? 0 : (-1));
 				}
 			}
-			if (num >= 0 && num < list.Count)
+			if (index >= 0 && index < list.Count)
 			{
-				selectedItem = list[num];
+				selectedItem = list[index];
 			}
 			else
 			{
@@ -1256,8 +1256,8 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 			}
 			try
 			{
-				int num = _realmDiagService.BackupAll();
-				await DialogService.DisplayAlertAsync("DalsaVia", "Es wurden " + num + " Datenbanken kopiert!", "OK");
+				int backupCount = _realmDiagService.BackupAll();
+				await DialogService.DisplayAlertAsync("DalsaVia", "Es wurden " + backupCount + " Datenbanken kopiert!", "OK");
 			}
 			catch (Exception ex)
 			{
@@ -1298,14 +1298,14 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 			// This mirrors the registration condition in OnAppearing.
 			if (Scanner.Preference != ScannerPreference.Disabled)
 			{
-				UnregisterBacodeScanners();
+				UnregisterBarcodeScanners();
 			}
 		}
 	}
 
-	private void UnregisterBacodeScanners()
+	private void UnregisterBarcodeScanners()
 	{
-		LogCallstack("UnregisterBacodeScanners");
+		LogCallstack("UnregisterBarcodeScanners");
 		_barcodeScanner.StrichcodeScanned -= _barcodeScanner_StrichcodeScanned;
 		_barcodeScanner.DataMatrixCodeScanned -= _barcodeScanner_DataMatrixCodeScanned;
 		_barcodeScanner.QrCodeScanned -= _barcodeScanner_QrCodeScanned;
@@ -1313,7 +1313,7 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 
 	private void RegisterBarcodeScanners()
 	{
-		LogCallstack("RegisterBacodeScanners");
+		LogCallstack("RegisterBarcodeScanners");
 		_barcodeScanner.StrichcodeScanned += _barcodeScanner_StrichcodeScanned;
 		_barcodeScanner.DataMatrixCodeScanned += _barcodeScanner_DataMatrixCodeScanned;
 		_barcodeScanner.QrCodeScanned += _barcodeScanner_QrCodeScanned;
@@ -1323,8 +1323,7 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 	{
 		StackFrame[] frames = new StackTrace().GetFrames();
 		string text = "";
-		StackFrame[] array = frames;
-		foreach (StackFrame stackFrame in array)
+		foreach (StackFrame stackFrame in frames)
 		{
 			// Only frames from assemblies whose names start with "AIT2" are logged. Without debug
 			// symbols the line number is 0.
