@@ -356,10 +356,10 @@ namespace DalsaVia.ViewModels.ArtikelList
                     // century, so it gives "20". In 2090 the limit is 2105, in a new century but
                     // the same millennium, so it gives "2-". In 2990 the limit is 3005, so it
                     // gives "--" and the century must be typed.
-                    int firstDigitOfLimit = year + 15;
+                    int limitYear = year + VERFALLDATUM_MAX_YEARS;
                     string label = "--"; // beginnt die nahe Zukunft in einem anderen Jahrhundert, muß das VZ hingemalt werden
-                    if (firstDigitOfLimit / 100 == year / 100) label = year.ToString().Substring(0, 2); // gleicher Jahrhundertwechsel, 2stellige Eingabe
-                    else if (firstDigitOfLimit / 1000 == year / 1000) label = year.ToString().Substring(0, 1) + "-"; // gleicher Jahrtausendwechsel, 4stellige Eingabe
+                    if (limitYear / 100 == year / 100) label = year.ToString().Substring(0, 2); // gleicher Jahrhundertwechsel, 2stellige Eingabe
+                    else if (limitYear / 1000 == year / 1000) label = year.ToString().Substring(0, 1) + "-"; // gleicher Jahrtausendwechsel, 4stellige Eingabe
                     return label;
                 }
 

@@ -388,7 +388,7 @@ namespace DalsaVia.ViewModels.Wareneingang
 			// enforceConstraints is looked at, so leaving the page cannot skip it either.
 			if (CurrentPosition.VerfalldatumMonat.HasValue ^ CurrentPosition.VerfalldatumJahr.HasValue || IsEnteringVerfalldatum)
 			{
-				KeyboardMode = 1;
+				KeyboardMode = KEYBOARD_MODE_VERFALLDATUM;
 
 				VerfalldatumBlinkingLabel = CurrentPosition.VerfalldatumLabel;
 
@@ -418,7 +418,7 @@ namespace DalsaVia.ViewModels.Wareneingang
 			{
 				if (enforceConstraints)
 				{
-					KeyboardMode = 1;
+					KeyboardMode = KEYBOARD_MODE_VERFALLDATUM;
 
 					VerfalldatumBlinkingLabel = CurrentPosition.VerfalldatumLabel;
 
@@ -636,7 +636,7 @@ namespace DalsaVia.ViewModels.Wareneingang
 				case nameof(KeyboardMode):
 					// Leaving keyboard mode 1, which is the expiry entry, ends the entry and
 					// checks the missing state again.
-					if (KeyboardMode != 1)
+					if (KeyboardMode != KEYBOARD_MODE_VERFALLDATUM)
 					{
 						IsEnteringVerfalldatum = false;
 						IsVerfalldatumMissing = IsVerfalldatumMissingNow();

@@ -57,7 +57,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
         protected override void UndoAction()
         {
             var position = VM.CurrentPosition;
-            VM.KeyboardMode = 0;
+            VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_MENGE;
             position.Menge = _mengeBefore;
             VM.IsEnteringMenge = _isEnteringMengeBefore;
             if (_undoneCommitMenge)

@@ -30,7 +30,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                 currentPos.VerfalldatumJahr != null ||
                 !string.IsNullOrEmpty(currentPos.VerfalldatumEingabe))
             {
-                VM.KeyboardMode = 1;
+                VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_VERFALLDATUM;
 
                 // The typed text, month and year are saved before clearing so undo can restore all
                 // three.
@@ -55,7 +55,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
         {
             var position = VM.CurrentPosition;
 
-            VM.KeyboardMode = 1;
+            VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_VERFALLDATUM;
 
             position.VerfalldatumEingabe = _verfalldatumEingabeBefore;
             // Entry mode comes back only if text had been typed before the clear.

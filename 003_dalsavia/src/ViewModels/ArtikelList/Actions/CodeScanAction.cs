@@ -99,7 +99,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                 // view model allows switching.
                 if (VM.CurrentPosition.ScannedCodes.Any(s => s.Strichcode != null) && VM.CanSwitchKeyboardMode)
                 {
-                    VM.KeyboardMode = 1;
+                    VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_VERFALLDATUM;
                 }
 
                 await CheckCode();
@@ -273,7 +273,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             VM.CurrentPosition = _positionAdded;
             VM.IsShowingScanInfo = isShowingScanInfo;
             Helper.Helper.AddSorted(VM.Positionen, _positionAdded);
-            VM.KeyboardMode = 0;
+            VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_MENGE;
         }
 
         /// <summary>
@@ -286,7 +286,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             {
                 VM.CurrentPosition = null;
                 VM.DeletePosition(_positionAdded);
-                VM.KeyboardMode = 0;
+                VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_MENGE;
             }
             else if (_entryAddedOrChanged != null)
             {                
@@ -312,15 +312,15 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                 // after a scan.
                 if (VM.CurrentPosition.Menge == 1)
                 {
-                    VM.KeyboardMode = 0;
+                    VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_MENGE;
                 }
                 else if (VM.CurrentPosition.ScannedCodes.Any(s => s.Strichcode != null))
                 {
-                    VM.KeyboardMode = 1;
+                    VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_VERFALLDATUM;
                 }
                 else
                 {
-                    VM.KeyboardMode = 0;
+                    VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_MENGE;
                 }
             }
             else if (_specialAction != null)

@@ -45,7 +45,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                 {
                     if (_changeMode)
                     {
-                        VM.KeyboardMode = 0;
+                        VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_MENGE;
                     }
                     VM.MengeBlinking = currentPosition.Menge;
                     VM.IsMengeBlinking = false;
@@ -170,7 +170,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                 }
                 VM.IsEnteringMenge = false;
                 VM.CurrentPosition.IsMengeSet2 = _isMengeSetBefore;
-                VM.KeyboardMode = 0;
+                VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_MENGE;
             }
         }
         /// <summary>

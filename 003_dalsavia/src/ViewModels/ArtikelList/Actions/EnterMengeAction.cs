@@ -74,7 +74,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
         protected override void UndoAction()
         {
             var currentPosition = VM.CurrentPosition;
-            VM.KeyboardMode = 0;
+            VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_MENGE;
             currentPosition.Menge = _mengeBefore;
             VM.IsEnteringMenge = _isEnteringMengeBefore;
             if (_undoneCommitMenge)

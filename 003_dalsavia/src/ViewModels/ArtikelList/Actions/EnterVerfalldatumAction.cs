@@ -48,7 +48,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             var year = -1;
             // Prüfen ob Monat und Jahr korrekt sind:
             var currentYear = DateTime.Now.Year;
-            var limitYear = currentYear + 15;
+            var limitYear = currentYear + ArtikelListViewModel.VERFALLDATUM_MAX_YEARS;
             // Tens digit of the year; with a limit 15 years ahead the allowed tens digits lie
             // between the current and limit values.
             var currentTensDigit = currentYear / 10 % 10;
@@ -149,7 +149,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
 
         protected override void UndoAction()
         {
-            VM.KeyboardMode = 1;
+            VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_VERFALLDATUM;
             // Typing resumes only if there was partial input before.
             VM.IsEnteringVerfalldatum = !string.IsNullOrEmpty(_eingabeVorher);
             VM.CurrentPosition.VerfalldatumEingabe = _eingabeVorher;

@@ -37,7 +37,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             _jahrBefore = VM.CurrentPosition.VerfalldatumJahr;
             _eingabeBefore = VM.CurrentPosition.VerfalldatumEingabe;
             _missingBefore = VM.IsVerfalldatumMissing;
-            VM.KeyboardMode = 1;
+            VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_VERFALLDATUM;
             VM.CurrentPosition.VerfalldatumJahr = _jahr;
             VM.CurrentPosition.VerfalldatumEingabe = "";
             VM.SelectedYear = VM.Years.Single(y => y == _jahr);
@@ -52,7 +52,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
 
         protected override void UndoAction()
         {
-            VM.KeyboardMode = 1;
+            VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_VERFALLDATUM;
             VM.CurrentPosition.VerfalldatumJahr = _jahrBefore;
             VM.CurrentPosition.VerfalldatumEingabe = _eingabeBefore;
             VM.IsEnteringVerfalldatum = !string.IsNullOrEmpty(_eingabeBefore);

@@ -32,7 +32,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             _monatBefore = VM.CurrentPosition.VerfalldatumMonat;
             _eingabeBefore = VM.CurrentPosition.VerfalldatumEingabe;
             _missingBefore = VM.IsVerfalldatumMissing;
-            VM.KeyboardMode = 1;
+            VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_VERFALLDATUM;
             VM.CurrentPosition.VerfalldatumMonat = _monat;
             VM.CurrentPosition.VerfalldatumEingabe = "";
             VM.SelectedMonth = _monat;
@@ -47,7 +47,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
 
         protected override void UndoAction()
         {
-            VM.KeyboardMode = 1;
+            VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_VERFALLDATUM;
             VM.CurrentPosition.VerfalldatumMonat = _monatBefore;
             VM.CurrentPosition.VerfalldatumEingabe = _eingabeBefore;
             VM.IsEnteringVerfalldatum = !string.IsNullOrEmpty(_eingabeBefore);
