@@ -50,12 +50,12 @@ namespace AIT2.Poco.Tools
             var iSumme = 0;
             // Removing the last digit leaves the internal number.
             int iArtTypNr = iPZN / 10;
-            var sPZN = iArtTypNr.ToString("D06");
+            var sArtTypNr = iArtTypNr.ToString("D06");
             //Prüfsumme
             var iFactor = 2;
-            for (int i = 0; i < sPZN.Length; i++)
+            for (int i = 0; i < sArtTypNr.Length; i++)
             {
-                iSumme += (int)char.GetNumericValue(sPZN[i]) * iFactor++;
+                iSumme += (int)char.GetNumericValue(sArtTypNr[i]) * iFactor++;
                 if (iFactor == 8)
                     iFactor = 2;
             }

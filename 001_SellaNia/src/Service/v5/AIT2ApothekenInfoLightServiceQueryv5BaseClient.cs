@@ -38,15 +38,15 @@ namespace SellaNia.Service.v5
 		catch (FaultException e) {
 				// A fault detail's type name is compared as text with the local exception names to
 				// tell offline mode apart from a lost connection on the server side.
-				var detail = (e as FaultException<ExceptionDetail>)?.Detail?.Type;
-				if (detail != null && detail.Equals(typeof(AIT2OfflineModusException).FullName)) {
+				var detailType = (e as FaultException<ExceptionDetail>)?.Detail?.Type;
+				if (detailType != null && detailType.Equals(typeof(AIT2OfflineModusException).FullName)) {
                         // The channel is rebuilt before throwing, so the next call does not reuse
                         // a faulted channel.
                         this.Close();
                         this.InitServiceClient();
                         throw new AIT2OfflineModusException("Operation is Offline.", e);
                 }
-				if (detail != null && detail.Equals(typeof(AIT2LostWCFRemoteException).FullName)) {
+				if (detailType != null && detailType.Equals(typeof(AIT2LostWCFRemoteException).FullName)) {
 					this.Close();
 					this.InitServiceClient();
 					throw new AIT2RemoteLostWCFRemoteException("Im Remotedataservice ist eine AIT2LostWCFRemoteException aufgetreten.", e);

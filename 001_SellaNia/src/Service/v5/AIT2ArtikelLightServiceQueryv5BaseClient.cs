@@ -73,13 +73,13 @@ namespace SellaNia.Service.v5
 			catch (FaultException exception)
 			{
                 // Only FaultException<ExceptionDetail> carries the server-side type name. Any
-                // other fault leaves detail null and goes to the generic path below.
-                string detail = (exception as FaultException<ExceptionDetail>)?.Detail?.Type;
+                // other fault leaves detailType null and goes to the generic path below.
+                string detailType = (exception as FaultException<ExceptionDetail>)?.Detail?.Type;
 
                 // This matches the full type name as text, so the server must report exactly this
                 // namespace and class name. Renaming either side makes this branch fall through to
                 // the rethrow.
-                if (detail != null && detail.Equals(typeof(AIT2OfflineModusException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2OfflineModusException).FullName))
 				{
                     // Close nulls the channel, and InitServiceClient only builds a channel when it
                     // is null. Both calls are needed in this order to get a fresh channel for the
@@ -89,7 +89,7 @@ namespace SellaNia.Service.v5
                     throw new AIT2OfflineModusException("Operation is Offline.", exception);
 				}
 				
-				if (detail != null && detail.Equals(typeof(AIT2LostWCFRemoteException).FullName))
+				if (detailType != null && detailType.Equals(typeof(AIT2LostWCFRemoteException).FullName))
 				{
 				    Close();
 				    InitServiceClient();
@@ -168,16 +168,16 @@ namespace SellaNia.Service.v5
 			}
             catch (FaultException exception)
             {
-                string detail = (exception as FaultException<ExceptionDetail>)?.Detail?.Type;
+                string detailType = (exception as FaultException<ExceptionDetail>)?.Detail?.Type;
                 
-                if (detail != null && detail.Equals(typeof(AIT2OfflineModusException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2OfflineModusException).FullName))
                 {
                     Close();
                     InitServiceClient();
                     throw new AIT2OfflineModusException("Operation is Offline.", exception);
                 }
                 
-                if (detail != null && detail.Equals(typeof(AIT2LostWCFRemoteException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2LostWCFRemoteException).FullName))
                 {
                     Close();
                     InitServiceClient();
@@ -252,16 +252,16 @@ namespace SellaNia.Service.v5
 			}
             catch (FaultException exception)
             {
-                string detail = (exception as FaultException<ExceptionDetail>)?.Detail?.Type;
+                string detailType = (exception as FaultException<ExceptionDetail>)?.Detail?.Type;
 
-                if (detail != null && detail.Equals(typeof(AIT2OfflineModusException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2OfflineModusException).FullName))
                 {
                     Close();
                     InitServiceClient();
                     throw new AIT2OfflineModusException("Operation is Offline.", exception);
                 }
 
-                if (detail != null && detail.Equals(typeof(AIT2LostWCFRemoteException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2LostWCFRemoteException).FullName))
                 {
                     Close();
                     InitServiceClient();

@@ -94,11 +94,11 @@ namespace SellaNia.Service.v5
             {
                 // Only FaultException<ExceptionDetail> carries a type name. Other undeclared
                 // faults end at the rebuild and rethrow below.
-                string detail = (exception as FaultException<ExceptionDetail>)?.Detail?.Type;
+                string detailType = (exception as FaultException<ExceptionDetail>)?.Detail?.Type;
                 
                 // The match is on the full type name text, so names must agree exactly on both
                 // ends.
-                if (detail != null && detail.Equals(typeof(AIT2OfflineModusException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2OfflineModusException).FullName))
                 {
                     // Close must run before InitServiceClient, because init builds only when the
                     // channel is null.
@@ -107,7 +107,7 @@ namespace SellaNia.Service.v5
                     throw new AIT2OfflineModusException("Operation is Offline.", exception);
                 }
                 
-                if (detail != null && detail.Equals(typeof(AIT2LostWCFRemoteException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2LostWCFRemoteException).FullName))
                 {
                     Close();
                     InitServiceClient();
@@ -200,16 +200,16 @@ namespace SellaNia.Service.v5
             }
             catch (FaultException exception)
             {
-                string detail = (exception as FaultException<ExceptionDetail>)?.Detail?.Type;
+                string detailType = (exception as FaultException<ExceptionDetail>)?.Detail?.Type;
                 
-                if (detail != null && detail.Equals(typeof(AIT2OfflineModusException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2OfflineModusException).FullName))
                 {
                     Close();
                     InitServiceClient();
                     throw new AIT2OfflineModusException("Operation is Offline.", exception);
                 }
                 
-                if (detail != null && detail.Equals(typeof(AIT2LostWCFRemoteException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2LostWCFRemoteException).FullName))
                 {
                     Close();
                     InitServiceClient();

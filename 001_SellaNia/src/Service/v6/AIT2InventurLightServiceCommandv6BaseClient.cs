@@ -292,15 +292,15 @@ public void SubmitStichtagsinventurliste(VelviTix.Data.InventurLightPocoV1 inven
                     var binding = new System.ServiceModel.BasicHttpBinding();
                     binding.MaxReceivedMessageSize = 20971520;
 
-                    var quoates = new System.Xml.XmlDictionaryReaderQuotas();
-                    quoates.MaxStringContentLength = 20971520;
-                    quoates.MaxArrayLength = 20971520;
-                    quoates.MaxBytesPerRead = 20971520;
-                    quoates.MaxDepth = 20971520;
-                    quoates.MaxNameTableCharCount = 20971520;
+                    var quotas = new System.Xml.XmlDictionaryReaderQuotas();
+                    quotas.MaxStringContentLength = 20971520;
+                    quotas.MaxArrayLength = 20971520;
+                    quotas.MaxBytesPerRead = 20971520;
+                    quotas.MaxDepth = 20971520;
+                    quotas.MaxNameTableCharCount = 20971520;
 
                     binding.GetType().GetProperty("ReaderQuotas")
-                                .SetValue(binding, quoates, null);
+                                .SetValue(binding, quotas, null);
 
                     var factory = new System.ServiceModel.ChannelFactory<VelviTix.Service.v6.IAIT2InventurLightServiceCommand>(binding, address);
 

@@ -42,8 +42,8 @@ namespace SellaNia.Service.v6
 			catch (FaultException e) {
 				// Untyped server faults carry the server exception's type name as text, so the
 				// check compares full type names rather than catching typed exceptions.
-				var detail = (e as FaultException<ExceptionDetail>)?.Detail?.Type;
-				if (detail != null && detail.Equals(typeof(AIT2OfflineModusException).FullName)) {
+				var detailType = (e as FaultException<ExceptionDetail>)?.Detail?.Type;
+				if (detailType != null && detailType.Equals(typeof(AIT2OfflineModusException).FullName)) {
                         // Every failure path drops the channel and builds a fresh one before
                         // rethrowing, so the next call on this instance starts on a usable
                         // channel.
@@ -51,7 +51,7 @@ namespace SellaNia.Service.v6
                         this.InitServiceClient();
                         throw new AIT2OfflineModusException("Operation is Offline.", e);
                 }
-				if (detail != null && detail.Equals(typeof(AIT2LostWCFRemoteException).FullName)) {
+				if (detailType != null && detailType.Equals(typeof(AIT2LostWCFRemoteException).FullName)) {
 					this.Close();
 					this.InitServiceClient();
 					throw new AIT2RemoteLostWCFRemoteException("Im Remotedataservice ist eine AIT2LostWCFRemoteException aufgetreten.", e);

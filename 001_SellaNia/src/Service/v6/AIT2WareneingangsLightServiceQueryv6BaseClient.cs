@@ -37,15 +37,15 @@ namespace SellaNia.Service.v6
 		catch (FaultException e) {
 				// The exception type is recognised by comparing the full type name carried in the
 				// fault detail.
-				var detail = (e as FaultException<ExceptionDetail>)?.Detail?.Type;
-				if (detail != null && detail.Equals(typeof(AIT2OfflineModusException).FullName)) {
+				var detailType = (e as FaultException<ExceptionDetail>)?.Detail?.Type;
+				if (detailType != null && detailType.Equals(typeof(AIT2OfflineModusException).FullName)) {
                         // Each failure path closes the channel and rebuilds it before throwing, so
                         // this instance can be called again.
                         this.Close();
                         this.InitServiceClient();
                         throw new AIT2OfflineModusException("Operation is Offline.", e);
                 }
-				if (detail != null && detail.Equals(typeof(AIT2LostWCFRemoteException).FullName)) {
+				if (detailType != null && detailType.Equals(typeof(AIT2LostWCFRemoteException).FullName)) {
 					this.Close();
 					this.InitServiceClient();
 					throw new AIT2RemoteLostWCFRemoteException("Im Remotedataservice ist eine AIT2LostWCFRemoteException aufgetreten.", e);

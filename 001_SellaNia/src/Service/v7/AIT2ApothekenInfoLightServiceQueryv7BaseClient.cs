@@ -61,10 +61,10 @@ namespace SellaNia.Service.v7
             }
             catch (FaultException e)
             {
-                var value = (e as FaultException<ExceptionDetail>)?.Detail?.Type;
+                var detailType = (e as FaultException<ExceptionDetail>)?.Detail?.Type;
                 // Offline faults become AIT2OfflineModusException for the caller, after the
                 // channel is rebuilt.
-                if (value != null && value.Equals(typeof(AIT2OfflineModusException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2OfflineModusException).FullName))
                 {
                     Close();
                     InitServiceClient();
@@ -72,7 +72,7 @@ namespace SellaNia.Service.v7
                 }
                 // A lost connection reported by the server becomes a distinct remote-lost
                 // exception, not AIT2LostWCFRemoteException itself.
-                if (value != null && value.Equals(typeof(AIT2LostWCFRemoteException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2LostWCFRemoteException).FullName))
                 {
                     Close();
                     InitServiceClient();

@@ -197,30 +197,30 @@ namespace SellaNia.Service.v8
 				if (_remoteService == null)
 				{
 					//erstellen
-					System.ServiceModel.EndpointAddress makeURI = new System.ServiceModel.EndpointAddress (_uri + _serviceAddress.ToString ());
+					System.ServiceModel.EndpointAddress address = new System.ServiceModel.EndpointAddress (_uri + _serviceAddress.ToString ());
 					System.ServiceModel.BasicHttpBinding binding = new System.ServiceModel.BasicHttpBinding ();
 					// 20971520 bytes = 20 * 1024 * 1024 = 20 MiB for the message and all reader
 					// quotas. Larger responses fail and end up as an XmlException or
 					// CommunicationException.
 					binding.MaxReceivedMessageSize = 20971520;
-					System.Xml.XmlDictionaryReaderQuotas myReaderQuotas = new System.Xml.XmlDictionaryReaderQuotas ();
-					myReaderQuotas.MaxStringContentLength = 20971520;
-					myReaderQuotas.MaxArrayLength = 20971520;
-					myReaderQuotas.MaxBytesPerRead = 20971520;
-					myReaderQuotas.MaxDepth = 20971520;
-					myReaderQuotas.MaxNameTableCharCount = 20971520;
+					System.Xml.XmlDictionaryReaderQuotas quotas = new System.Xml.XmlDictionaryReaderQuotas ();
+					quotas.MaxStringContentLength = 20971520;
+					quotas.MaxArrayLength = 20971520;
+					quotas.MaxBytesPerRead = 20971520;
+					quotas.MaxDepth = 20971520;
+					quotas.MaxNameTableCharCount = 20971520;
 					// Assigned through reflection by property name. A typo would only show up as
 					// an exception at runtime.
-					binding.GetType ().GetProperty ("ReaderQuotas").SetValue (binding, myReaderQuotas, null);
-					System.ServiceModel.ChannelFactory<IAIT2ApothekenInfoLightServiceQuery> foobFactory = new System.ServiceModel.ChannelFactory<IAIT2ApothekenInfoLightServiceQuery> (binding, makeURI);
-					foreach (System.ServiceModel.Description.OperationDescription op in foobFactory.Endpoint.Contract.Operations)
+					binding.GetType ().GetProperty ("ReaderQuotas").SetValue (binding, quotas, null);
+					System.ServiceModel.ChannelFactory<IAIT2ApothekenInfoLightServiceQuery> factory = new System.ServiceModel.ChannelFactory<IAIT2ApothekenInfoLightServiceQuery> (binding, address);
+					foreach (System.ServiceModel.Description.OperationDescription op in factory.Endpoint.Contract.Operations)
 					{
 						// Every operation is switched to the Hyperion formatter. Client and server
 						// have to agree on it.
 						op.Behaviors.Add (new BDS.WCF.Serialization.HyperionFormatterOperationBehavior ());
 					}
 
-					_remoteService = foobFactory.CreateChannel ();
+					_remoteService = factory.CreateChannel ();
 					((System.ServiceModel.IContextChannel) _remoteService).OperationTimeout = new TimeSpan (0, 10, 0);
 				}
 			}

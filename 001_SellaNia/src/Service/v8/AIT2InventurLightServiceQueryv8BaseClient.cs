@@ -270,14 +270,14 @@ namespace SellaNia.Service.v8
                     // Not supported in Net Standard, so use by Reflection
                     basicHttpBinding.GetType().GetProperty("ReaderQuotas").SetValue(basicHttpBinding, readerQuotas, null);
 
-                    var _myServiceChannelFactory = new ChannelFactory<VelviTix.Service.v8.IAIT2InventurLightServiceQuery>(basicHttpBinding, remoteAddress);
-                    foreach (OperationDescription op in _myServiceChannelFactory.Endpoint.Contract.Operations)
+                    var factory = new ChannelFactory<VelviTix.Service.v8.IAIT2InventurLightServiceQuery>(basicHttpBinding, remoteAddress);
+                    foreach (OperationDescription op in factory.Endpoint.Contract.Operations)
                     {
                         // Behaviours must be added before CreateChannel; the factory's description
                         // is fixed once it opens.
                         op.Behaviors.Add(new HyperionFormatterOperationBehavior());
                     }
-                    _remoteService = _myServiceChannelFactory.CreateChannel();
+                    _remoteService = factory.CreateChannel();
 
                     ((IContextChannel)_remoteService).OperationTimeout = new TimeSpan(0, 10, 0);
                 }

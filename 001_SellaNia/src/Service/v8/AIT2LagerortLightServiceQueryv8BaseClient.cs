@@ -178,13 +178,13 @@ namespace SellaNia.Service.v8
                     // Not supported in Net Standard, so use by Reflection
                     basicHttpBinding.GetType().GetProperty("ReaderQuotas").SetValue(basicHttpBinding, readerQuotas, null);
 
-                    var _myServiceChannelFactory = new ChannelFactory<VelviTix.Service.v8.IAIT2LagerortLightServiceQuery>(basicHttpBinding, remoteAddress);
-                    foreach (OperationDescription op in _myServiceChannelFactory.Endpoint.Contract.Operations)
+                    var factory = new ChannelFactory<VelviTix.Service.v8.IAIT2LagerortLightServiceQuery>(basicHttpBinding, remoteAddress);
+                    foreach (OperationDescription op in factory.Endpoint.Contract.Operations)
                     {
                         op.Behaviors.Add(new HyperionFormatterOperationBehavior());
                     }
                     // A ten-minute operation timeout is set on the channel right after creation.
-                    _remoteService = _myServiceChannelFactory.CreateChannel();
+                    _remoteService = factory.CreateChannel();
 
                     ((IContextChannel)_remoteService).OperationTimeout = new TimeSpan(0, 10, 0);
                 }

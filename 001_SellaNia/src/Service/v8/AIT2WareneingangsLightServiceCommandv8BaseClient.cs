@@ -81,8 +81,8 @@ namespace SellaNia.Service.v8
             {
                 // Untyped server faults carry only the full type name of the server-side
                 // exception, so the comparison is done by name instead of by type.
-                var value = (e as FaultException<ExceptionDetail>)?.Detail?.Type;
-                if (value != null && value.Equals(typeof(AIT2OfflineModusException).FullName))
+                var detailType = (e as FaultException<ExceptionDetail>)?.Detail?.Type;
+                if (detailType != null && detailType.Equals(typeof(AIT2OfflineModusException).FullName))
                 {
                     // The channel is closed and rebuilt before each throw, so the next call on
                     // this instance gets a fresh channel instead of a faulted one.
@@ -90,7 +90,7 @@ namespace SellaNia.Service.v8
                     InitServiceClient();
                     throw new AIT2OfflineModusException("Operation is Offline.", e);
                 }
-                if (value != null && value.Equals(typeof(AIT2LostWCFRemoteException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2LostWCFRemoteException).FullName))
                 {
                     Close();
                     InitServiceClient();

@@ -60,10 +60,10 @@ namespace SellaNia.Service.v8
             }
             catch (FaultException e)
             {
-                var value = (e as FaultException<ExceptionDetail>)?.Detail?.Type;
+                var detailType = (e as FaultException<ExceptionDetail>)?.Detail?.Type;
                 // The server exception is known only by its full type name, taken from
                 // ExceptionDetail.
-                if (value != null && value.Equals(typeof(AIT2OfflineModusException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2OfflineModusException).FullName))
                 {
                     // The channel is rebuilt before the throw, so the next call does not reuse a
                     // faulted channel.
@@ -71,7 +71,7 @@ namespace SellaNia.Service.v8
                     InitServiceClient();
                     throw new AIT2OfflineModusException("Operation is Offline.", e);
                 }
-                if (value != null && value.Equals(typeof(AIT2LostWCFRemoteException).FullName))
+                if (detailType != null && detailType.Equals(typeof(AIT2LostWCFRemoteException).FullName))
                 {
                     Close();
                     InitServiceClient();

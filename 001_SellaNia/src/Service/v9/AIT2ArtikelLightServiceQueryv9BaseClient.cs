@@ -71,11 +71,11 @@ namespace SellaNia.Service.v9
 			catch (FaultException fe)
 			{
 				string t;
-				var etail = fe as FaultException<System.ServiceModel.ExceptionDetail>;
+				var exceptionDetail = fe as FaultException<System.ServiceModel.ExceptionDetail>;
 				// Only faults that carry an ExceptionDetail with a type name are sorted by the
 				// server-side exception type. The name is compared with the full type name, so a
 				// renamed or moved exception class on either side stops it from matching.
-				if (etail != null && (t = etail.Detail?.Type) != null)
+				if (exceptionDetail != null && (t = exceptionDetail.Detail?.Type) != null)
 				{
 					if (t.Equals (typeof(VelviTix.Exceptions.AIT2OfflineModusException).FullName))
 					{
@@ -154,8 +154,8 @@ namespace SellaNia.Service.v9
 			catch (FaultException fe)
 			{
 				string t;
-				var etail = fe as FaultException<System.ServiceModel.ExceptionDetail>;
-				if (etail != null && (t = etail.Detail?.Type) != null)
+				var exceptionDetail = fe as FaultException<System.ServiceModel.ExceptionDetail>;
+				if (exceptionDetail != null && (t = exceptionDetail.Detail?.Type) != null)
 				{
 					if (t.Equals (typeof(VelviTix.Exceptions.AIT2OfflineModusException).FullName))
 					{
@@ -232,8 +232,8 @@ namespace SellaNia.Service.v9
 			catch (FaultException fe)
 			{
 				string t;
-				var etail = fe as FaultException<System.ServiceModel.ExceptionDetail>;
-				if (etail != null && (t = etail.Detail?.Type) != null)
+				var exceptionDetail = fe as FaultException<System.ServiceModel.ExceptionDetail>;
+				if (exceptionDetail != null && (t = exceptionDetail.Detail?.Type) != null)
 				{
 					if (t.Equals (typeof(VelviTix.Exceptions.AIT2OfflineModusException).FullName))
 					{
@@ -310,8 +310,8 @@ namespace SellaNia.Service.v9
 			catch (FaultException fe)
 			{
 				string t;
-				var etail = fe as FaultException<System.ServiceModel.ExceptionDetail>;
-				if (etail != null && (t = etail.Detail?.Type) != null)
+				var exceptionDetail = fe as FaultException<System.ServiceModel.ExceptionDetail>;
+				if (exceptionDetail != null && (t = exceptionDetail.Detail?.Type) != null)
 				{
 					if (t.Equals (typeof(VelviTix.Exceptions.AIT2OfflineModusException).FullName))
 					{
@@ -388,8 +388,8 @@ namespace SellaNia.Service.v9
 			catch (FaultException fe)
 			{
 				string t;
-				var etail = fe as FaultException<System.ServiceModel.ExceptionDetail>;
-				if (etail != null && (t = etail.Detail?.Type) != null)
+				var exceptionDetail = fe as FaultException<System.ServiceModel.ExceptionDetail>;
+				if (exceptionDetail != null && (t = exceptionDetail.Detail?.Type) != null)
 				{
 					if (t.Equals (typeof(VelviTix.Exceptions.AIT2OfflineModusException).FullName))
 					{
@@ -470,8 +470,8 @@ namespace SellaNia.Service.v9
 			catch (FaultException fe)
 			{
 				string t;
-				var etail = fe as FaultException<System.ServiceModel.ExceptionDetail>;
-				if (etail != null && (t = etail.Detail?.Type) != null)
+				var exceptionDetail = fe as FaultException<System.ServiceModel.ExceptionDetail>;
+				if (exceptionDetail != null && (t = exceptionDetail.Detail?.Type) != null)
 				{
 					if (t.Equals (typeof(VelviTix.Exceptions.AIT2OfflineModusException).FullName))
 					{

@@ -202,22 +202,22 @@ namespace SellaNia.Service.v9
 				if (_remoteService == null)
 				{
 					//erstellen
-					EndpointAddress makeURI = new EndpointAddress (_uri + _serviceAddress.ToString ());
+					EndpointAddress address = new EndpointAddress (_uri + _serviceAddress.ToString ());
 					BasicHttpBinding binding = new BasicHttpBinding ();
 					// 20971520 = 20 * 1024 * 1024, i.e. 20 MiB. The same limit is used for the
 					// message size and every reader quota, including MaxDepth.
 					binding.MaxReceivedMessageSize = 20971520;
-					System.Xml.XmlDictionaryReaderQuotas myReaderQuotas = new System.Xml.XmlDictionaryReaderQuotas ();
-					myReaderQuotas.MaxStringContentLength = 20971520;
-					myReaderQuotas.MaxArrayLength = 20971520;
-					myReaderQuotas.MaxBytesPerRead = 20971520;
-					myReaderQuotas.MaxDepth = 20971520;
-					myReaderQuotas.MaxNameTableCharCount = 20971520;
+					System.Xml.XmlDictionaryReaderQuotas quotas = new System.Xml.XmlDictionaryReaderQuotas ();
+					quotas.MaxStringContentLength = 20971520;
+					quotas.MaxArrayLength = 20971520;
+					quotas.MaxBytesPerRead = 20971520;
+					quotas.MaxDepth = 20971520;
+					quotas.MaxNameTableCharCount = 20971520;
 					// The quotas are assigned through reflection by the property name
 					// "ReaderQuotas". Renaming that property would only fail at runtime.
-					binding.GetType ().GetProperty ("ReaderQuotas").SetValue (binding, myReaderQuotas, null);
-					ChannelFactory<IAIT2WareneingangsLightServiceQuery> foobFactory = new ChannelFactory<IAIT2WareneingangsLightServiceQuery> (binding, makeURI);
-					foreach (System.ServiceModel.Description.OperationDescription op in foobFactory.Endpoint.Contract.Operations)
+					binding.GetType ().GetProperty ("ReaderQuotas").SetValue (binding, quotas, null);
+					ChannelFactory<IAIT2WareneingangsLightServiceQuery> factory = new ChannelFactory<IAIT2WareneingangsLightServiceQuery> (binding, address);
+					foreach (System.ServiceModel.Description.OperationDescription op in factory.Endpoint.Contract.Operations)
 					{
 						// Every contract operation gets the Hyperion formatter, so the server must
 						// use the same serializer.
@@ -226,7 +226,7 @@ namespace SellaNia.Service.v9
 
 					// 10-minute operation timeout. When it runs out, a TimeoutException reaches
 					// the call handlers as a lost connection.
-					_remoteService = foobFactory.CreateChannel ();
+					_remoteService = factory.CreateChannel ();
 					((IContextChannel) _remoteService).OperationTimeout = new TimeSpan (0, 10, 0);
 				}
 			}
