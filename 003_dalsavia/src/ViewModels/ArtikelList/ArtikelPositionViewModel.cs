@@ -281,7 +281,7 @@ namespace DalsaVia.ViewModels.ArtikelList
             }
         }
 
-        public bool IsMengeSet2 { get; set; } = false;
+        public bool IsMengeSet { get; set; } = false;
 
         /// <summary>
         /// Four or more characters, for example 1000 or -100, are treated as too wide for the

@@ -95,7 +95,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
 
                 if (CurrentPosition != null)
                 {
-                    CurrentPosition.IsMengeSet2 = true;
+                    CurrentPosition.IsMengeSet = true;
 
                     var committed = await CommitCurrentPosition();
 
@@ -420,7 +420,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
             RaisePropertyChanged( "IsSollBestandVisible" );
 
             //Alphanummerisch vorab sortiert, muss aber später noch per Position nach Wegstrecke sortiert werden.
-            var datenbasis = session.Erfassungsliste.Select(n => new Tuple<ArtikelPositionViewModel, bool>(new ArtikelPositionViewModel(n) { LagerortVM = LagerortViewModel.Fill(_lagerortBezeichnung.Value, n.Lagerort), IsMengeSet2 = n.IsZaehlung }, n.IsZaehlung)).ToList();
+            var datenbasis = session.Erfassungsliste.Select(n => new Tuple<ArtikelPositionViewModel, bool>(new ArtikelPositionViewModel(n) { LagerortVM = LagerortViewModel.Fill(_lagerortBezeichnung.Value, n.Lagerort), IsMengeSet = n.IsZaehlung }, n.IsZaehlung)).ToList();
 
             ErfassungslistePositionenCount = datenbasis.Count;
             var alleZaehlungen = datenbasis.Where(p => p.Item2).Select(p => p.Item1);
@@ -630,7 +630,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
                 }
                 nextPosition.ScannedCodes.Clear();
                 nextPosition.Menge = 0;
-                nextPosition.IsMengeSet2 = false;
+                nextPosition.IsMengeSet = false;
 
                 Positionen.Add(nextPosition);
                 CurrentPosition = nextPosition;
@@ -681,7 +681,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
 
             nextAvailablePosition.ScannedCodes.Clear();
             nextAvailablePosition.Menge = 0;
-            nextAvailablePosition.IsMengeSet2 = false;
+            nextAvailablePosition.IsMengeSet = false;
 
             Positionen.Add(nextAvailablePosition);
             CurrentPosition = nextAvailablePosition;
@@ -720,7 +720,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
             var lagerortEntities = _permanenteInventurService.CurrentSession.Lagerorte.ToList();
 
             var allePositionen = _permanenteInventurService.CurrentSession.Erfassungsliste.Select(n => new ArtikelPositionViewModel(n) { LagerortVM = LagerortViewModel.Fill(_lagerortBezeichnung.Value, n.Lagerort) });
-            var bestaetigtePositionen = Positionen.Where(a => a.IsMengeSet2).ToList();
+            var bestaetigtePositionen = Positionen.Where(a => a.IsMengeSet).ToList();
             var nichtBestaetigtePositionen = allePositionen.Where(n => !bestaetigtePositionen.Any(a => a.CompareTo(n) == 0)).ToList();
 
             var searchlist = allePositionen.Where(n => n.Artikel.ArtikelTypNr == _selectedArtTypNr).ToList();
@@ -748,7 +748,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
             {
                 // A position with neither a quantity being entered nor a confirmed quantity is not
                 // saved but deleted (or reset if it is the last one).
-                if (this.IsEnteringMenge || CurrentPosition.IsMengeSet2)
+                if (this.IsEnteringMenge || CurrentPosition.IsMengeSet)
                 {
                     var retValue = await base.CommitCurrentPosition(enforceConstraints);
 
@@ -1024,7 +1024,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
             var committed2 = false;
 
             // Das hier sollte nicht passieren, da nach jedem Scan alle Felder eine Position haben
-            if (IsEnteringMenge || (CurrentPosition != null && CurrentPosition.IsMengeSet2))
+            if (IsEnteringMenge || (CurrentPosition != null && CurrentPosition.IsMengeSet))
             {
                 committed = CurrentPosition != null ? await CommitCurrentPosition() : true;
                 if (committed)
@@ -1143,7 +1143,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
             {
                 // When nothing has been confirmed, the session is cancelled and the page is closed
                 // at once.
-                if ( !Positionen.Any( p => p.IsMengeSet2 ) )
+                if ( !Positionen.Any( p => p.IsMengeSet ) )
                 {
                     _permanenteInventurService.CancelSession();
                     await base.GoBack();

@@ -540,7 +540,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
             {
                 // A position with neither an amount being entered nor an amount set is deleted
                 // instead of committed.
-                if (IsEnteringMenge || CurrentPosition.IsMengeSet2)
+                if (IsEnteringMenge || CurrentPosition.IsMengeSet)
                 {
                     var currentPositionCommited = await base.CommitCurrentPosition(enforceConstraints);
                     if (currentPositionCommited)
@@ -806,7 +806,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
         protected override async Task ExecutePositionUebernehmen()
         {
             var artikel = nachraeumListeService.CurrentSession.NachraeumPositionen.FirstOrDefault(p => p.Artikel.ArtikelTypNr == CurrentPosition.Artikel.ArtikelTypNr);
-            CurrentPosition.IsMengeSet2 = true;
+            CurrentPosition.IsMengeSet = true;
             nachraeumListeService.CurrentSession.Realm.Write(() =>
             {
                 // The position is marked as taken over before the commit. The commit then writes
@@ -1086,7 +1086,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
             {
                 var committed = false;
                 if (IsEnteringMenge ||
-                    (CurrentPosition != null && CurrentPosition.IsMengeSet2))
+                    (CurrentPosition != null && CurrentPosition.IsMengeSet))
                 {
                     var currentPositionCommited = CurrentPosition != null ? await CommitCurrentPosition() : true;
                     if (currentPositionCommited)

@@ -45,7 +45,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
 
             currentPos.Menge = 0;
             VM.IsEnteringMenge = true;
-            currentPos.IsMengeSet2 = false;
+            currentPos.IsMengeSet = false;
 
             return Task.FromResult(true);
         }

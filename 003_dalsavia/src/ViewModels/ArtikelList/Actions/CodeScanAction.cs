@@ -75,7 +75,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             else if (IsCurrentArtikel() && _checkCurrentPosition)
             {
                 _mengeBefore = VM.CurrentPosition.Menge;
-                _mengeSetBefore = VM.CurrentPosition.IsMengeSet2;
+                _mengeSetBefore = VM.CurrentPosition.IsMengeSet;
 
                 // Scans stop once the scanned count reaches 9999, the largest four-digit quantity.
                 if (VM.CurrentPosition.ScannedCodes.Sum(s => s.Anzahl) >= Math.Pow(10, 4) - 1)
@@ -93,7 +93,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
 
                 _entryAddedOrChanged = AddCode();
                 VM.CurrentPosition.Menge++;
-                VM.CurrentPosition.IsMengeSet2 = true;
+                VM.CurrentPosition.IsMengeSet = true;
 
                 // Switches the keyboard mode once a position holds at least one barcode, if the
                 // view model allows switching.
@@ -169,7 +169,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                             posOld.Artikel = _result.Artikel;
                             posOld.UpdateTimestamp();
                             _mengeBefore = posOld.Menge;
-                            _mengeSetBefore = posOld.IsMengeSet2;
+                            _mengeSetBefore = posOld.IsMengeSet;
                             // Changing the current position can change whether scan info is shown,
                             // so the flag is saved and set back.
                             bool isShowingScanInfo = VM.IsShowingScanInfo;
@@ -227,7 +227,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
 
                             case CustomActionResult.ChangedToPosition:
                                 _mengeBefore = VM.CurrentPosition.Menge;
-                                _mengeSetBefore = VM.CurrentPosition.IsMengeSet2;
+                                _mengeSetBefore = VM.CurrentPosition.IsMengeSet;
                                 _entryAddedOrChanged = AddCode();
                                 await CheckCode();
                                 break;
@@ -246,7 +246,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             if (_entryAddedOrChanged != null)
             {
                 _entryAddedOrChanged.TimestampLastScan = DateTime.Now;
-                VM.CurrentPosition.IsMengeSet2 = true;
+                VM.CurrentPosition.IsMengeSet = true;
             }
 
             return true;
@@ -301,7 +301,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                     _entryAddedOrChanged.Anzahl--;
                 }
                 VM.CurrentPosition.Menge = _mengeBefore;
-                VM.CurrentPosition.IsMengeSet2 = _mengeSetBefore;
+                VM.CurrentPosition.IsMengeSet = _mengeSetBefore;
 
                 if (_undoneCommitMenge)
                 {

@@ -35,7 +35,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             var currentPosition = VM.CurrentPosition;
             if (currentPosition != null && currentPosition.ScannedCodes != null)
             {
-                _isMengeSetBefore = currentPosition.IsMengeSet2;
+                _isMengeSetBefore = currentPosition.IsMengeSet;
                 // When no quantity is being typed, the commit only proceeds if Menge is zero, not
                 // yet set and an empty quantity is valid.
                 if(!VM.IsEnteringMenge && (_isMengeSetBefore || currentPosition.Menge != 0 || !VM.IsEmptyMengeValid)) return Task.FromResult(false);
@@ -134,7 +134,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                 // Snapshot after the change, used by RedoCommit.
                 _scannedCodesAfter = currentPosition.ScannedCodes.Select(s => new Tuple<AIT2StrichcodeLightPoco, AIT2DataMatrixCodeLightPoco, int>(s.Strichcode, s.DataMatrixCode, s.Anzahl)).ToList();
                 VM.IsEnteringMenge = false;
-                currentPosition.IsMengeSet2 = true;
+                currentPosition.IsMengeSet = true;
                 return Task.FromResult(true);
             }
             return Task.FromResult(false);
@@ -145,7 +145,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
             VM.IsEnteringMenge = true;
         }
         /// <summary>
-        /// Rebuilds the scans from the snapshot and restores the previous IsMengeSet2 state.
+        /// Rebuilds the scans from the snapshot and restores the previous IsMengeSet state.
         /// </summary>
         public void UndoCommit()
         {
@@ -169,7 +169,7 @@ namespace DalsaVia.ViewModels.ArtikelList.Actions
                     }
                 }
                 VM.IsEnteringMenge = false;
-                VM.CurrentPosition.IsMengeSet2 = _isMengeSetBefore;
+                VM.CurrentPosition.IsMengeSet = _isMengeSetBefore;
                 VM.KeyboardMode = ArtikelListViewModel.KEYBOARD_MODE_MENGE;
             }
         }
