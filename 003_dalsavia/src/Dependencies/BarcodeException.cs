@@ -3,15 +3,15 @@ using System;
 namespace DalsaVia.Dependencies
 {
     /// <summary>
-    /// Exceção lançada quando ocorre um erro durante a execução do scanner de códigos de barras
+    /// Thrown when an error occurs while the barcode scanner runs.
     /// </summary>
     public class BarcodeException : Exception
     {
         /// <summary>
-        /// Construtor da exceção
+        /// Creates the exception.
         /// </summary>
-        /// <param name="message">Mensagem de erro</param>
-        /// <param name="innerException">Exceção interna</param>
+        /// <param name="message">The error message</param>
+        /// <param name="innerException">The inner exception</param>
         public BarcodeException(string message, Exception innerException)
             : base(message, innerException)
         {

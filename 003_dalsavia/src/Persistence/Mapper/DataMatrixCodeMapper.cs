@@ -1,3 +1,4 @@
+using AIT2;
 using AIT2.Poco.DataMatrix;
 using AIT2.Poco.Light;
 using DalsaVia.Helper;
@@ -16,8 +17,8 @@ namespace DalsaVia.Persistence.Mapper
             // e.Code must be set, or this throws.
             var poco = new AIT2DataMatrixCodeLightPoco()
             {
-                GTIN = e.Code.Typ == 4 ? e.Code.Code : null,
-                PPN = e.Code.Typ == 5 ? e.Code.Code : null,
+                GTIN = e.Code.Typ == (int)AIT2StrichcodeEnum.GTIN ? e.Code.Code : null,
+                PPN = e.Code.Typ == (int)AIT2StrichcodeEnum.PPN ? e.Code.Code : null,
                 Chargenbezeichnung = e.Chargennummer,
                 Verfalldatum = e.Verfalldatum?.DateTime,
                 HasVerfalldatumTag = e.HasVerfalldatumTag,
@@ -35,7 +36,7 @@ namespace DalsaVia.Persistence.Mapper
                 Code = new StrichcodeEntity()
                 {
                     Code = p.GTIN ?? p.PPN,
-                    Typ = p.GTIN != null ? 4 : 5
+                    Typ = p.GTIN != null ? (int)AIT2StrichcodeEnum.GTIN : (int)AIT2StrichcodeEnum.PPN
                 },
                 Chargennummer = p.Chargenbezeichnung,
                 Verfalldatum = p.Verfalldatum?.ToDateTimeOffset(),

@@ -73,13 +73,13 @@ namespace DalsaVia.Services.Impl
 			{
 				get;
 				set;
-			} = 0 /* Enum Default*/;
+			} = (int)AIT2LagerortLabelEnum.Code;
 
 			public int SollBestandAnzeigenTyp
 			{
 				get;
 				set;
-			} = 1 /* Enum Default */;
+			} = (int)AIT2SollBestandAnzeigenEnum.AlleLagerorte;
 
 
 			public bool InventurVPAnzeigen

@@ -11,11 +11,11 @@ namespace DalsaVia.ViewModels.Common
     public class LieferantViewModel : ButtonViewModel
     {
 
-		private string _name;
+		private string _bezeichnung;
         public string Bezeichnung
         {
-            get => _name;
-            set => SetProperty(ref _name, value);
+            get => _bezeichnung;
+            set => SetProperty(ref _bezeichnung, value);
         }
 
         private List<RufzeitViewModel> _rufzeiten;

@@ -205,8 +205,8 @@ namespace DalsaVia.ViewModels.Kapazitaet
             // Asks for confirmation only when there is an unsaved change that could be saved.
             if (CanConfirm)
             {
-                var save = await DialogService.DisplayAlertAsync("Kapazitätsänderung abbrechen?", "Möchten Sie die Kapazitätsänderung abbrechen?", "Ja", "Nein");
-                if (save)
+                var cancel = await DialogService.DisplayAlertAsync("Kapazitätsänderung abbrechen?", "Möchten Sie die Kapazitätsänderung abbrechen?", "Ja", "Nein");
+                if (cancel)
                 {
                     await base.GoBack();
                 }

@@ -103,7 +103,7 @@ namespace DalsaVia.ViewModels.Umlagerung
 
             Positionen = new System.Collections.ObjectModel.ObservableCollection<ArtikelPositionViewModel>();
 
-            PropertyChanged += SichtkontrollePageViewModel_PropertyChanged;
+            PropertyChanged += UmlagerungPageViewModel_PropertyChanged;
 
             // A resumed session with a target already set skips the Lagerort selection.
             if (umlagerungService.CurrentSession != null && umlagerungService.CurrentSession.Lagerort != null)
@@ -932,7 +932,7 @@ namespace DalsaVia.ViewModels.Umlagerung
         /// Handles this view model's own property changes. Switching position reloads the stock and
         /// refreshes the derived amounts.
         /// </summary>
-        private async void SichtkontrollePageViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private async void UmlagerungPageViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             switch (e.PropertyName)
             {

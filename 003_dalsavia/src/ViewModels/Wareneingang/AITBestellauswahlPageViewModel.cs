@@ -39,7 +39,7 @@ namespace DalsaVia.ViewModels.Wareneingang
 
         private List<LieferantViewModel> _alleLieferanten;
         private bool _isLieferantSelected;
-        private bool _isRufzeitSelected;
+        private bool _isRufzeitChecked;
         private List<BestellungGroupViewModel> _groupedBestellungen;
         private List<RufzeitViewModel> _rufzeiten;
         private LieferantViewModel _selectedLieferant;
@@ -82,8 +82,8 @@ namespace DalsaVia.ViewModels.Wareneingang
 
         public bool IsRufzeitChecked
         {
-            get => _isRufzeitSelected;
-            set => SetProperty(ref _isRufzeitSelected, value);
+            get => _isRufzeitChecked;
+            set => SetProperty(ref _isRufzeitChecked, value);
         }
 
         public List<BestellungGroupViewModel> GroupedBestellungen

@@ -45,7 +45,7 @@ namespace DalsaVia.ViewModels.Wareneingang
         private bool _updateSortiment = true;
 
         private ButtonViewModel _lieferungOhneBestellung = new ButtonViewModel() { IsVisible = false };
-        private ButtonViewModel _alleLieferungenAnzeigen = new ButtonViewModel() { IsVisible = false };
+        private ButtonViewModel _alleBestellungenAnzeigen = new ButtonViewModel() { IsVisible = false };
         private ButtonViewModel _bestellungenAktualisieren = new ButtonViewModel() { IsVisible = false };
         private bool _isArtikelUnknown = false;
         private bool _isFiltered = false;
@@ -99,8 +99,8 @@ namespace DalsaVia.ViewModels.Wareneingang
         }
         public ButtonViewModel AlleBestellungenAnzeigen
         {
-            get { return _alleLieferungenAnzeigen; }
-            set { SetProperty(ref _alleLieferungenAnzeigen, value); }
+            get { return _alleBestellungenAnzeigen; }
+            set { SetProperty(ref _alleBestellungenAnzeigen, value); }
         }
         public ButtonViewModel BestellungenAktualisieren
         {

@@ -38,7 +38,7 @@ namespace DalsaVia.ViewModels.Wareneingang
 		private bool _startArtikel;
 		private bool _navigatedFrom = false;
 		private AsyncLock _sortimentLock = new AsyncLock();
-		private bool _isDeviceOffline;
+		private bool _isLagerstandAktuell;
 		private bool _hasBestellung = true;
 		private SemaphoreSlim _navigated = new SemaphoreSlim(0);
 
@@ -66,14 +66,10 @@ namespace DalsaVia.ViewModels.Wareneingang
 		/// </summary>
 		public override int? ArtikelMengeSoll => CurrentPosition?.Artikel == null ? null : _bestellPositionen?.Where(b => b.ArtikelTypNr == CurrentPosition?.Artikel?.ArtikelTypNr).Sum(b => b.Menge ?? 0);
 
-		/// <summary>
-		/// IsLagerstandAktuell is backed by _isDeviceOffline; the stored value means "stock is
-		/// current", whatever the field name says.
-		/// </summary>
 		public bool IsLagerstandAktuell
 		{
-			get { return _isDeviceOffline; }
-			set { SetProperty(ref _isDeviceOffline, value); }
+			get { return _isLagerstandAktuell; }
+			set { SetProperty(ref _isLagerstandAktuell, value); }
 		}
 
 		public bool HasBestellung
