@@ -13,7 +13,7 @@ using Xunit;
 namespace DalsaVia.Tests
 {
     /// <summary>
-    /// The 001 clients, set up by SellaNia's own container set-up, against the data server stand-in
+    /// The SellaNia clients, set up by SellaNia's own container set-up, against the data server stand-in
     /// on a free loopback port.
     /// </summary>
     public class DataServiceTests

@@ -1,4 +1,4 @@
-// Stands in for the pharmacy's data server: answers the SOAP 1.1 posts of the 001 clients at
+// Stands in for the pharmacy's data server: answers the SOAP 1.1 posts of the SellaNia clients at
 // <uri>v9/IAIT2…LightService… and <uri>v1/IAIT2StatusLightService, reading and writing the bodies
 // with the same BDS Hyperion formatter the clients use.
 using System;
@@ -26,7 +26,7 @@ namespace AIT2DataService
         private const string DispatcherNamespace = "http://schemas.microsoft.com/net/2005/12/windowscommunicationfoundation/dispatcher";
 
         /// <summary>
-        /// The contracts the 001 clients build their channels on; the path is "vN/" + interface name.
+        /// The contracts the SellaNia clients build their channels on; the path is "vN/" + interface name.
         /// </summary>
         private static readonly Type[] ContractTypes =
         {

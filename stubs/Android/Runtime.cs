@@ -1,5 +1,5 @@
 // Stands in for Android.Runtime of Mono.Android: the binding attributes, JNI helpers and type
-// registry that generated bindings (006_Com) call, and AndroidEnvironment. This host runs no Java VM,
+// registry that generated bindings (Com.Ralraria.Bhtsdk) call, and AndroidEnvironment. This host runs no Java VM,
 // so a JNI call that would need one throws NotSupportedException.
 using System;
 using System.Collections.Generic;

@@ -331,7 +331,7 @@ namespace Android.Util
 namespace Android.Webkit
 {
     /// <summary>
-    /// 004's TouchEffect imports this namespace without using a member of it.
+    /// DalsaVia.Droid's TouchEffect imports this namespace without using a member of it.
     /// </summary>
     internal static class WebkitNamespace
     {
