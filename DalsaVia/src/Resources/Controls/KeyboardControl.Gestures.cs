@@ -63,7 +63,7 @@ namespace DalsaVia.Resources.Controls {
 				ListViewYear.IsEnabled = true;
 				// A release counts as a mode switch beyond 120 units of travel or a horizontal
 				// velocity above 1000.
-				var swipe = Math.Abs(e.TotalDistance.X) > 120 || Math.Abs(e.Velocity.X) > 1000;
+				var swipe = Math.Abs(e.TotalDistance.X) > PAN_SWIPE_THRESHOLD || Math.Abs(e.Velocity.X) > 1000;
 
 				if(Mode == KeyboardModes.Menge) {
 					await Panned(MengenGrid, DatumGrid, swipe, e);

@@ -124,7 +124,7 @@ namespace DalsaVia.ViewModels.Bestellen
             {
                 Artikel = parameters[ParamKeyArtikel] as AIT2ArtikelLightPoco;
                 if (Artikel == null)
-                    _logger.LogError("Der Parameter {0} konnte nicht in den Typ AIT2ArtikelLightPoco gecasted werden da er den Typ {1} hatte.", ParamKeyArtikel, ((object)parameters[ParamKeyArtikel]).GetType());
+                    _logger.LogError("Der Parameter {0} konnte nicht in den Typ AIT2ArtikelLightPoco gecasted werden da er den Typ {1} hatte.", ParamKeyArtikel, parameters[ParamKeyArtikel].GetType());
             }
             // Released on every navigation, whether or not an article was passed.
             _navigated.Release();

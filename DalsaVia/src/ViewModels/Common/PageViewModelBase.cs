@@ -830,7 +830,7 @@ public class PageViewModelBase : BindableBase, INavigationAware, INavigatedAware
 		}
 		validFormat = true;
 		// The result is always 8 characters, e.g. "12345" becomes "00012345".
-		return data.PadLeft(8 - data.Length + data.Length, '0');
+		return data.PadLeft(8, '0');
 	}
 
 	protected virtual void OnStrichcodeScanned(AIT2StrichcodeLightPoco data)

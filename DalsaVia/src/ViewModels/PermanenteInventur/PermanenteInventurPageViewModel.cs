@@ -134,8 +134,7 @@ namespace DalsaVia.ViewModels.PermanenteInventur
                 // nothing is loaded here.
                 if (this.CurrentPosition != null)
                 {
-                    var tmpStand = await _lagerstandService.GetDetailedLagerstand(this.CurrentPosition.Artikel.ArtikelTypNr.Value);
-                    this._lagerstaende = tmpStand;
+                    this._lagerstaende = await _lagerstandService.GetDetailedLagerstand(this.CurrentPosition.Artikel.ArtikelTypNr.Value);
                 }
                 this.ConfirmCommand.ChangeCanExecute();
             });

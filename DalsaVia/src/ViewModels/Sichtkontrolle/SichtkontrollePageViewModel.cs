@@ -339,8 +339,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
                 {
                     var strichcode = position.Strichcode
                         ?? position.ScannedCodes?.FirstOrDefault()?.Strichcode
-                        ?? position.ScannedCodes?.FirstOrDefault()?.DataMatrixCode?.ToStrichcode()
-                        ?? null;
+                        ?? position.ScannedCodes?.FirstOrDefault()?.DataMatrixCode?.ToStrichcode();
 
                     if (strichcode == null)
                     {

@@ -194,7 +194,7 @@ namespace DalsaVia.ViewModels.Wareneingang
                 var artikel = Helper.Helper.FindArtikelByStrichcode(_artikel, data);
                 // The artikel null check sits inside the predicate, so an unknown barcode simply
                 // matches no order and takes the empty branch below.
-                var gefilterteBestellungen = _alleBestellungen.Where(b => ((AIT2BestellungLightPoco)b.Poco).Positionen.Any(p => artikel != null && p.ArtikelTypNr == artikel.ArtikelTypNr)).ToList();
+                var gefilterteBestellungen = _alleBestellungen.Where(b => b.Poco.Positionen.Any(p => artikel != null && p.ArtikelTypNr == artikel.ArtikelTypNr)).ToList();
                 if (gefilterteBestellungen.Count == 0)
                 {
                     IsArtikelUnknown = true;
