@@ -170,11 +170,11 @@ namespace DalsaVia.Helper
                 string firstArtikel = artikelTooMuch.Any() ? "von " + artikelTooMuch.First().First().Item1.Artikel : null;
                 string firstStrichcode = strichcodeTooMuch != null && strichcodeTooMuch.Any() ? "des Codes " + strichcodeTooMuch.First().First().Item1.Code : null;
 
-                string additionalWarings = countFlaws == 2 ? " sowie von einem anderen Artikel" :
+                string additionalWarnings = countFlaws == 2 ? " sowie von einem anderen Artikel" :
                                            countFlaws > 2 ? $" sowie von {countFlaws - 1} anderen Artikeln" :
                                            "";
 
-                string text = $"Die Gesamtmenge {firstArtikel ?? firstStrichcode}{additionalWarings} " +
+                string text = $"Die Gesamtmenge {firstArtikel ?? firstStrichcode}{additionalWarnings} " +
                               $"übersteigt die maximal zulässige Menge von {maxMenge}.";
 
                 // Attaches the first offending article entity, or the first offending barcode

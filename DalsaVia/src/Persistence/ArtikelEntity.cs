@@ -1065,16 +1065,16 @@ namespace DalsaVia.Persistence
                 {
                     // The barcode list is handled the same way as Besorger: detach the cache,
                     // optionally clear, then add each barcode to the realm and link it.
-                    var streichcodeList = managedObj.strichcodesValue;
+                    var strichcodeList = managedObj.strichcodesValue;
                     managedObj.strichcodesValue = null;
                     if (!skipDefaults)
                         managedObj.Strichcodes.Clear();
-                    if (streichcodeList != null)
+                    if (strichcodeList != null)
                     {
-                        for (var i = 0; (i < streichcodeList.Count); i = (i + 1))
+                        for (var i = 0; (i < strichcodeList.Count); i = (i + 1))
                         {
-                            managedObj.Realm.Add(streichcodeList[i], update);
-                            managedObj.Strichcodes.Add(streichcodeList[i]);
+                            managedObj.Realm.Add(strichcodeList[i], update);
+                            managedObj.Strichcodes.Add(strichcodeList[i]);
                         }
                     }
                 }

@@ -92,7 +92,7 @@ namespace DalsaVia.Persistence.Mapper
 
             // A missing stock level from the server is stored as 0, so a round trip cannot tell
             // null from zero.
-            var artikelpoco = new ArtikelEntity
+            var artikelEntity = new ArtikelEntity
             {
                 AEP = (int?)(p.AEP * vpMultiplicator),
 
@@ -125,7 +125,7 @@ namespace DalsaVia.Persistence.Mapper
             {
                 foreach (var besorger in p.Besorger)
                 {
-                    artikelpoco.Besorger.Add(besorger.ToEntity());
+                    artikelEntity.Besorger.Add(besorger.ToEntity());
                 }
             }
 
@@ -133,7 +133,7 @@ namespace DalsaVia.Persistence.Mapper
             {
                 foreach (var notiz in p.Notizen)
                 {
-                    artikelpoco.Notizen.Add(notiz);
+                    artikelEntity.Notizen.Add(notiz);
                 }
             }
 
@@ -141,11 +141,11 @@ namespace DalsaVia.Persistence.Mapper
             {
                 foreach (var strichcode in p.Strichcodes)
                 {
-                    artikelpoco.Strichcodes.Add(strichcode.ToEntity());
+                    artikelEntity.Strichcodes.Add(strichcode.ToEntity());
                 }
             }
 
-            return artikelpoco;
+            return artikelEntity;
         }
     }
 }

@@ -33,7 +33,7 @@ namespace DalsaVia.Persistence.Mapper
         /// </summary>
         public static BesorgerEntity ToEntity(this AIT2BesorgerEintragLightPoco p)
         {
-            var besorgerpoco = new BesorgerEntity
+            var besorgerEntity = new BesorgerEntity
             {
                 Datum = p.Datum?.ToDateTimeOffset(),
                 GpNr = p.GpNr,
@@ -44,7 +44,7 @@ namespace DalsaVia.Persistence.Mapper
                 Vorname = p.Vorname
             };
 
-            return besorgerpoco;
+            return besorgerEntity;
         }
     }
 }

@@ -59,10 +59,10 @@ namespace DalsaVia.Services.Base
                             {
                                 // Only "backup_" followed by exactly 14 characters matching
                                 // DATE_FORMAT is parsed; other folders are left alone.
-                                var dataString = directory.Name.Substring(FOLDER_PREFIX.Length);
+                                var dateString = directory.Name.Substring(FOLDER_PREFIX.Length);
                                 var value = DateTime.MinValue;
-                                if (dataString.Length == DATE_FORMAT.Length &&
-                                    DateTime.TryParseExact(dataString, DATE_FORMAT, _ci, DateTimeStyles.None, out value) &&
+                                if (dateString.Length == DATE_FORMAT.Length &&
+                                    DateTime.TryParseExact(dateString, DATE_FORMAT, _ci, DateTimeStyles.None, out value) &&
                                     value < cutoff)
                                 {
                                     Directory.Delete(directory.FullName, true);

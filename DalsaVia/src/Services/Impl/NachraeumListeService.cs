@@ -54,7 +54,7 @@ namespace DalsaVia.Services.Impl
             Reset();
         }
 
-        public async Task SubmitSession(bool deletePartially)
+        public async Task SubmitSession(bool resetPartially)
         {
             if (CurrentSession == null)
             {
@@ -101,7 +101,7 @@ namespace DalsaVia.Services.Impl
 
             // The positions that were not accepted must be copied to POCOs before Reset, because
             // Reset deletes the entities they come from.
-            var sichtkontrolleFails = deletePartially
+            var sichtkontrolleFails = resetPartially
                                           ? CurrentSession.NachraeumPositionen.Where(p => !p.IsUebernommen)
                                                 .Select(p => p.ToPoco()).ToList()
                                           : null;

@@ -178,31 +178,31 @@ namespace DalsaVia.Services.Impl
 				// Assumes the settings file holds at most one Settings row; SingleOrDefault throws
 				// if there are two, and the blocks below dereference the result without a null
 				// check.
-				var oldSettings = migration.NewRealm.All<Settings>().SingleOrDefault();
+				var settings = migration.NewRealm.All<Settings>().SingleOrDefault();
 
                 if (oldSchemaVersion < 2)
                 {
-					oldSettings.Modus = (int)ApplicationMode.Unknown;
+					settings.Modus = (int)ApplicationMode.Unknown;
                 }
 				// Default values come from a fresh unmanaged instance, so the migration and the
 				// enum fallbacks share one source of defaults.
 				var defaultSettings = Settings.CreateDefault();
 				if (oldSchemaVersion < 4)
 				{
-					oldSettings.WareneingangSortierteErfassung = true;
-					oldSettings.WifiState = (int)WifiState.Connected;
+					settings.WareneingangSortierteErfassung = true;
+					settings.WifiState = (int)WifiState.Connected;
 				}
 
 				if(oldSchemaVersion < 5)
                 {
-					oldSettings.LagerortBezeichnung = defaultSettings.LagerortBezeichnung;
+					settings.LagerortBezeichnung = defaultSettings.LagerortBezeichnung;
 				}
 
 				if (oldSchemaVersion < 6)
 				{
 					
-						oldSettings.ServerERPSystemVersion = defaultSettings.ServerERPSystemVersion;
-						oldSettings.ServerDatabaseVersion = defaultSettings.ServerDatabaseVersion;
+						settings.ServerERPSystemVersion = defaultSettings.ServerERPSystemVersion;
+						settings.ServerDatabaseVersion = defaultSettings.ServerDatabaseVersion;
 					
 				}
 			}

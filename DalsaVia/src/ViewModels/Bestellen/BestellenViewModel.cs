@@ -177,9 +177,9 @@ namespace DalsaVia.ViewModels.Bestellen
             // the page.
             if (CanConfirm)
             {
-                Boolean GoBackAndLooseOrder = await DialogService.DisplayAlertAsync("Bestellvorgang abbrechen?", "Möchten Sie die Bestellung abbrechen?",
+                Boolean cancelOrder = await DialogService.DisplayAlertAsync("Bestellvorgang abbrechen?", "Möchten Sie die Bestellung abbrechen?",
                                     "Ja", "Nein");
-                if (GoBackAndLooseOrder)
+                if (cancelOrder)
                 {
                     await base.GoBack();
                 }

@@ -986,7 +986,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
             var session = nachraeumListeService.CurrentSession;
             var artikelpositionen = session.NachraeumPositionen.Where(e => e.Artikel.ArtikelTypNr == result.Artikel.ArtikelTypNr);
             // True when the scanned article has a position at the selected location.
-            bool shouldChangeLoccationNoPositionForLocationFound = SelectedLagerort != null && artikelpositionen.Where(e => e.SourceLagerort.ID == SelectedLagerort.ID).Any();
+            bool hasPositionAtSelectedLagerort = SelectedLagerort != null && artikelpositionen.Where(e => e.SourceLagerort.ID == SelectedLagerort.ID).Any();
 
             //NoPositionForArtikelFound
             if (!artikelpositionen.Any())
@@ -1043,7 +1043,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
                 RaisePropertyChanged(nameof(TotalPositionenAmount));
                 return CodeScanAction.CustomActionResult.ChangedToPosition;
             }
-            else if (shouldChangeLoccationNoPositionForLocationFound) //NoPositionForLocationFound
+            else if (hasPositionAtSelectedLagerort) //NoPositionForLocationFound
             {
                 var committed = CurrentPosition != null ? await CommitCurrentPosition() : true;
 

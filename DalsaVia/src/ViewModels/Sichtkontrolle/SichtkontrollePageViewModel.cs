@@ -300,15 +300,15 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
                 return;
             }
 
-            bool commitSucess = false;
+            bool committed = false;
             if (CurrentPosition != null)
             {
-                commitSucess = await CommitCurrentPosition(false);
+                committed = await CommitCurrentPosition(false);
             }
             else
-                commitSucess = true;
+                committed = true;
 
-            if (commitSucess)
+            if (committed)
             {
                 ShouldCancel = true;
                 ConfirmCommand.ChangeCanExecute();
@@ -322,15 +322,15 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
         /// </summary>
         protected async override Task Confirm(bool backToStart)
         {
-            bool commitSucess = false;
+            bool committed = false;
             if (CurrentPosition != null)
             {
-                commitSucess = await CommitCurrentPosition(true);
+                committed = await CommitCurrentPosition(true);
             }
             else
-                commitSucess = true;
+                committed = true;
 
-            if (commitSucess)
+            if (committed)
             {
                 NavigationParameters parameters = new NavigationParameters();
                 // Nachgeräumte Artikel aufs Sammelrezept schreiben

@@ -300,9 +300,9 @@ namespace DalsaVia.ViewModels.Umlagerung
 
             // The sortiment is refreshed for a new session, when it has never loaded, or when the
             // last success is more than an hour old.
-            var need_sort_update = !_sortimentService.LastSuccessfulUpdate.HasValue
+            var needSortimentUpdate = !_sortimentService.LastSuccessfulUpdate.HasValue
                 || _sortimentService.LastSuccessfulUpdate.Value.AddHours(1) < DateTime.Now;
-            if (didCreateSession || need_sort_update)
+            if (didCreateSession || needSortimentUpdate)
             {
                 _sortimentService.BeginUpdate();
             }

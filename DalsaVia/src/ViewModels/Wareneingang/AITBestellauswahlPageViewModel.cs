@@ -270,14 +270,14 @@ namespace DalsaVia.ViewModels.Wareneingang
         {
             UpdateLieferanten(_alleLieferanten);
 
-            // True when the list is empty, despite the name. An empty list shows and preselects
+            // True when the list is empty. An empty list shows and preselects
             // the refresh button, and sets the "nothing found" message unless a load error already
             // set one.
-            var anyGroups = !GroupedBestellungen.Any();
-            BestellungenAktualisieren.IsSelected = anyGroups;
-            BestellungenAktualisieren.IsVisible = anyGroups;
+            var empty = !GroupedBestellungen.Any();
+            BestellungenAktualisieren.IsSelected = empty;
+            BestellungenAktualisieren.IsVisible = empty;
 
-            if (anyGroups && ErrorMessage == null)
+            if (empty && ErrorMessage == null)
                 ErrorMessage = "Keine Bestellungen gefunden";
         }
 
