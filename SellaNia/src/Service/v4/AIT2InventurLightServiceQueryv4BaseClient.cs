@@ -50,11 +50,7 @@ namespace SellaNia.Service.v4
 	        VelviTix.Service.v4.IAIT2InventurLightServiceQuery remoteService = null;
 	        try
             {
-                lock (_lock)
-                {
-                    InitServiceClient();
-                    remoteService = this._remoteService;
-                }
+                remoteService = RemoteService;
                 // Without a status holder the call goes straight to the channel and skips the
                 // connection check.
                 if (this._statusHolder != null)
@@ -146,11 +142,7 @@ namespace SellaNia.Service.v4
 	        VelviTix.Service.v4.IAIT2InventurLightServiceQuery remoteService = null;
 	        try
             {
-                lock (_lock)
-                {
-                    InitServiceClient();
-                    remoteService = this._remoteService;
-                }
+                remoteService = RemoteService;
                 if (this._statusHolder != null)
                 {
                     this._statusHolder.EnsureConnected();
@@ -233,6 +225,22 @@ namespace SellaNia.Service.v4
 	    {
 	    }
 	    private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v4.IAIT2InventurLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
 	    /// <summary>
 	    /// Connects at construction. A bad uri therefore fails here rather than on the first call.

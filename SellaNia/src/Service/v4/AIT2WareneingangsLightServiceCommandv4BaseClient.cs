@@ -51,13 +51,7 @@ namespace SellaNia.Service.v4
                 {
                     this._statusHolder.EnsureConnected();
                 }
-                VelviTix.Service.v4.IAIT2WareneingangsLightServiceCommand remoteService;
-                lock (_lock)
-                {
-                    InitServiceClient();
-                    remoteService = this._remoteService;
-                }
-                ((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand)remoteService).CreateWareneingang(wareneingang);
+                ((VelviTix.Service.v3.IAIT2WareneingangsLightServiceCommand)RemoteService).CreateWareneingang(wareneingang);
             }
             catch (FaultException <VelviTix.Exceptions.AIT2CouldNotWriteToDataStoreException> ex)
             {
@@ -155,6 +149,22 @@ namespace SellaNia.Service.v4
 	    {
 	    }
 	    private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v4.IAIT2WareneingangsLightServiceCommand RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
 	    /// <summary>
 	    /// Creates the channel immediately, so connection setup errors surface here.

@@ -49,16 +49,7 @@ namespace SellaNia.Service.v4
                 {
                     this._statusHolder.EnsureConnected();
                 }
-                VelviTix.Service.v4.IAIT2WareneingangsLightServiceQuery remoteService;
-                lock (_lock)
-                {
-                    if (this._remoteService == null)
-                    {
-                        InitServiceClient();
-                    }
-                    remoteService = this._remoteService;
-                }
-                return remoteService.GetBestaetigteBestellungen();
+                return RemoteService.GetBestaetigteBestellungen();
             }
             catch (FaultException fe)
             {
@@ -138,6 +129,22 @@ namespace SellaNia.Service.v4
 	    {
 	    }
 	    private readonly object _lock = new object();
+
+        /// <summary>
+        /// The channel, read under the lock and rebuilt first when a failed call on another thread
+        /// has just closed it.
+        /// </summary>
+        private VelviTix.Service.v4.IAIT2WareneingangsLightServiceQuery RemoteService
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    InitServiceClient();
+                    return _remoteService;
+                }
+            }
+        }
 
 	    protected AIT2WareneingangsLightServiceQueryv4BaseClient(String uri, Boolean useClientCreationErrorHandler, bool useLostConnectionHandler, String serviceAddress)
 		{
