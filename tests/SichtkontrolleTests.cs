@@ -11,6 +11,8 @@ namespace DalsaVia.Tests
             // A code of no known article, scanned twice: the list keeps it, the restock list leaves it out.
             run.Do("tap Sichtkontrolle", "tap Sichtwahl", "scan 4150123456782", "scan 4150123456782");
             Assert.Contains("Code anlernen!", run.Screen);
+            // Back from the settings, the page reloads the locations of the known articles only.
+            run.Do("tap Menü", "tap Einstellungen", "back");
             run.Do("scan 9001234001017");
             run.Keys("2");
             run.Do("scan 9001234004049");
@@ -41,7 +43,8 @@ namespace DalsaVia.Tests
         public void PrescriptionArticleInSichtwahlIsWarnedAboutAndTheClearedListStaysEmpty()
         {
             using var run = JobSteps.Start();
-            run.Do("tap Sichtkontrolle", "tap Sichtwahl", "scan 9001234001017", "scan 9001234003035");
+            // An expiry-month code (EAN13 261...) on the empty list changes nothing, and the next scans are taken.
+            run.Do("tap Sichtkontrolle", "tap Sichtwahl", "scan 2610000000074 EAN13", "scan 9001234001017", "scan 9001234003035");
             Assert.Contains("Amoxicillin 1000 mg Filmtabletten 12 St ist ein rezeptpflichtiger Artikel und sollte sich nicht in der Sichtwahl befinden.", run.Screen);
             Assert.Contains("In welchem Bereich wird kontrolliert?", run.Do("tap Ja"));
             Assert.Contains("Kontrolle in Lager", run.Do("tap Lager"));

@@ -92,7 +92,8 @@ namespace DalsaVia.Tests
         public void QuantityAboveTheStockOrWithoutVorratslagerIsRefused()
         {
             using var run = JobSteps.Start();
-            run.Do("tap Umlagerung", "tap SW", "scan 9001234001017", "tap Tastatur");
+            // An expiry-month code on the empty list changes nothing, and the next scan is taken.
+            run.Do("tap Umlagerung", "tap SW", "scan 2610000000074 EAN13", "scan 9001234001017", "tap Tastatur");
             Assert.Contains("Eine Menge von 32 darf daher nicht überschritten werden.", run.Keys("99"));
             Assert.Contains("UML 9", run.Do("back"));
             run.Do("scan 9001234002021");

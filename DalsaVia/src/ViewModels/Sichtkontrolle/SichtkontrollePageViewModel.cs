@@ -255,8 +255,9 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
         }
 
         /// <summary>
-        /// Refreshes capacity and storage locations for every loaded position. Each position is
-        /// awaited in turn, so with many positions this runs sequentially after navigation.
+        /// Refreshes capacity and storage locations for every loaded position with a known article;
+        /// an unknown code has none. Each position is awaited in turn, so with many positions this
+        /// runs sequentially after navigation.
         /// </summary>
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
@@ -265,7 +266,7 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
             // Lagerorte
             if (Positionen != null && Positionen.Any())
             {
-                foreach (var position in Positionen)
+                foreach (var position in Positionen.Where(p => p.Artikel != null))
                 {
                     var result = await _lagerstandService.GetDetailedLagerstand(position.Artikel.ArtikelTypNr.Value);
 
@@ -789,7 +790,9 @@ namespace DalsaVia.ViewModels.Sichtkontrolle
                 await ExecuteAction(
                     new StrichcodeScanAction(this, data, supportVerfalldaten: IsVerfalldatumEingabeSupported(), CodeScanAction.ArtikelChangedAction.UpdateAndReorder));
 
-                CurrentPosition.DisplayZeroMenge = false; // In der Sichtkontrolle muss 0 nicht zwingend zusätzlich bestätigt werden.
+                // An expiry-date code scanned while no position is current leaves none.
+                if (CurrentPosition != null)
+                    CurrentPosition.DisplayZeroMenge = false; // In der Sichtkontrolle muss 0 nicht zwingend zusätzlich bestätigt werden.
 
 
                 IsProcessingScan = false;

@@ -647,6 +647,14 @@ namespace DalsaVia.ViewModels.Umlagerung
 
             await ExecuteAction(new StrichcodeScanAction(this, data, IsVerfalldatumEingabeSupported(), changedAction: CodeScanAction.ArtikelChangedAction.UpdateAndReorder));
 
+            // An expiry-date code scanned while no position is current leaves none.
+            if (CurrentPosition == null)
+            {
+                IsProcessingScan = false;
+
+                return;
+            }
+
             if (CurrentPosition.Artikel == null)
             {
                 DeletePosition(CurrentPosition);
